@@ -1,0 +1,4 @@
+/// <summary>
+/// Handler given the car the boost notification is about.
+/// </summary>
+public delegate void BoostCarDelegate( Car car );

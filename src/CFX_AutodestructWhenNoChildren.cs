@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CFX_AutodestructWhenNoChildren : MonoBehaviour {
+	
+	void Update () {
+		// An object that starts with no children is destroyed on its first Update.
+		if (transform.childCount == 0) GameObject.Destroy(gameObject);
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Passes on the Unity Collision data of a physics contact.
+/// </summary>
+public delegate void CollisionEventDelegate( Collision collision );

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public enum InputControlHelpOption
+{
+	None,
+	Low,
+	Medium,
+	High,
+	
+	/// <summary>
+	/// Count is the number of help levels, so new levels go before it.
+	/// </summary>
+	Count
+}

@@ -1,0 +1,1 @@
+public delegate void MineExplodedDelegate(Mine mine, Car car);

@@ -1,0 +1,4 @@
+/// <summary>
+/// Handler given the lobby that raised it.
+/// </summary>
+public delegate void OnlineLobbyDelegate(OnlineLobby lobby);

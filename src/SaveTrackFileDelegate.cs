@@ -1,0 +1,4 @@
+/// <summary>
+/// success tells whether the track file was written.
+/// </summary>
+public delegate void SaveTrackFileDelegate(bool success);
