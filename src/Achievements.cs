@@ -160,7 +160,7 @@ public class ChampionAchievement : BaseAchievement
         if ( Unlocked ) return;
 
         // Only the career event with episode 7 and event index 5, ended normally, qualifies.
-        if ( setupInfo.Results.FinishReason == RaceFinishReason.NormalEnding
+        if ( setupInfo.Results.FinishReason == RaceFinishReason.EventFinished
             && setupInfo.GameType == GameType.Career 
             && setupInfo.CareerEpisode == 7 
             && setupInfo.CareerEventIndex == 5 )

@@ -68,7 +68,7 @@ public class AchievementsManager : MonoBehaviour, ISerializable
     {
         // Slots are indexed by AchievementType. A type without an entry below stays null, which
         // the event loops and serialization skip.
-        achievements = new BaseAchievement[(int)AchievementType.NumAchievements];
+        achievements = new BaseAchievement[(int)AchievementType.Count];
         achievements[(int)AchievementType.Tutorial] = new TutorialAchievement( this );
         achievements[(int)AchievementType.Winner] = new WinnerAchievement( this );
         achievements[(int)AchievementType.Episode3] = new Episode3Achievement( this );
@@ -84,7 +84,7 @@ public class AchievementsManager : MonoBehaviour, ISerializable
         achievements[(int)AchievementType.WinLikeABoss] = new WinLikeABossAchievement( this );
         achievements[(int)AchievementType.SteadyDriver] = new SteadyDriverAchievement( this );
         achievements[(int)AchievementType.Millionaire] = new MillionaireAchievement( this );
-        achievements[(int)AchievementType.ObsesiveCollector] = new ObsesiveCollectorAchievement( this );
+        achievements[(int)AchievementType.ObsessiveCollector] = new ObsesiveCollectorAchievement( this );
         achievements[(int)AchievementType.Pacifist] = new PacifistAchievement( this );
         achievements[(int)AchievementType.ThisIsWar] = new ThisIsWarAchievement( this );
         achievements[(int)AchievementType.Booster] = new BoosterAchievement( this );
@@ -212,7 +212,7 @@ public class AchievementsManager : MonoBehaviour, ISerializable
 
         // Writes one flag per enum index, with false for empty slots. The names are built from the
         // index, so reordering AchievementType reassigns saved states.
-        for ( int i = 0; i < (int)AchievementType.NumAchievements; i++ )
+        for ( int i = 0; i < (int)AchievementType.Count; i++ )
         {
             string elemName = "achievements[" + i + "]";
             bool bUnlocked = false;
@@ -232,7 +232,7 @@ public class AchievementsManager : MonoBehaviour, ISerializable
     {
         bool result = true;
 
-        for ( int i = 0; i < (int)AchievementType.NumAchievements; i++ )
+        for ( int i = 0; i < (int)AchievementType.Count; i++ )
         {
             if ( achievements[i] != null )
             {

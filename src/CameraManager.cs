@@ -222,7 +222,7 @@ public class CameraManager : MonoBehaviour
 		// Falls back to the third-person camera when there is no user or another camera type is
 		// preferred.
 		if ( GameSetupInfo.Instance.User != null &&
-			 GameSetupInfo.Instance.User.Options.PreferredCameraType == User.CameraType.TopDown ) {
+			 GameSetupInfo.Instance.User.Options.PreferredCameraType == CameraType.TopDown ) {
 			return TopDownCameras[playerIndex].gameObject;
 		}
 

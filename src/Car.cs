@@ -1530,6 +1530,19 @@ public partial class Car : DebugRenderObj
         return (collision.rigidbody == null);
     }
 
+    void AverageColPointAndNormal(Collision collision, out Vector3 point, out Vector3 normal)
+    {
+        point = Vector3.zero;
+        normal = Vector3.zero;
+        foreach (ContactPoint contact in collision.contacts)
+        {
+            point += contact.point;
+            normal += contact.normal;
+        }
+        point /= collision.contacts.Length;
+        normal.Normalize();
+    }
+
     void HandleCarToCarCollision(Collision collision)
     {
         var collidedCar = collision.rigidbody.GetComponent<Car>();

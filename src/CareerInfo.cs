@@ -95,7 +95,7 @@ public class CareerInfo : ISerializable
    internal void UpdateWithRaceResults( GameSetupInfo setupInfo )
    {
       // sanity checks
-      if( setupInfo.GameType != GameType.Career || setupInfo.Results.FinishReason != RaceFinishReason.RaceFinished ) {
+      if( setupInfo.GameType != GameType.Career || setupInfo.Results.FinishReason != RaceFinishReason.EventFinished ) {
          return;
       }
 

@@ -50,7 +50,7 @@ public class CareerProgressTable
 			episode = loader.GetTokenAsInt(0);
 			eventPos = loader.GetTokenAsInt(1);
 			string raceTypeString = loader.GetToken(2);
-			raceType = EnumStrings<RaceType>.FromString(raceTypeString);
+			raceType = EnumStrings.FromString(raceTypeString);
 			track = loader.GetToken(3);
 			numPlayers = loader.GetTokenAsInt(4);
 			

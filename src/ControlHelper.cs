@@ -41,7 +41,7 @@ public class ControlHelper
 	
 	public void ModulateInputs()
 	{
-		if (helpOption == InputControlHelpOption.NONE)
+		if (helpOption == InputControlHelpOption.None)
 		{
 			return;
 		}

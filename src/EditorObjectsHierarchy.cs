@@ -66,7 +66,7 @@ public class EditorObjectsHierarchy : MonoBehaviour {
 		int numAmbients = objectsDB.GetNumAmbients();
         for( int i = 0; i < numAmbients; i++ ) {
             EditorObjectsDataBase.AmbientObjects ambient = objectsDB.GetAmbient( i );
-            for( int k = 0; k < (int)EditorObjectsDataBase.ObjectType.Num; k++ ) {
+            for( int k = 0; k < (int)EditorObjectsDataBase.ObjectType.Count; k++ ) {
                 EditorObjectsDataBase.ListObjectsPerType perTypeObjs = ambient.objectsPerType[k];
                 // Empty or missing type lists get no buttons; SortAndShowButtons still walks every
                 // list, so it must skip them too.
@@ -159,7 +159,7 @@ public class EditorObjectsHierarchy : MonoBehaviour {
         for( int i = 0; i < numAmbients; i++ ) {
             EditorObjectsDataBase.AmbientObjects ambient = objectsDB.GetAmbient( i );
             bool showAmbientObjects = (i == ambientSelected );
-            for( int k = 0; k < (int)EditorObjectsDataBase.ObjectType.Num; k++ ) {
+            for( int k = 0; k < (int)EditorObjectsDataBase.ObjectType.Count; k++ ) {
                 EditorObjectsDataBase.ListObjectsPerType perTypeObjs = ambient.objectsPerType[k];
                 bool showPerType = ( k == objectTypeSelected && showAmbientObjects );
                 // y is shared across all lists, so the visible buttons stack down one lineHeight

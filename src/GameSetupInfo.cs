@@ -2,16 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public enum GameType
-{
-    QuickRace,
-    Career,
-    HotRace,
-    Tutorial,
-    Online,
-    TrackEditor
-}
-
 public class GameSetupInfo
 {
     private static  GameSetupInfo instance;

@@ -755,5 +755,3 @@ public class ImpactSprite : MonoBehaviour
         sprite.alpha = alpha;
     }
 }
-
-public delegate void HUDButtonDelegate();

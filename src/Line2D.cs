@@ -159,8 +159,8 @@ public partial class Line2D {
     }
 
     public static bool IntersectVerticalSegments(Line2D a, Line2D b, out float t, out float s, out Vector2 p) {
-        // Applies the same range test as IntersectSegments to the results of IntersectVertical.
-        bool intersect = IntersectVertical(a, b, out t, out s, out p);
+        // Applies the same range test as IntersectSegments to the results of Intersect.
+        bool intersect = Intersect(a, b, out t, out s, out p);
         intersect &= (0.0f <= t && t <= 1.0f && 0.0f <= s && s <= 1.0f);
         return intersect;
     }

@@ -3,6 +3,7 @@ using UnityEngine;
 public static class MathUtils {
 
     public const float Epsilon = 1e-05f;
+    public const float DegToRad = Mathf.PI / 180.0f;
 
     // 2D cross product, returns a scalar
     public static float Cross(Vector2 a, Vector2 b) {

@@ -75,6 +75,7 @@ public class MetricsManager : MonoBehaviour
         {
             return;
         }
+        session = new MetricsSession();
     }
 
     public void FinishCurrentSession()
@@ -83,10 +84,16 @@ public class MetricsManager : MonoBehaviour
         {
             return;
         }
+        session.FinishSession();
+        MetricsSessionSender.SendSessionToServer(session);
+        session = null;
     }
 
+    // The server's address can be set in the player preferences; the built-in one is the default.
     private void LoadServerIP()
     {
+        MetricsSessionSender.HostServerName = PlayerPrefs.GetString("MetricsServerIP", MetricsSessionSender.HostServerName);
+        MetricsSessionSender.HostServerPort = PlayerPrefs.GetInt("MetricsServerPort", MetricsSessionSender.HostServerPort);
     }
 
     #endregion
@@ -94,6 +101,10 @@ public class MetricsManager : MonoBehaviour
 
     public void RecordMetricsEvent(MetricsEvent e)
     {
+        if (Recording)
+        {
+            session.AddEvent(e);
+        }
     }
 
     /// <summary>
@@ -102,6 +113,10 @@ public class MetricsManager : MonoBehaviour
     /// </summary>
     public void RecordGameStart(GameSetupInfo setupInfo)
     {
+        if (Recording)
+        {
+            session.AddEvent(new GameStartMetrics(setupInfo));
+        }
     }
 
     /// <summary>
@@ -109,6 +124,10 @@ public class MetricsManager : MonoBehaviour
     /// </summary>
     public void RecordGameFinished(RaceManager raceManager)
     {
+        if (Recording)
+        {
+            session.AddEvent(new GameFinishedMetrics(raceManager));
+        }
     }
 
     /// <summary>
@@ -116,6 +135,10 @@ public class MetricsManager : MonoBehaviour
     /// </summary>
     public void RecordLapFinished(int playerIndex, float time, int lapNum, float lapTime)
     {
+        if (Recording)
+        {
+            session.AddEvent(new LapFinishedMetrics(playerIndex, time, lapNum, lapTime));
+        }
     }
     
     #endregion

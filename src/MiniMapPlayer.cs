@@ -34,7 +34,7 @@ public class MiniMapPlayer : MonoBehaviour {
     public void GenerateGeometry(ListArray<Vector3> vertices, ListArray<Vector3> normals, ListArray<Vector2> uvs, ListArray<Color> colors, ListArray<int> indices) {
         // Racers in any other state add no geometry, so they drop off the map without shifting the
         // other discs' indices.
-        if (player.State == LogicPlayer.PlayerState.Playing || player.State == LogicPlayer.PlayerState.None) {
+        if (player.State == LogicPlayer.PlayerState.Playing || player.State == LogicPlayer.PlayerState.Paused) {
             Color playerColor;
             if (player.IsAIPlayer)
                 playerColor = manager.aiPlayerColor;

@@ -118,7 +118,7 @@ public class NGUIConfirmPurchaseSaleScreen : NGUIBaseScreen
 		string aquisitionMsg = Localization.instance.Get("Confirm_Upgrade_Aquisition");
 		
 		string carStr = Localization.instance.Get(carEntry.name);
-		string upgradeStr = upgradeEntry.type.ToLocalizedString();
+		string upgradeStr = EnumStrings.ToLocalizedString(upgradeEntry.type);
 
 		// Level is shown one-based: buying stored level 0 shows level 1.
 		string fullMessage = string.Format(aquisitionMsg, upgradeStr, upgradeEntry.level + 1, carStr, purchase.Price);

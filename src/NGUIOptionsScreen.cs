@@ -181,7 +181,7 @@ public class NGUIOptionsScreen : NGUIBaseScreen
 			}
 		}
 		
-		UserProfile profile = GameSetupInfo.Instance.User;
+		UserInfo profile = GameSetupInfo.Instance.User;
 		if(profile != null)
 		{
 			// The profile is saved on every exit from options.

@@ -1209,7 +1209,7 @@ public class OnlineLobby
         timer = raceManager.CountdownTimer;
 
         // If the race manager has started racing, start the game!
-        if (raceManager.State == RaceState.Racing)
+        if (raceManager.State == RaceState.Playing)
         {
             GoToNextState();
             return;
@@ -1326,7 +1326,7 @@ public class OnlineLobby
         // If we got to this state it means everyone is finished, so let's make sure we're on the right state.
         // This can happen if we exited the race due to another player quiting their game in the middle of a 
         // race.
-        if (raceManager.State == RaceState.Racing)
+        if (raceManager.State == RaceState.Playing)
         {
             raceManager.FinishRace();
         }

@@ -287,8 +287,8 @@ public class OnlineManager : DebugRenderObj
         if (availableLobbiesYetToTry.Count > 0) {
             ulong lobbyIdToTry = 0;
             for (int i = 0; i < availableLobbiesYetToTry.Count; ++i) {
-                OnlineLobbyState lobbyState = OnlineLobby.GetLobbyState(availableLobbiesYetToTry[i]);
-                if (lobbyState == OnlineLobbyState.Waiting || lobbyState == OnlineLobbyState.Unknown) {
+                int lobbyState = OnlineLobby.GetLobbyState(availableLobbiesYetToTry[i]);
+                if (lobbyState <= (int)OnlineLobbyState.AcceptingNewPlayers) {
                     lobbyIdToTry = availableLobbiesYetToTry[i];
                     availableLobbiesYetToTry.RemoveAt(i);
                     break;

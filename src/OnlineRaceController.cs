@@ -31,7 +31,7 @@ public class OnlineRaceController
         GameSetupInfo setup = GameSetupInfo.Instance;
         for (int i = 0; i < raceManager.NumPlayers; ++i)
         {
-            if (setup.Players[i].PlayerType == PlayerType.LocalPlayer)
+            if (setup.Players[i].PlayerType == PlayerType.Human)
             {
                 localPlayerIndex = i;
             }

@@ -24,7 +24,7 @@ public class PacifistAchievement : BaseAchievement
 		LogicPlayer localPlayer = raceManager.GetLocalPlayer();
 		// Needs a Circuit race won by the local player who used no power-ups. Null stats block the
 		// unlock.
-		if(raceManager.RaceType == RaceType.Circuit && raceManager.PlayersSortedByPos[0] == localPlayer && localPlayer.Stats != null &&localPlayer.Stats.powerUpsUsed == 0)
+		if(raceManager.RaceType == RaceType.Race && raceManager.PlayersSortedByPos[0] == localPlayer && localPlayer.Stats != null &&localPlayer.Stats.powerUpsUsed == 0)
 		{			
 			Unlock();	
 		}

@@ -130,9 +130,9 @@ public class PowerUpManager
 
 	private void CreatePowerUps()
 	{	
-		// One slot per enum value below Count_, indexed by the enum's integer value; the assert
+		// One slot per enum value below Count, indexed by the enum's integer value; the assert
 		// below requires every slot filled with a matching Type.
-		powerUps = new IPowerUp[( (int)PowerUpType.Count_ )];
+		powerUps = new IPowerUp[( (int)PowerUpType.Count )];
 
 		// Create power ups we can get from pick ups
 		{

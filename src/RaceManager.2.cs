@@ -25,4 +25,3 @@ public enum RaceType
 
     Count
 }
-public delegate void RaceManagerDelegate( RaceManager raceMgr );

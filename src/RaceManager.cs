@@ -291,7 +291,7 @@ public class RaceManager : MonoBehaviour
 			
 			playerCars[i] = carGO.GetComponent<Car>();
 			
-			if( setupInfo.Players[i].PlayerType == PlayerType.Local )
+			if( BaseInputController.IsLocalPlayer( setupInfo.Players[i].InputType ) )
 			{
 				if( this.topDownCams != null &&
 					this.topDownCams.Length > this.numLocalPlayers &&
@@ -1244,7 +1244,7 @@ public class RaceManager : MonoBehaviour
 	{
 		UpgradesTable upgradesTable = GameDatabase.Instance.Upgrades;
 		
-		for( int i = 0; i < (int)UpgradeType.NumUpgradeTypes; ++i )
+		for( int i = 0; i < (int)UpgradeType.Count; ++i )
 		{
 			UpgradeType upgradeType = (UpgradeType)i;
 			

@@ -257,6 +257,13 @@ public class ReplayManager
       }
    }
 
+   public void GetInterpolatedVehicleState( int playerIndex, out Vector3 position, out Quaternion orientation, out Vector3 velocity )
+   {
+      position       = interpKeyframe.playerPositions[playerIndex];
+      orientation    = interpKeyframe.playerOrientations[playerIndex];
+      velocity       = interpKeyframe.playerVelocities[playerIndex];
+   }
+
    private void ReplayRespawnPlayer( ReplayData.RespawnEventData respawnData )
    {  
       // find the players

@@ -23,9 +23,9 @@ public class SteadyDriverAchievement : BaseAchievement
 		
 		// Needs a finished Circuit race outside the tutorial with first place at index 0 and
 		// exactly zero drift distance. Any drift at all rules it out.
-		if(setupInfo.Results.FinishReason == RaceResults.FinishingReason.Finish
+		if(setupInfo.Results.FinishReason == RaceFinishReason.EventFinished
 		   && setupInfo.Results.FinishingPositions[0] == 0
-		   && setupInfo.RaceType == RaceType.Circuit
+		   && setupInfo.RaceType == RaceType.Race
 		   && setupInfo.GameType != GameType.Tutorial
 		   && setupInfo.Results.RaceStats.distanceDrifted == 0.0f)
 		{			

@@ -320,6 +320,18 @@ public partial class Track : DebugRenderObj {
 		return pt;
 	}
 
+	public void GetLinkAndLocalUV(Vector2 uv, out TrackLink link, out Vector2 linkUV) {
+		link = null;
+		foreach (TrackLink l in links) {
+			if (uv.y >= l.StartTrackProp && uv.y <= l.EndTrackProp) {
+				link = l;
+				break;
+			}
+		}
+
+		linkUV = new Vector2(uv.x, (uv.y - link.StartTrackProp) / (link.EndTrackProp - link.StartTrackProp));
+	}
+
 	public int GetLinkIndex(TrackLink link) {
 		for (int i = 0; i < links.Length; i++)
 			if (links[i] == link)

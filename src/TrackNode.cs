@@ -30,9 +30,9 @@ public class TrackNode : DebugRenderObj {
 	}
 	
 	void Update () {
-		// Orientation is refreshed each frame only in gameplay state; with no editor logic found
+		// Orientation is refreshed each frame only in edit mode; with no editor logic found
 		// in Awake the node never turns itself.
-		if (trackEditorLogic != null && trackEditorLogic.State == EditorState.GAMEPLAY) {
+		if (trackEditorLogic != null && trackEditorLogic.State == TrackEditorState.EditorMode) {
 			CalculateTransform();
 		}
 	}

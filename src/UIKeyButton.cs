@@ -133,7 +133,7 @@ public class UIKeyButton : UIButton
 			spriteName = "keyEnter";
 			break;
 		
-		case InputType.Gamepad:
+		case InputType.Controller1: case InputType.Controller2: case InputType.Controller3: case InputType.Controller4:
 		// Any input type other than Keyboard, including Invalid, shows the gamepad glyph.
 		default:
 			spriteName = "xboxButtonA";
@@ -152,7 +152,7 @@ public class UIKeyButton : UIButton
 			spriteName = "keyEscape";
 			break;
 		
-		case InputType.Gamepad:
+		case InputType.Controller1: case InputType.Controller2: case InputType.Controller3: case InputType.Controller4:
 		default:
 			spriteName = "xboxButtonB";
 			break;
@@ -170,7 +170,7 @@ public class UIKeyButton : UIButton
 			spriteName = "keyControl";
 			break;
 		
-		case InputType.Gamepad:
+		case InputType.Controller1: case InputType.Controller2: case InputType.Controller3: case InputType.Controller4:
 		default:
 			spriteName = "xboxButtonX";
 			break;
@@ -188,7 +188,7 @@ public class UIKeyButton : UIButton
 			spriteName = "keyR";
 			break;
 		
-		case InputType.Gamepad:
+		case InputType.Controller1: case InputType.Controller2: case InputType.Controller3: case InputType.Controller4:
 		default:
 			spriteName = "xboxButtonY";
 			break;
@@ -206,7 +206,7 @@ public class UIKeyButton : UIButton
 			spriteName = "keySpacebar";
 			break;
 		
-		case InputType.Gamepad:
+		case InputType.Controller1: case InputType.Controller2: case InputType.Controller3: case InputType.Controller4:
 		default:
 			spriteName = "xboxStartButton";
 			break;
@@ -224,7 +224,7 @@ public class UIKeyButton : UIButton
 			spriteName = "keyQ";
 			break;
 		
-		case InputType.Gamepad:
+		case InputType.Controller1: case InputType.Controller2: case InputType.Controller3: case InputType.Controller4:
 		default:
 			spriteName = "xboxButtonBack";
 			break;

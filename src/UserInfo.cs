@@ -226,7 +226,7 @@ public class UserInfo : ISerializable
 		GameSetupInfo gameSetup = GameSetupInfo.Instance;
 		// Only finished races count; stats, career progress and unlocks are left unchanged for any
 		// other finish reason.
-		if (gameSetup.Results.FinishReason != RaceFinishReason.Finished) {
+		if (gameSetup.Results.FinishReason != RaceFinishReason.EventFinished) {
 			// Nothing's been accomplished
 			return;
 		}

@@ -9,6 +9,7 @@ using UnityEngine;
 public class Utils
 {
     public const float Epsilon = 0.00001f;
+    public const float kmhToMs = 1.0f / 3.6f;
 
     public static float KmhToMs(float kmh)
     {

@@ -16,7 +16,7 @@ public class WiiRemoteController : BaseInputController
         DebugUtils.Assert(channel < 4, "There's only support for 4 wii remotes!");
         this.channel = channel;
         // This relies on the four Remote enum values being consecutive.
-        inputType = (InputType)((uint)InputType.Remote0 + channel);
+        inputType = (InputType)((uint)InputType.WiiRemote1 + channel);
     }
 
     private InputType inputType = InputType.Controller1;

@@ -23,9 +23,9 @@ public class WinLikeABossAchievement : BaseAchievement
 		
 		// Needs a finished Circuit race with first place at index 0 and the local player ending
 		// while boosting and drifting.
-		if(setupInfo.Results.FinishReason == RaceResults.FinishingReason.Finish
+		if(setupInfo.Results.FinishReason == RaceFinishReason.EventFinished
 		   && setupInfo.Results.FinishingPositions[0] == 0
-		   && setupInfo.RaceType == RaceType.Circuit
+		   && setupInfo.RaceType == RaceType.Race
 		   && raceManager.GetLocalPlayer().FinishedRaceBoostingAndDrifting)
 		{			
 			Unlock();	

@@ -23,9 +23,9 @@ public class WinnerAchievement : BaseAchievement
 		
 		// Needs a completed race with first place at index 0, in Quick or Career games only; other
 		// game types never count.
-		if(setupInfo.Results.FinishReason == RaceResults.FinishingReason.Finish
+		if(setupInfo.Results.FinishReason == RaceFinishReason.EventFinished
 		   && setupInfo.Results.FinishingPositions[0] == 0
-		   && (setupInfo.GameType == GameType.Quick || setupInfo.GameType == GameType.Career))
+		   && (setupInfo.GameType == GameType.QuickRace || setupInfo.GameType == GameType.Career))
 		{			
 			Unlock();	
 		}

@@ -1,0 +1,27 @@
+using UnityEngine;
+
+/// <summary>
+/// Keeps the camera's depth of field focused on the local player's car.
+/// </summary>
+[RequireComponent(typeof(Camera))]
+public class AutoAdjustDoF : MonoBehaviour
+{
+	private DepthOfField34 dof;
+	private RaceManager raceManager;
+
+	void Start()
+	{
+		dof = GetComponent<DepthOfField34>();
+		raceManager = FindObjectOfType(typeof(RaceManager)) as RaceManager;
+	}
+
+	void LateUpdate()
+	{
+		if (dof == null || raceManager == null)
+			return;
+
+		// Focuses at the car's depth along the view direction.
+		Vector3 toTarget = raceManager.GetLocalPlayer().transform.position - transform.position;
+		dof.focalPoint = Vector3.Dot(toTarget, transform.forward);
+	}
+}

@@ -1,1 +1,0 @@
-public delegate void MineExplodedDelegate(Mine mine, Car car);

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Base of the tests that build scene objects: each test starts from an empty scene, with the save folder and the
+// Steam stand-in's folder in a temporary folder of its own.
+public abstract class SceneTest : IDisposable
+{
+	public const float FrameTime = 1.0f / 60.0f;
+
+	protected readonly string TempDir;
+
+	protected SceneTest()
+	{
+		TempDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(TempDir);
+		Environment.SetEnvironmentVariable("XDG_DATA_HOME", TempDir);
+		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", Path.Combine(TempDir, "steam"));
+		ClearScene();
+		Time.timeScale = 1.0f;
+		PlayerLoop.LevelBuilder = null;
+	}
+
+	public virtual void Dispose()
+	{
+		ClearScene();
+		Time.timeScale = 1.0f;
+		try
+		{
+			Directory.Delete(TempDir, true);
+		}
+		catch (IOException)
+		{
+		}
+	}
+
+	protected static void ClearScene()
+	{
+		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType(typeof(GameObject)))
+		{
+			UnityEngine.Object.DestroyImmediate(go);
+		}
+	}
+
+	protected static void RunFrames(int count)
+	{
+		for (int i = 0; i < count; i++)
+		{
+			PlayerLoop.RunFrame(FrameTime);
+		}
+	}
+
+	protected static void RunSeconds(float seconds)
+	{
+		RunFrames(Mathf.CeilToInt(seconds / FrameTime));
+	}
+}
