@@ -92,7 +92,6 @@ public class Ball8 : BasePowerUpObject {
             }
         } else {
             // Wait for the sound effect to stop
-            timer += Time.deltaTime;
             if (timer > timeToDestroyAfterExplosion) {
                 this.gameObject.SetActive(false);
                 Destroy(this.gameObject);

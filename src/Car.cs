@@ -978,9 +978,7 @@ public partial class Car : DebugRenderObj
 
         if (jumping)
         {
-            // Jump time is counted with the fixed step though this runs in Update, so it grows per
-            // frame rather than per second.
-            timeJumping += UnityEngine.Time.fixedDeltaTime;
+            timeJumping += dt;
 
             if (timeJumping >= minTimeInAirToConsiderJump)
             {
@@ -1099,9 +1097,8 @@ public partial class Car : DebugRenderObj
             else
             {
                 // Maps velAngle from the minimum drift angle to the max-effect angle onto 0..1;
-                // with 30 and 60 degrees, a 45 degree slide gives 0.5. velAngle is signed, so a
-                // slide to the negative side clamps to 0.
-                driftingEffect = Mathf.Clamp01((velAngle - minAngleToConsiderDrifting) / (angleForMaxDriftingEffect - minAngleToConsiderDrifting));
+                // with 30 and 60 degrees, a 45 degree slide gives 0.5.
+                driftingEffect = Mathf.Clamp01((Mathf.Abs(velAngle) - minAngleToConsiderDrifting) / (angleForMaxDriftingEffect - minAngleToConsiderDrifting));
             }
             // Lateral drag is blended between the two factors by drift strength: with
             // handbrakeDragLateralFactor 0.1, driftingMinDragLageralFactor 0.25 and driftingEffect
@@ -1300,6 +1297,7 @@ public partial class Car : DebugRenderObj
             // Falling out of a drift starts the recovery window used by UpdateWheelsFriction to
             // restore grip gradually.
             outOfDriftTimer = outOfDriftDuration;
+            rigidbody.angularDrag = normalAngularDrag;
         }
 
         // if I stop drifting, then drifting is not initiated by crash

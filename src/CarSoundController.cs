@@ -726,11 +726,6 @@ public class CarSoundController : DebugRenderObj
 		gearboxAudio = null;
 	}
 
-	/// <summary>
-	/// Both fades count reverbTimer up from the fade time, so the &lt;= 0 ends are reached only
-	/// with a non-positive fade time; otherwise the fade-in intensity grows past 1 and the fade-out
-	/// goes negative.
-	/// </summary>
 	private void UpdateReverb(float deltaTime)
 	{
 		switch (reverbState)
@@ -741,7 +736,7 @@ public class CarSoundController : DebugRenderObj
 			break;
 		case ReverbState.FadingIn:
 			reverbTimer += deltaTime;
-			if (reverbTimer <= 0f)
+			if (reverbTimer >= reverbZoneFadeTime)
 			{
 				SetReverbIntensity(1f);
 				reverbState = ReverbState.InReverbZone;
@@ -754,7 +749,7 @@ public class CarSoundController : DebugRenderObj
 			break;
 		case ReverbState.FadingOut:
 			reverbTimer += deltaTime;
-			if (reverbTimer <= 0f)
+			if (reverbTimer >= reverbZoneFadeTime)
 			{
 				SetReverbIntensity(0f);
 				reverbState = ReverbState.NotInReverbZone;
@@ -779,7 +774,7 @@ public class CarSoundController : DebugRenderObj
 		{
 			reverbState = ReverbState.FadingIn;
 			reverbZoneFadeTime = fadeInTime;
-			reverbTimer = fadeInTime;
+			reverbTimer = 0f;
 		}
 	}
 
@@ -789,7 +784,7 @@ public class CarSoundController : DebugRenderObj
 		{
 			reverbState = ReverbState.FadingOut;
 			reverbZoneFadeTime = fadeOutTime;
-			reverbTimer = fadeOutTime;
+			reverbTimer = 0f;
 		}
 	}
 

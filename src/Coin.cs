@@ -109,12 +109,12 @@ public class Coin : MonoBehaviour
         }
 
         // The trigger collider must be a child of the car's LogicPlayer object; anything else is
-        // ignored. AI cars never collect coins.
+        // ignored. AI cars and cars in replay never collect coins.
         player = other.transform.parent != null ? 
             other.transform.parent.GetComponent<LogicPlayer>() : 
             null;
 
-        if (player != null && !player.IsAIPlayer)
+        if (player != null && !player.IsAIPlayer && !player.InReplay)
         {
             // Give the car a coin
             RaceResultsInfo resultsInfo = GameSetupInfo.Instance.Results;

@@ -90,7 +90,7 @@ public class GamepadInputs
         // XInput supports up to four pads; the index maps Controller1..4 to players One..Four.
         GamePadState gamepad = GamePad.GetState( (PlayerIndex)index );
 
-        vertical   = gamepad.ThumbSticks.Left.Y;
+        vertical   = -gamepad.ThumbSticks.Left.Y;
         horizontal = gamepad.ThumbSticks.Left.X;
 
         aPressed = ( gamepad.Buttons.A == ButtonState.Pressed );

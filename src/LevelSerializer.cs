@@ -74,16 +74,14 @@ public class LevelSerializer
 
     public bool SaveToFile(string filename, SaveTrackFileDelegate finishedSavingDelegate)
     {
-        bool success = BuildInternalSerializationInfo();
+        byte[] buffer = null;
+        bool success = BuildInternalSerializationInfo() && SerializeInfoToMemory(out buffer);
         if (success)
         {
             // Kept until OnTrackSavingFinished, which calls it once and clears it.
             this.finishedSavingDelegate = finishedSavingDelegate;
 
             string path = GetFilePath(filename);
-
-            byte[] buffer;
-            success = SerializeInfoToMemory(out buffer);
 
             // The save finishes asynchronously; the return value only reflects building and
             // serializing, not the write itself.

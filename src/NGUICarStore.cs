@@ -99,6 +99,7 @@ public class NGUICarStore : NGUIBaseScreen
 		GarageInfo garage = user.Garage;
 		
 		currColorIndex = garage.SelectedCarColorIndex;
+		currPaintjobIndex = GameDatabase.Instance.Paintjobs.GetVehiclePaintjobs(garage.SelectedCarName).IndexOf(garage.SelectedCarPaintjob.name);
 		
 		SelectCar(garage.SelectedCarName, garage.SelectedCarPaintjobName, currColorIndex);
 		
@@ -287,7 +288,8 @@ public class NGUICarStore : NGUIBaseScreen
 	
 	/// <summary>
 	/// Owned cars are selected and saved at once; unowned cars go to the confirmation screen only
-	/// when the player has enough money, otherwise the locked label and error sound show.
+	/// when the player has enough money and the car's class is unlocked, otherwise the locked label
+	/// and error sound show.
 	/// </summary>
 	public void OnSelectBuyCar(GameObject go)
 	{
@@ -318,9 +320,9 @@ public class NGUICarStore : NGUIBaseScreen
 		}
 		else
 		{
-			// check if enough money
+			// check if enough money and the class is unlocked
 			
-			if (user.CareerProgress.MainCurrency >= currVehicle.price)
+			if (user.CareerProgress.MainCurrency >= currVehicle.price && (int)currVehicle.carClass <= (int)user.HighestClassUnlocked)
 			{
 				// The purchase screen reads this shared purchase info in its PostActivation, so it
 				// has to be set before changing screens.

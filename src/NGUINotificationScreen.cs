@@ -18,18 +18,16 @@ public class NGUINotificationScreen : NGUIBaseScreen
 		get { return ScreenType.Notification; }
 	}
 
+	// Defaults to CareerMain so that OnGoBack has a target even when no caller sets it.
 	public ScreenType NextScreen
 	{
 		get;
 		set;
-	}
+	} = ScreenType.CareerMain;
 
 	void Start()
 	{
 		Init();
-		// NextScreen defaults to CareerMain so that OnGoBack has a target even when no caller sets
-		// it.
-		this.NextScreen = ScreenType.CareerMain;
 		this.notification = new NotificationInfo();
 		UIEventListener.Get(backButton.gameObject).onClick += OnGoBack;
 	}

@@ -281,9 +281,7 @@ public class NGUISelectCarScreen : NGUIBaseScreen
 		
 		for ( int i = 0; i < playerIndexes.Count; ++i )
 		{
-			// The index passed to GetPlayerInfo is the packed position, while the car and input
-			// data are read from carConfigs at that same packed index, not from the original slot.
-			PlayerSetupInfo playerInfo = GetPlayerInfo( i + 1, carConfigs[playerIndexes[i]].playerNameLabel.text );
+			PlayerSetupInfo playerInfo = GetPlayerInfo( playerIndexes[i], carConfigs[playerIndexes[i]].playerNameLabel.text );
 			setupInfo.Players.Add( playerInfo );
 		}
 		

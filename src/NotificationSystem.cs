@@ -221,6 +221,7 @@ public class NotificationSystem : MonoBehaviour
     static private void Create()
     {
         GameObject singleton = new GameObject("NotificationSystem");
+        DontDestroyOnLoad(singleton);
         instance = singleton.AddComponent<NotificationSystem>();
     }
 

@@ -895,10 +895,13 @@ public class OnlineLobby
             string goodTrack = SteamSDK.Instance.API.Networking.GetLobbyData(lobbyId, "Track");
 
             // Update the displayed track if it's different
-            if (goodTrack != track && LobbyUpdatedEvent != null)
+            if (goodTrack != track)
             {
                 track = goodTrack;
-                LobbyUpdatedEvent(this);
+                if (LobbyUpdatedEvent != null)
+                {
+                    LobbyUpdatedEvent(this);
+                }
             }
         }
         else
@@ -1323,14 +1326,8 @@ public class OnlineLobby
 
 	private void OnEnterFinished()
 	{
-        // If we got to this state it means everyone is finished, so let's make sure we're on the right state.
-        // This can happen if we exited the race due to another player quiting their game in the middle of a 
-        // race.
-        if (raceManager.State == RaceState.Playing)
-        {
-            raceManager.FinishRace();
-        }
-
+        // If we got to this state it means everyone is finished. A race still playing (another player quit in
+        // the middle of it) is then finished by the race manager itself, once.
         // Make the Race Over Text appear on the client too
         raceManager.AllPlayersFinished = true;
 

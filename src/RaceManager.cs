@@ -744,8 +744,8 @@ public class RaceManager : MonoBehaviour
 				this.replayManager.UpdateRecording();
 			}
 			
-			// Check if the race finished.
-			bool finished = this.CheckRaceFinished();
+			// Check if the race finished, or the online lobby finished it.
+			bool finished = this.CheckRaceFinished() || this.allPlayersFinished;
 			
 			if( finished )
 			{

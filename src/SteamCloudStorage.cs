@@ -270,12 +270,6 @@ public class SteamCloudStorage
 		int fileSize)
 	{
 		Logger.Log(LogChannels.Steam, "Received published file details for file " + filename + ". Success = " + success);
-		// Failed requests are logged but never reported to listeners.
-		if (!success)
-		{
-			return;
-		}
-		
 		if (GetPublishedFileDetailsFinishedEvent != null)
 		{
 			GetPublishedFileDetailsFinishedEvent(success, publishedFileId, ugcFileHandle, ugcPreviewFileHandle,

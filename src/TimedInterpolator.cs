@@ -138,11 +138,11 @@ public class TimedInterpolator<T>
             case InterpolationType.QuadraticOver:
                 value = UpdateQuadraticOver();
                 break;
-            // LinearSine and QuadraticSine have no handling here and return default(T), not an
-            // interpolated value.
             case InterpolationType.LinearSine:
+                value = UpdateLinearSine();
                 break;
             case InterpolationType.QuadraticSine:
+                value = UpdateQuadraticSine();
                 break;
             default :
                 DebugUtils.Assert(false, "Unknown interpolation type!: " + this.interpolationType);

@@ -1451,9 +1451,9 @@ public class TrackEditorLogic : MonoBehaviour
     {
         // Snap the movement to the nearest calculated position
 		Vector3 snappedOffset = offset;
-        snappedOffset.x = Mathf.Round(snappedOffset.x/snapDistance);
-        snappedOffset.y = Mathf.Round(snappedOffset.y/snapDistance);
-        snappedOffset.z = Mathf.Round(snappedOffset.z/snapDistance);
+        snappedOffset.x = Mathf.Round(snappedOffset.x/snapDistance) * snapDistance;
+        snappedOffset.y = Mathf.Round(snappedOffset.y/snapDistance) * snapDistance;
+        snappedOffset.z = Mathf.Round(snappedOffset.z/snapDistance) * snapDistance;
 
 		return snappedOffset;
     }
@@ -1520,10 +1520,6 @@ public class TrackEditorLogic : MonoBehaviour
 			string txt = Localization.instance.Get("Error_Saving_File");
 			txt = String.Format(txt, filename);
 			uiManager.ShowMessageDialog(txt, null);
-
-			// On a failure reported at once, the callback still runs with false, so callers always
-			// get a result.
-			finishedSavingCallback(false);
 		}
 
 		return success;

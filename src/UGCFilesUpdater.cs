@@ -87,9 +87,9 @@ public class UGCFilesUpdater {
         }
         
         SteamCloudStorage storageInstance = SteamSDK.Instance.API.CloudStorage;
-        // The handlers are added on every start that reaches this point and are never removed
-        // here, so a later start adds them again and each event then reaches each handler once
-        // more.
+        storageInstance.EnumerateSubscribedFilesFinishedEvent -= OnEnumerateSubscribedFiles;
+        storageInstance.GetPublishedFileDetailsFinishedEvent -= OnGetFileDetailsFinished;
+        storageInstance.UGCFileDownloadedEvent -= OnUGCFileDownloaded;
         storageInstance.EnumerateSubscribedFilesFinishedEvent += OnEnumerateSubscribedFiles;
         storageInstance.GetPublishedFileDetailsFinishedEvent += OnGetFileDetailsFinished;
         storageInstance.UGCFileDownloadedEvent += OnUGCFileDownloaded;
@@ -135,11 +135,11 @@ public class UGCFilesUpdater {
     }
 
     /// <summary>
-    /// Tries to create the save folder if it is not there. A failure is only logged, and the path
+    /// Tries to create the downloaded tracks folder if it is not there. A failure is only logged, and the path
     /// is returned anyway.
     /// </summary>
     public static string GetUGCTracksDir() {
-        string dirName = GameConstants.SaveDirectory;
+        string dirName = Path.Combine(GameConstants.SaveDirectory, "DownloadedTracks");
         
         // check that the directory exists
         try {
@@ -226,6 +226,7 @@ public class UGCFilesUpdater {
                 subscribedFilesPending.Add(new PairIdState(fileIds[i]));
                 instance.GetPublishedFileDetails(fileIds[i]);
             }
+            finishedUpdatingFiles = AllPendingFilesProcessed();
         } else {
             finishedUpdatingFiles = true;
             // send a debug message about the problem

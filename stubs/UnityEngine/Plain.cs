@@ -229,7 +229,7 @@ namespace UnityEngine
         public bool receiveShadows { get; set; } = true;
         public Bounds bounds { get; set; }
         // material gives the first material, created on first use so callers can set its values.
-        public Material[] materials { get { return mats ?? (mats = new[] { new Material(null) }); } set { mats = value; } }
+        public Material[] materials { get { return mats ?? (mats = new[] { new Material(Shader.Find("Diffuse")) }); } set { mats = value; } }
         public Material material { get { return materials.Length > 0 ? mats[0] : null; } set { mats = new[] { value }; } }
         public Material sharedMaterial { get { return mats != null && mats.Length > 0 ? mats[0] : null; } set { mats = new[] { value }; } }
     }
@@ -301,8 +301,9 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        static int level = 3;
-        public static string[] names { get { return new[] { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" }; } }
+        // The game's project settings hold three levels (its quality, shadow and LOD code reads 0 to 2); the top one.
+        static int level = 2;
+        public static string[] names { get { return new[] { "Low", "Medium", "High" }; } }
         public static int GetQualityLevel() { return level; }
         public static void SetQualityLevel(int index) { level = index; }
         public static int antiAliasing { get; set; }

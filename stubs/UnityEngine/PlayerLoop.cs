@@ -1,4 +1,4 @@
-// Not an engine type: the stand-in's own driving surface (the engine's player loop, level loading and input devices), for tests and the start program.
+// Not an engine type: the stand-in's own driving surface (the engine's player loop, level loading, input devices and the data Resources holds), for tests and the start program.
 using System;
 
 namespace UnityEngine
@@ -7,6 +7,9 @@ namespace UnityEngine
     {
         // How a level is built when a script loads it by name.
         public static Action<string> LevelBuilder;
+
+        // What the engine's data (prefabs and the like) holds at a Resources path, as a test builds it.
+        public static readonly System.Collections.Generic.Dictionary<string, Object> Assets = new System.Collections.Generic.Dictionary<string, Object>();
 
         // Set by Application.Quit.
         public static bool QuitRequested { get; internal set; }

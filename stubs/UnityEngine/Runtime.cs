@@ -78,13 +78,14 @@ namespace UnityEngine
     }
 
     // Text assets are files under Resources/ next to the running assemblies, named by path without extension.
-    // Anything else (prefabs, textures, sounds) is engine data this stand-in does not have: null.
+    // Anything else (prefabs, textures, sounds) is engine data: what PlayerLoop.Assets holds at that path, else null.
     public static class Resources
     {
         public static Object Load(string path) { return Load(path, typeof(Object)); }
 
         public static Object Load(string path, Type systemTypeInstance)
         {
+            if (PlayerLoop.Assets.TryGetValue(path, out Object asset)) return asset;
             string full = Path.Combine(AppContext.BaseDirectory, "Resources", path);
             string folder = Path.GetDirectoryName(full);
             if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) || !Directory.Exists(folder)) return null;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using UnityEngine;
 using Xunit;
 
@@ -13,15 +14,20 @@ public abstract class SceneTest : IDisposable
 
 	protected readonly string TempDir;
 
+	[DllImport("libc")]
+	private static extern int setenv(string name, string value, int overwrite);
+
 	protected SceneTest()
 	{
 		TempDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(TempDir);
 		Environment.SetEnvironmentVariable("XDG_DATA_HOME", TempDir);
-		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", Path.Combine(TempDir, "steam"));
+		// The native Steam stand-in reads the process environment, which Environment.SetEnvironmentVariable leaves as it is.
+		setenv("STEAM_STANDIN_DIR", Path.Combine(TempDir, "steam"), 1);
 		ClearScene();
 		Time.timeScale = 1.0f;
 		PlayerLoop.LevelBuilder = null;
+		PlayerLoop.Assets.Clear();
 	}
 
 	public virtual void Dispose()

@@ -1,0 +1,359 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+public class MenuTests : SceneTest
+{
+	public MenuTests()
+	{
+		GameSetupInfo.Instance.GenerateDefaultSetupInfo();
+		GameSetupInfo.Instance.Results.FinishReason = RaceFinishReason.Invalid;
+	}
+
+	// A scene object carrying the script; every widget field the scene would set gets an object of its own (a button
+	// its label), and the object wakes up once they are set.
+	private static Component Add(Type type, GameObject parent)
+	{
+		GameObject go = new GameObject(type.Name);
+		go.SetActive(false);
+		if (parent != null)
+		{
+			go.transform.parent = parent.transform;
+		}
+		Component script = type == typeof(Transform) ? go.transform : go.AddComponent(type);
+		if (script is UIButton)
+		{
+			go.AddComponent<UILabel>();
+		}
+		foreach (FieldInfo field in type.GetFields())
+		{
+			if (field.GetValue(script) != null || field.FieldType.IsAbstract || field.FieldType == typeof(Transform)
+				|| typeof(BaseScreen).IsAssignableFrom(field.FieldType))
+			{
+				continue;
+			}
+			if (field.FieldType == typeof(GameObject))
+			{
+				field.SetValue(script, Add(typeof(Transform), go).gameObject);
+			}
+			else if (typeof(Component).IsAssignableFrom(field.FieldType))
+			{
+				field.SetValue(script, Add(field.FieldType, go));
+			}
+		}
+		go.SetActive(true);
+		return script;
+	}
+
+	// What the menus scene holds: the scene controller with its car position, and the menu manager over the career
+	// background and the screens; the car models it shows are prefabs in Resources.
+	private static MenuManager BuildMenus(params Type[] screens)
+	{
+		GameObject prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		Car car = new GameObject("Car").AddComponent<Car>();
+		car.transform.parent = prefabs.transform;
+		car.frontWheels = new Transform[] { Add(typeof(Transform), car.gameObject).transform, Add(typeof(Transform), car.gameObject).transform };
+		car.gameObject.AddComponent<CarSoundController>().engineSounds = new CarSoundController.EngineSound[0];
+		foreach (string name in GameDatabase.Instance.Vehicles.VehicleNames)
+		{
+			PlayerLoop.Assets["Cars/" + GameDatabase.Instance.Vehicles[name].model] = car.gameObject;
+		}
+
+		MenusSceneController scene = (MenusSceneController)Add(typeof(MenusSceneController), null);
+		scene.gameObject.AddComponent<DepthOfField34>();
+		scene.carPositions = new Transform[] { Add(typeof(Transform), scene.gameObject).transform };
+		scene.initialCameraPosition = Add(typeof(Transform), scene.gameObject).transform;
+
+		MenuManager menus = new GameObject("Menus").AddComponent<MenuManager>();
+		Add(typeof(NGUICareerBackgroundScreen), menus.gameObject);
+		foreach (Type screen in screens)
+		{
+			Add(screen, menus.gameObject);
+		}
+		return menus;
+	}
+
+	private static SaveSystem AddSaveSystem()
+	{
+		GameObject saveSystem = new GameObject("SaveSystem");
+		saveSystem.AddComponent<Camera>();
+		return saveSystem.AddComponent<SaveSystem>();
+	}
+
+	// Frames until the save system has written what it was given (the write itself runs on another thread).
+	private static void RunUntilSaved()
+	{
+		RunFrames(1);
+		while (SaveSystem.Instance.enabled)
+		{
+			Thread.Sleep(1);
+			RunFrames(1);
+		}
+	}
+
+	private static void Press(KeyCode key)
+	{
+		PlayerLoop.SetKey(key, true);
+		RunFrames(1);
+		PlayerLoop.SetKey(key, false);
+		RunFrames(1);
+	}
+
+	// What NGUI does on a mouse click.
+	private static void Click(Component button)
+	{
+		UIEventListener.Get(button.gameObject).onClick(button.gameObject);
+	}
+
+	[Fact]
+	public void ProfileIsSavedToTheSaveFolderAndLoadedBack()
+	{
+		AddSaveSystem();
+		RunFrames(1);
+		UserInfo user = new UserInfo("Tester", 0);
+		user.CareerProgress.AddMoney(7000);
+		user.CareerProgress.SetPointsInEvent(0, 1, 8);
+		user.Garage.AddVehicle("Beetle");
+		user.Garage.SelectOwnedCar("Beetle");
+		user.Garage.SetColorIndex(3);
+		user.Save();
+		RunUntilSaved();
+
+		Assert.True(File.Exists(Path.Combine(GameConstants.SaveDirectory, "user0.bin")));
+		Assert.StartsWith(TempDir, GameConstants.SaveDirectory);
+		UserInfo loaded = UserInfo.Load(0);
+		Assert.Equal("Tester", loaded.Name);
+		Assert.Equal(7000, loaded.CareerProgress.MainCurrency);
+		Assert.Equal(8, loaded.CareerProgress.GetPointsInEvent(0, 1));
+		Assert.Equal(2, loaded.Garage.NumVehiclesOwned);
+		Assert.Equal("Beetle", loaded.Garage.SelectedCarName);
+		Assert.Equal(3, loaded.Garage.SelectedCarColorIndex);
+	}
+
+	[Fact]
+	public void FinishedCareerEventUpdatesTheProfileAndItsNotificationsOutliveTheLevelLoad()
+	{
+		AddSaveSystem();
+		RunFrames(1);
+		GameSetupInfo setup = GameSetupInfo.Instance;
+		setup.User = new UserInfo("Tester", 0);
+		CareerInfo career = setup.User.CareerProgress;
+		for (int i = 0; i < 7; i++)
+		{
+			career.SetPointsInEvent(i / 6, i % 6, 10);
+		}
+
+		// The end of the second race of episode 2 as RaceManager writes it: first place, two coins.
+		setup.FillRaceInfo(GameDatabase.Instance.Career[1, 1]);
+		setup.Results.FinishReason = RaceFinishReason.EventFinished;
+		setup.Results.FinishingPositions = new int[] { 0, 1, 2, 3, 4, 5, 6, 7 };
+		setup.Results.PlayerScore = GameConstants.GetPointsForFinishingPos(0, setup.RaceType);
+		setup.Results.NumCoinsCollected = 2;
+		setup.User.UpdateInfoAfterRace();
+		Application.LoadLevel("loading");
+		RunUntilSaved();
+
+		Assert.Equal(80, career.TotalPoints);
+		Assert.Equal(1500 + 2 * 250, career.MainCurrency);
+		Assert.Equal(2, career.CurrentEpisode);
+		Assert.Equal(VehicleClass.B, setup.User.HighestClassUnlocked);
+		Assert.Equal(80, UserInfo.Load(0).CareerProgress.TotalPoints);
+		Assert.Equal(NotificationType.EpisodeUnlocked, NotificationSystem.Instance.PopNotificationScreen().type);
+		Assert.Equal(NotificationType.CarClassUnlocked, NotificationSystem.Instance.PopNotificationScreen().type);
+	}
+
+	[Fact]
+	public void ConfirmingPurchasesTakesTheMoneyAddsTheCarAndTheUpgradeAndSaves()
+	{
+		AddSaveSystem();
+		MenuManager menus = BuildMenus(typeof(NGUIConfirmPurchaseSaleScreen), typeof(NGUIConfirmPurchaseUpgradeScreen));
+		RunFrames(1);
+		UserInfo user = GameSetupInfo.Instance.User = new UserInfo("Tester", 0);
+		user.CareerProgress.AddMoney(25000);
+
+		// What the car store's Buy and the upgrades store's Buy hand over.
+		GameSetupInfo.Instance.Purchase.SetCarPurchase(GameDatabase.Instance.Vehicles["Mustang"]);
+		menus.ChangeScreen(ScreenType.ConfirmPurchase);
+		RunSeconds(0.6f);
+		Press(KeyCode.Return);
+		UpgradesTable.UpgradeEntry engine = GameDatabase.Instance.Upgrades.Get("Mustang", UpgradeType.Engine, 0);
+		GameSetupInfo.Instance.Purchase.SetUpgradePurchase(engine);
+		menus.ChangeScreen(ScreenType.ConfirmPurchaseUpgrade);
+		RunSeconds(1.1f);
+		Press(KeyCode.Return);
+		RunUntilSaved();
+
+		UserInfo loaded = UserInfo.Load(0);
+		Assert.Equal(25000 - 20000 - engine.price, loaded.CareerProgress.MainCurrency);
+		Assert.Equal("Mustang", loaded.Garage.SelectedCarName);
+		Assert.Equal(1, loaded.Garage.SelectedCarUpgradeLevels[(int)UpgradeType.Engine]);
+		Assert.Equal(20000 + engine.price, loaded.Stats.totalMoneySpent);
+	}
+
+	[Fact]
+	public void CarStoreKeepsTheUsersPaintjobAndRefusesACarOfALockedClass()
+	{
+		MenuManager menus = BuildMenus(typeof(NGUICarStore));
+		RunFrames(1);
+		// Loaded as the game does, which leaves only the unlocked paintjobs (each car's default) selectable.
+		UserInfo user = GameSetupInfo.Instance.User = UserInfo.Load(0);
+		user.CareerProgress.AddMoney(100000);
+		GameDatabase.Instance.Paintjobs.GetPaintjob("Jeep", "Pearlescent").unlocked = true;
+		user.Garage.SetPaintjob("Pearlescent");
+		NGUICarStore store = menus.GetComponentsInChildren<NGUICarStore>(true)[0];
+
+		// Enter selects the user's own car.
+		menus.ChangeScreen(ScreenType.CarStore);
+		RunSeconds(0.6f);
+		Press(KeyCode.Return);
+		Assert.Equal("Pearlescent", user.Garage.SelectedCarPaintjobName);
+
+		// The next car, the Mustang, is of class B, above the user's C: Enter does not buy it.
+		menus.ChangeScreen(ScreenType.CarStore);
+		RunSeconds(1.1f);
+		Press(KeyCode.RightArrow);
+		RunSeconds(0.3f);
+		Press(KeyCode.Return);
+		RunSeconds(0.6f);
+		Assert.True(store.Active);
+		Assert.False(user.Garage.VehicleOwned("Mustang"));
+	}
+
+	[Fact]
+	public void ChangeScreenShowsAPendingNotificationFirstThenTheScreenAskedFor()
+	{
+		MenuManager menus = BuildMenus(typeof(NGUIExitScreen), typeof(NGUINotificationScreen), typeof(NGUIConfirmWipeProgressScreen));
+		RunFrames(1);
+		NGUIExitScreen exit = menus.GetComponentsInChildren<NGUIExitScreen>(true)[0];
+		NGUINotificationScreen notification = menus.GetComponentsInChildren<NGUINotificationScreen>(true)[0];
+		NGUIConfirmWipeProgressScreen wipe = menus.GetComponentsInChildren<NGUIConfirmWipeProgressScreen>(true)[0];
+		menus.ChangeScreen(ScreenType.ConfirmExit);
+		RunSeconds(0.6f);
+		Assert.True(exit.gameObject.activeSelf);
+
+		NotificationSystem.Instance.PushTrackUnlockedNotification("garden");
+		menus.ChangeScreen(ScreenType.ConfirmWipeProgress);
+		RunSeconds(1.1f);
+		Assert.False(exit.gameObject.activeSelf);
+		Assert.True(notification.gameObject.activeSelf);
+		Assert.False(NotificationSystem.Instance.AnyNotificationScreenPending);
+
+		Press(KeyCode.Return);
+		RunSeconds(0.6f);
+		Assert.False(notification.gameObject.activeSelf);
+		Assert.True(wipe.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void ChangedOptionsAndKeyBindingsSurviveASaveAndLoad()
+	{
+		AddSaveSystem();
+		MenuManager menus = BuildMenus(typeof(NGUIOptionsScreen));
+		NGUIOptionsScreen options = menus.GetComponentsInChildren<NGUIOptionsScreen>(true)[0];
+		OptionsGameTab gameTab = (OptionsGameTab)Add(typeof(OptionsGameTab), options.gameObject);
+		gameTab.iterativeWidgets = new GameObject[] { gameTab.musicSlider.gameObject };
+		// The language button shows the language's name from the language assets, engine data that is not here.
+		UnityEngine.Object.DestroyImmediate(gameTab.languageButton.GetComponent<UILabel>());
+		Add(typeof(NGUIGraphicsSettingsScreen), options.gameObject);
+		OptionsControlsTab controlsTab = (OptionsControlsTab)Add(typeof(OptionsControlsTab), options.gameObject);
+		controlsTab.optionsScreen = options;
+		for (int i = 0; i < controlsTab.keyButtons.Length; i++)
+		{
+			controlsTab.keyButtons[i] = (UIButton)Add(typeof(UIButton), controlsTab.gameObject);
+		}
+		RunFrames(1);
+		GameSetupInfo.Instance.User = new UserInfo("Tester", 0);
+
+		menus.ChangeScreen(ScreenType.Options);
+		RunSeconds(0.6f);
+		Press(KeyCode.RightArrow);
+		Click(gameTab.cameraButton);
+		Click(options.controlSettingsButton);
+		RunSeconds(0.6f);
+		Click(controlsTab.keyButtons[0]);
+		Press(KeyCode.W);
+		Press(KeyCode.Escape);
+		RunUntilSaved();
+
+		OptionsInfo loaded = UserInfo.Load(0).Options;
+		Assert.Equal(0.625f, loaded.MusicVolume);
+		Assert.Equal(CameraType.TopDown, loaded.PreferredCameraType);
+		Assert.Equal(KeyCode.W, loaded.KeyConfig.Throttle);
+		Assert.Equal(KeyCode.DownArrow, loaded.KeyConfig.Brake);
+	}
+
+	[Fact]
+	public void AchievementEarnedInARaceIsStoredInTheLocalFileAndReadBack()
+	{
+		AddSaveSystem();
+		// The race scene created the achievements manager; the race was in episode 3 of the career.
+		new GameObject("Achievements Manager").AddComponent<AchievementsManager>();
+		RunFrames(1);
+		GameSetupInfo setup = GameSetupInfo.Instance;
+		setup.GameType = GameType.Career;
+		setup.CareerEpisode = 2;
+		setup.Results.FinishReason = RaceFinishReason.EventFinished;
+		Directory.CreateDirectory(GameConstants.SaveDirectory);
+
+		BuildMenus(typeof(NGUIExitScreen));
+		RunFrames(1);
+		Assert.True(AchievementsManager.Instance.IsUnlocked(AchievementType.Episode3));
+		RunUntilSaved();
+
+		UnityEngine.Object.DestroyImmediate(AchievementsManager.Instance.gameObject);
+		new GameObject("Achievements Manager").AddComponent<AchievementsManager>();
+		RunFrames(1);
+		Assert.True(AchievementsManager.Instance.IsUnlocked(AchievementType.Episode3));
+		Assert.False(AchievementsManager.Instance.IsUnlocked(AchievementType.Episode5));
+	}
+
+	[Fact]
+	public void TwoPlayerQuickRaceGivesEachPlayerTheirOwnCar()
+	{
+		string levelAsked = null;
+		PlayerLoop.LevelBuilder = name => levelAsked = name;
+		MenuManager menus = BuildMenus(typeof(NGUISelectCarScreen));
+		NGUISelectCarScreen screen = menus.GetComponentsInChildren<NGUISelectCarScreen>(true)[0];
+		screen.carConfigs = new UICarConfigControl[4];
+		screen.toSelectCarButtonLabels = new UIKeyButton[4];
+		screen.readyLabels = new UILabel[4];
+		screen.enterRaceButtons = new UIKeyButton[3];
+		screen.fakeCars = new GameObject[3];
+		for (int i = 0; i < 4; i++)
+		{
+			screen.carConfigs[i] = (UICarConfigControl)Add(typeof(UICarConfigControl), screen.gameObject);
+			screen.carConfigs[i].vehicles = new CarInfo[] { new CarInfo { carName = "Beetle" }, new CarInfo { carName = "Jeep" } };
+			screen.toSelectCarButtonLabels[i] = (UIKeyButton)Add(typeof(UIKeyButton), screen.gameObject);
+			screen.readyLabels[i] = (UILabel)Add(typeof(UILabel), screen.gameObject);
+		}
+		for (int i = 0; i < 3; i++)
+		{
+			screen.enterRaceButtons[i] = (UIKeyButton)Add(typeof(UIKeyButton), screen.gameObject);
+			screen.fakeCars[i] = Add(typeof(Transform), screen.gameObject).gameObject;
+		}
+		RunFrames(1);
+		GameSetupInfo setup = GameSetupInfo.Instance;
+		setup.User = new UserInfo("Tester", 0);
+		setup.LevelName = "bedroom";
+
+		menus.ChangeScreen(ScreenType.SelectCar);
+		// The second pad's player on the Jeep, in slot 2: the first pad's player joined slot 1 and left it.
+		screen.carConfigs[2].gameObject.SetActive(true);
+		screen.carConfigs[2].FillInitialInfo("Player 3", 1, 0, 2, InputType.Controller2);
+		RunSeconds(0.6f);
+		screen.carConfigs[2].LockCarSelection(true);
+		Press(KeyCode.Return);
+		RunFrames(1);
+
+		Assert.Equal("loading", levelAsked);
+		Assert.Equal("Beetle", setup.Players[0].VehicleInfo.VehicleName);
+		Assert.Equal(InputType.Keyboard, setup.Players[0].InputType);
+		Assert.Equal("Jeep", setup.Players[1].VehicleInfo.VehicleName);
+		Assert.Equal(InputType.Controller2, setup.Players[1].InputType);
+		Assert.Equal(InputType.AI, setup.Players[2].InputType);
+	}
+}
