@@ -120,7 +120,7 @@ public class AITrackLink
 
 		// On a NaN result, falls back to the centre of the prev edge so callers never receive NaN.
 		if ( float.IsNaN( u ) ||
-			float.IsNaN( u ))
+			float.IsNaN( v ))
 		{
 			// Don't let this get passed, there's x100 chances that it's going to crash!
 			Debug.LogWarning("Error! Invalid UV position calculated!");

@@ -14,7 +14,7 @@ public class MiniMapTrack : MonoBehaviour {
     /// Two vertices (left and right) per cross-section, and NumSubSteps + 1 = 3 cross-sections per
     /// link, so 6 vertices.
     /// </summary>
-    public const int NumVerticesPerLink = 3 * (1 + NumSubSteps);
+    public const int NumVerticesPerLink = 2 * (1 + NumSubSteps);
 
     public Vector3 offset = new Vector3(0, -200, 0);
 

@@ -286,13 +286,11 @@ public class PlayerNamesPanel : MonoBehaviour
 		for (int i = 0; i < powerUpIcons.Length; i++)
 		{
 			LogicPlayer player = raceManager.GetLogicPlayer(i);
-			// break, not continue: once an eliminated player is found, no player after it in the
-			// array is updated this frame.
 			if (player.IsEliminated)
 			{
 				UpdatePowerUpIcon(i, PowerUpType.Invalid);
 				powerUpIcons[i].enabled = false;
-				break;	// no need to iterate through the rest
+				continue;
 			}
 			// If this player has a different powerup than the one being displayed right now, update it.
 			if (player.CurrentPowerUpType != displayedPowerUps[i])

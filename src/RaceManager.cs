@@ -2220,8 +2220,10 @@ public class RaceManager : MonoBehaviour
 		Vector3 startPos = startGrid.GetPlayerPosition( 0 );
 		Vector3 startDir = startGrid.transform.forward;
 		
-		playerLogic.RespawnPlayer( startPos, startDir, 0.0f, RespawnReason.None );
+		playerLogic.transform.position = startPos;
+		playerLogic.transform.LookAt( startPos + startDir, Vector3.up );
 		playerLogic.Reset();
+		playerCar.ResetCar();
 		
 		playerCar.ResetBoost();	// Don't have empty boost for different sliders
 		playerCar.ResetStats();

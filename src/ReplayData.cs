@@ -1008,6 +1008,10 @@ public class ReplayData : ISerializable
 					BoostBarFullData boostBarData = raceEvents[i] as BoostBarFullData;
 					serializer.Serialize(attrName, boostBarData);
 					break;
+				case RaceEventType.Elimination:
+					EliminationEventData eliminationData = raceEvents[i] as EliminationEventData;
+					serializer.Serialize(attrName, eliminationData);
+					break;
 				default:
 					DebugUtils.Assert(false, "Unknown race event type: " + raceEvents[i].Type);
 					break;
@@ -1085,6 +1089,11 @@ public class ReplayData : ISerializable
 					BoostBarFullData boostBarData = new BoostBarFullData();
 					success = deserializer.Deserialize(attrName, boostBarData) && success;
 					raceEvents.Add(boostBarData);
+					break;
+				case RaceEventType.Elimination:
+					EliminationEventData eliminationData = new EliminationEventData();
+					success = deserializer.Deserialize(attrName, eliminationData) && success;
+					raceEvents.Add(eliminationData);
 					break;
 				default:
 					DebugUtils.Assert(false, "Unknown race event type: " + eventType);

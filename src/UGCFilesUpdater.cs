@@ -135,8 +135,8 @@ public class UGCFilesUpdater {
     }
 
     /// <summary>
-    /// Tries to create the downloaded tracks folder if it is not there. A failure is only logged, and the path
-    /// is returned anyway.
+    /// Tries to create the downloaded tracks folder if it is not there. A failure is only logged, and
+    /// the path is returned anyway.
     /// </summary>
     public static string GetUGCTracksDir() {
         string dirName = Path.Combine(GameConstants.SaveDirectory, "DownloadedTracks");

@@ -301,7 +301,7 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        // The game's project settings hold three levels (its quality, shadow and LOD code reads 0 to 2); the top one.
+        // The game's project has three quality levels (its shadow, anti-alias and LOD code reads 0 to 2); it starts on the top one.
         static int level = 2;
         public static string[] names { get { return new[] { "Low", "Medium", "High" }; } }
         public static int GetQualityLevel() { return level; }

@@ -49,7 +49,8 @@ public class MenuTests : SceneTest
 	}
 
 	// What the menus scene holds: the scene controller with its car position, and the menu manager over the career
-	// background and the screens; the car models it shows are prefabs in Resources.
+	// background and the screens. The car models it shows are prefabs in Resources: out of the scene (under an
+	// inactive holder), while their clones wake up.
 	private static MenuManager BuildMenus(params Type[] screens)
 	{
 		GameObject prefabs = new GameObject("Prefabs");
@@ -77,11 +78,11 @@ public class MenuTests : SceneTest
 		return menus;
 	}
 
-	private static SaveSystem AddSaveSystem()
+	private static void AddSaveSystem()
 	{
 		GameObject saveSystem = new GameObject("SaveSystem");
 		saveSystem.AddComponent<Camera>();
-		return saveSystem.AddComponent<SaveSystem>();
+		saveSystem.AddComponent<SaveSystem>();
 	}
 
 	// Frames until the save system has written what it was given (the write itself runs on another thread).
@@ -141,6 +142,7 @@ public class MenuTests : SceneTest
 		RunFrames(1);
 		GameSetupInfo setup = GameSetupInfo.Instance;
 		setup.User = new UserInfo("Tester", 0);
+		// Seven events won before: 70 points.
 		CareerInfo career = setup.User.CareerProgress;
 		for (int i = 0; i < 7; i++)
 		{
@@ -235,6 +237,7 @@ public class MenuTests : SceneTest
 		RunSeconds(0.6f);
 		Assert.True(exit.gameObject.activeSelf);
 
+		// A pending notification, then a button asks for another screen; Enter leaves the notification.
 		NotificationSystem.Instance.PushTrackUnlockedNotification("garden");
 		menus.ChangeScreen(ScreenType.ConfirmWipeProgress);
 		RunSeconds(1.1f);
@@ -297,6 +300,7 @@ public class MenuTests : SceneTest
 		setup.GameType = GameType.Career;
 		setup.CareerEpisode = 2;
 		setup.Results.FinishReason = RaceFinishReason.EventFinished;
+		// The save folder, made when the profile was first loaded.
 		Directory.CreateDirectory(GameConstants.SaveDirectory);
 
 		BuildMenus(typeof(NGUIExitScreen));
@@ -341,7 +345,8 @@ public class MenuTests : SceneTest
 		setup.LevelName = "bedroom";
 
 		menus.ChangeScreen(ScreenType.SelectCar);
-		// The second pad's player on the Jeep, in slot 2: the first pad's player joined slot 1 and left it.
+		// What the second pad's join leaves (no pad is connected here): its player in slot 2, as the first pad's
+		// player joined slot 1 and left it; that pad's A then locks the Jeep, the user's Enter the Beetle.
 		screen.carConfigs[2].gameObject.SetActive(true);
 		screen.carConfigs[2].FillInitialInfo("Player 3", 1, 0, 2, InputType.Controller2);
 		RunSeconds(0.6f);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -150,17 +151,12 @@ public class OnlineTests : SceneTest
 
 		// The race level, as the loading scene builds it; the race starts with everyone loaded.
 		RaceManager race = RaceScene.Build();
-		while (race.State != RaceState.Playing)
-		{
-			RunFrames(1);
-		}
-		for (float progress = 0.0f; progress < 0.5f; progress += 0.01f)
-		{
-			RaceScene.PlaceCar(race.GetLocalPlayer(), progress);
-			RunFrames(1);
-		}
+		RunSeconds(4.0f);
+		Assert.Equal(OnlineLobbyState.Playing, lobby.State);
+		Assert.Equal(RaceState.Playing, race.State);
+		RaceScene.Drive(race, 2.0f, 20);
 		// Nobody crosses the line: the lobby ends the race when its time is up, and the race finishes once.
-		while (lobby.State != OnlineLobbyState.Finished)
+		for (int i = 0; i < 1000 && lobby.State != OnlineLobbyState.Finished; i++)
 		{
 			PlayerLoop.RunFrame(0.5f);
 		}
@@ -206,41 +202,67 @@ public class OnlineTests : SceneTest
 		StartSteam();
 		SteamCloudStorage cloud = SteamSDK.Instance.API.CloudStorage;
 		bool? answer = null;
-		cloud.GetPublishedFileDetailsFinishedEvent += (success, id, file, preview, name, created, updated, size) => answer = success;
+		cloud.GetPublishedFileDetailsFinishedEvent += (success, id, file, preview, name, created, updated, size) =>
+			answer = success;
 		cloud.GetPublishedFileDetails(12345);
 		RunFrames(1);
 		Assert.False(answer);
 	}
 
 	[Fact]
-	public void ScratchReplay()
+	public void ReplayPlaysBackTheRaceAndAnEliminationRaceReplayIsSavedAndReadsBack()
 	{
 		GameObject saveSystem = new GameObject("SaveSystem");
 		saveSystem.AddComponent<Camera>();
 		saveSystem.AddComponent<SaveSystem>();
-		RaceManager race = RaceScene.Build(RaceType.Race, 2, 1);
+		RaceManager race = RaceScene.Build(RaceType.Elimination, 2, 3);
+		race.timeForFirstElimination = 8.0f;
 		RaceScene.StartRace(race);
+
+		// The user drives with the throttle held, stands 2 s, and drives on; the other car stands and goes out at 8 s.
 		LogicPlayer me = race.GetLocalPlayer();
 		PlayerLoop.SetKey(KeyCode.UpArrow, true);
-		float p = 0.97f;
-		int frames = 0;
-		while (race.State == RaceState.Playing && frames < 5000)
-		{
-			p += 0.002f;
-			RaceScene.PlaceCar(me, p);
-			RunFrames(1);
-			frames++;
-		}
+		RaceScene.Drive(race, 5.0f, 20);
 		PlayerLoop.SetKey(KeyCode.UpArrow, false);
-		Console.WriteLine("frames " + frames + " state " + race.State + " time " + race.RaceTime + " elim " + race.NumPlayersEliminated);
-		for (int i = 0; i < 600 && !race.InReplay; i++) RunFrames(1);
-		Console.WriteLine("inreplay " + race.InReplay + " pos " + me.transform.position + " throttle " + me.CarComponent.inputController.Throttle);
-		RunSeconds(2);
-		Console.WriteLine("after 2s pos " + me.transform.position + " expected " + RaceScene.TrackPoint(0.0005f * 120) + " throttle " + me.CarComponent.inputController.Throttle);
+		Vector3 stop = me.transform.position;
+		RaceScene.Drive(race, 2.0f);
+		RaceScene.Drive(race, 1.1f, 20);
+		Assert.Equal(RaceState.Finished, race.State);
+
+		// The replay runs under the results, its cars driven by the recorded inputs and put where they were.
+		RaceScene.Drive(race, RaceManager.TimeFadingWhenRaceFinishes);
+		Assert.True(race.InReplay);
+		RaceScene.Drive(race, 3.0f);
+		Assert.Equal(1.0f, me.CarComponent.inputController.Throttle);
+		Assert.NotEqual(stop, me.transform.position);
+		RaceScene.Drive(race, 3.0f);
+		Assert.Equal(0.0f, me.CarComponent.inputController.Throttle);
+		Assert.Equal(stop, me.transform.position);
+
+		// Leaving the race saves its replay, which reads back with its keyframes, inputs and events.
 		race.GoBackToMenu(RaceFinishReason.EventFinished);
 		RunFrames(1);
-		for (int i = 0; i < 100 && SaveSystem.Instance.enabled; i++) { System.Threading.Thread.Sleep(5); RunFrames(1); }
-		string dir = Path.Combine(GameConstants.SaveDirectory, "Replays");
-		Console.WriteLine("replays: " + (Directory.Exists(dir) ? string.Join(",", Directory.GetFiles(dir)) : "none"));
+		while (SaveSystem.Instance.enabled)
+		{
+			Thread.Sleep(1);
+			RunFrames(1);
+		}
+		string[] replays = Directory.GetFiles(Path.Combine(GameConstants.SaveDirectory, "Replays"));
+		ReplayData replay = new ReplayData();
+		Assert.True(BinaryDeserializer.LoadFromFile(replay, Assert.Single(replays)));
+		Assert.Equal(RaceType.Elimination, replay.EventInfo.raceType);
+		// A keyframe at least every 0.1 s, the inputs every frame, of the 8 s raced.
+		Assert.InRange(replay.NumKeyframes, 54, 80);
+		Assert.InRange(replay.NumStateFrames, 159, 161);
+		List<ReplayData.RaceEventData> eliminations = new List<ReplayData.RaceEventData>();
+		replay.RaceEvent += raceEvent =>
+		{
+			if (raceEvent.Type == ReplayData.RaceEventType.Elimination)
+			{
+				eliminations.Add(raceEvent);
+			}
+		};
+		new ReplayData.ReplayIndexer(replay).Time = 10.0f;
+		Assert.Equal(1, Assert.Single(eliminations).playerIndex);
 	}
 }

@@ -5,7 +5,7 @@ using UnityEngine;
 // The objects a race scene holds (what the engine would load from a track's level), built on the engine stand-in.
 // The track is a ring of TrackNodes, the finish line at the origin heading +Z and turning right; the start grid sits
 // just behind the finish line, so the first crossing starts lap 0. Cars stand where they are put (no physics): move
-// them with PlaceCar.
+// them with PlaceCar or Drive.
 public static class RaceScene
 {
 	public const int NumTrackNodes = 16;
@@ -89,6 +89,13 @@ public static class RaceScene
 		race.tutorialHintPanel = Panel(ui, "TutorialHint");
 		race.careerResultsPanel = Panel(ui, "CareerResults", typeof(CareerResultsScreen));
 		new GameObject("ReplayCameraManager").AddComponent<ReplayCameraManager>();
+		if (GameSetupInfo.Instance.GameType == GameType.Tutorial)
+		{
+			foreach (Type screen in new[] { typeof(TutorialHintScreen), typeof(TutorialDriftTypeSelectionScreen), typeof(TutorialPowerUpTypesScreen) })
+			{
+				Add(race.gameObject, screen.Name, screen);
+			}
+		}
 		return race;
 	}
 
@@ -176,11 +183,17 @@ public static class RaceScene
 			carPrefab.AddComponent<CarSoundController>().engineSounds = new[] { new CarSoundController.EngineSound() };
 			carPrefab.AddComponent<LogicPlayer>();
 			carPrefab.AddComponent<AIPlayer>();
-			Prefab("Crosshair", typeof(AnimatedCrosshair));
+			AnimatedCrosshair crosshair = Prefab("Crosshair", typeof(AnimatedCrosshair)).GetComponent<AnimatedCrosshair>();
+			crosshair.arrows = new GameObject("Arrows").transform;
+			crosshair.arrows.parent = crosshair.transform;
 		}
 		PlayerLoop.Assets["Cars/RespawnMat"] = new Material(Shader.Find("Transparent/Diffuse"));
 		PlayerLoop.Assets["Cars/EliminationMat"] = new Material(Shader.Find("Transparent/Diffuse"));
 		PlayerLoop.Assets["PowerUps/Crosshair"] = prefabs.transform.FindChild("Crosshair").gameObject;
+		if (GameSetupInfo.Instance.RaceType == RaceType.Evade)
+		{
+			PlayerLoop.Assets["PowerUps/Mine"] = Prefab("Mine", typeof(MeshRenderer), typeof(Mine));
+		}
 		VehiclesTable vehicles = GameDatabase.Instance.Vehicles;
 		foreach (string name in vehicles.VehicleNames)
 		{

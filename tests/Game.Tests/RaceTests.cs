@@ -35,4 +35,148 @@ public class RaceTests : SceneTest
 		RaceScene.Drive(race, RaceManager.TimeFadingWhenRaceFinishes);
 		Assert.True(race.finishedPanel.gameObject.activeSelf);
 	}
+
+	[Fact]
+	public void TimeAttackEndsWhenTimeRunsOutUnlessACheckpointAddsTime()
+	{
+		TimeAttackCheckpoint checkpoint = new GameObject("Checkpoint").AddComponent<TimeAttackCheckpoint>();
+		checkpoint.transform.position = RaceScene.TrackPoint(0.25f);
+		checkpoint.rewardTime = 10.0f;
+		RaceManager race = RaceScene.Build(RaceType.TimeAttack, 1, 2);
+		RaceScene.StartRace(race);
+		Assert.Equal(25.0f, race.TimeLeft);
+
+		// Its reward is added once.
+		RaceScene.Drive(race, 10.0f, 20);
+		LogicPlayer me = race.GetLocalPlayer();
+		checkpoint.gameObject.SendMessage("OnTriggerEnter", me.collider);
+		checkpoint.gameObject.SendMessage("OnTriggerEnter", me.collider);
+		Assert.Equal(25.0f, race.TimeLeft, 1);
+
+		RaceScene.Drive(race, 24.8f, 20);
+		Assert.Equal(RaceState.Playing, race.State);
+		RaceScene.Drive(race, 0.3f, 20);
+		Assert.Equal(RaceState.Finished, race.State);
+		Assert.Equal(1, GameSetupInfo.Instance.Results.FinishingPositions[0]);
+	}
+
+	[Fact]
+	public void LapsAndPositionsFollowTheCars()
+	{
+		RaceManager race = RaceScene.Build(RaceType.Race, 3, 2);
+		RaceScene.StartRace(race);
+		LogicPlayer me = race.GetLocalPlayer();
+		RaceScene.Drive(race, 5.0f, 20, 25, 15);
+		Assert.Equal(new[] { 0, 0, 0 }, new[] { me.LapsFinished, race.GetLogicPlayer(1).LapsFinished, race.GetLogicPlayer(2).LapsFinished });
+		Assert.Equal(new[] { 1, 0, 2 }, new[] { me.LeaderboardPos, race.GetLogicPlayer(1).LeaderboardPos, race.GetLogicPlayer(2).LeaderboardPos });
+
+		// Backing over the finish line and driving over it again counts no lap.
+		RaceScene.Drive(race, 8.0f, -20, 25, 15);
+		RaceScene.Drive(race, 8.0f, 20, 25, 15);
+		Assert.Equal(0, me.LapsFinished);
+
+		RaceScene.Drive(race, 15.0f, 60, 25, 15);
+		Assert.Equal(1, me.LapsFinished);
+		Assert.Equal(0, me.LeaderboardPos);
+		RaceScene.Drive(race, 16.0f, 60, 25, 15);
+		Assert.Equal(RaceState.Finished, race.State);
+		Assert.Equal(new[] { 0, 1, 2 }, GameSetupInfo.Instance.Results.FinishingPositions);
+	}
+
+	[Fact]
+	public void PauseFreezesTimeAndResumeRestoresIt()
+	{
+		RaceManager race = RaceScene.Build(RaceType.Race, 2, 1);
+		RaceScene.StartRace(race);
+		RaceScene.Drive(race, 1.0f, 20, 20);
+
+		PressEscape();
+		float raceTime = race.RaceTime;
+		RunSeconds(2.0f);
+		Assert.True(race.pausePanel.gameObject.activeSelf);
+		Assert.Equal(0.0f, Time.timeScale);
+		Assert.Equal(raceTime, race.RaceTime);
+		Assert.Equal(LogicPlayer.PlayerState.Paused, race.GetLogicPlayer(1).State);
+
+		// The pause screen fades out before the race goes on.
+		PressEscape();
+		RunSeconds(1.0f);
+		Assert.False(race.pausePanel.gameObject.activeSelf);
+		Assert.Equal(1.0f, Time.timeScale);
+		Assert.True(race.RaceTime > raceTime);
+		Assert.Equal(LogicPlayer.PlayerState.Playing, race.GetLogicPlayer(1).State);
+	}
+
+	private static void PressEscape()
+	{
+		PlayerLoop.SetKey(KeyCode.Escape, true);
+		RunFrames(1);
+		PlayerLoop.SetKey(KeyCode.Escape, false);
+		RunFrames(1);
+	}
+
+	[Fact]
+	public void AStuckCarIsRespawnedOnTheTrackBehindIt()
+	{
+		RaceManager race = RaceScene.Build(RaceType.Race, 2, 1);
+		RaceScene.StartRace(race);
+		RaceScene.Drive(race, 5.0f, 20, 20);
+
+		// The AI car stands with its foot down: it is put back on the AI track's node behind it, on its way.
+		LogicPlayer ai = race.GetLogicPlayer(1);
+		Vector3 stuckAt = ai.transform.position;
+		RaceScene.Drive(race, 2.5f, 20);
+		Vector3 node = RaceScene.TrackPoint(1.0f / RaceScene.NumTrackNodes);
+		Assert.True(RaceScene.TrackProgress(stuckAt) > 1.0f / RaceScene.NumTrackNodes);
+		Assert.Equal(node.x, ai.transform.position.x, 2);
+		Assert.Equal(node.z, ai.transform.position.z, 2);
+		Assert.True(ai.rigidbody.velocity.magnitude > 10.0f);
+	}
+
+	[Fact]
+	public void AStatsGatheringRunIsNotEndedByTheCarBeingPlacedOnTheGrid()
+	{
+		GameSetupInfo info = GameSetupInfo.Instance;
+		info.GenerateStatsGatheringSetupInfo();
+		info.StatsGatheringSetupInfo.variables = new[] { new StatsGatheringInfo.VariableOptions { name = "EngineTorque", values = new[] { 300.0f, 400.0f } } };
+		RaceManager race = RaceScene.Build();
+		RunSeconds(3.1f);
+		Assert.Equal(RaceState.Playing, race.State);
+
+		RunSeconds(1.0f);
+		Assert.Equal(RaceState.Playing, race.State);
+		Assert.True(race.RaceTime > 0.9f);
+	}
+
+	[Fact]
+	public void TheMiniMapRibbonJoinsOnlyTheTrackEdges()
+	{
+		RaceScene.Build(RaceType.Race, 1, 1);
+		MiniMapTrack miniMapTrack = new GameObject("MiniMapTrack").AddComponent<MiniMapTrack>();
+		miniMapTrack.PrepareMiniMapTrack();
+
+		// The track's centre line runs through the origin, where no edge point lies.
+		Mesh mesh = miniMapTrack.GetComponent<MeshFilter>().mesh;
+		foreach (int index in mesh.triangles)
+		{
+			Assert.NotEqual(miniMapTrack.offset, mesh.vertices[index]);
+		}
+	}
+
+	[Fact]
+	public void APowerUpBadgeShowsOverACarAfterAnEliminatedOne()
+	{
+		RaceManager race = RaceScene.Build(RaceType.Elimination, 3, 5);
+		GameSetupInfo.Instance.User.Options.PreferredCameraType = CameraType.Far;
+		RaceScene.StartRace(race);
+		RaceScene.Drive(race, 30.1f, 30, 20, 25);
+		Assert.True(race.GetLogicPlayer(1).IsEliminated);
+
+		race.GetLogicPlayer(2).ForceAcquirePowerUp(PowerUpType.Mine);
+		RaceScene.Drive(race, RaceScene.DriveFrameTime, 30, 0, 25);
+		PlayerNamesPanel panel = Object.FindObjectOfType(typeof(PlayerNamesPanel)) as PlayerNamesPanel;
+		UISprite badge = panel.transform.FindChild("PowerUp Icon 2").GetComponent<UISprite>();
+		Assert.True(badge.enabled);
+		Assert.Equal("TC_Icon_Mina", badge.spriteName);
+	}
 }
