@@ -13,71 +13,6 @@ public class MenuTests : SceneTest
 		GameSetupInfo.Instance.Results.FinishReason = RaceFinishReason.Invalid;
 	}
 
-	// A scene object carrying the script; every widget field the scene would set gets an object of its own (a button
-	// its label), and the object wakes up once they are set.
-	private static Component Add(Type type, GameObject parent)
-	{
-		GameObject go = new GameObject(type.Name);
-		go.SetActive(false);
-		if (parent != null)
-		{
-			go.transform.parent = parent.transform;
-		}
-		Component script = type == typeof(Transform) ? go.transform : go.AddComponent(type);
-		if (script is UIButton)
-		{
-			go.AddComponent<UILabel>();
-		}
-		foreach (FieldInfo field in type.GetFields())
-		{
-			if (field.GetValue(script) != null || field.FieldType.IsAbstract || field.FieldType == typeof(Transform)
-				|| typeof(BaseScreen).IsAssignableFrom(field.FieldType))
-			{
-				continue;
-			}
-			if (field.FieldType == typeof(GameObject))
-			{
-				field.SetValue(script, Add(typeof(Transform), go).gameObject);
-			}
-			else if (typeof(Component).IsAssignableFrom(field.FieldType))
-			{
-				field.SetValue(script, Add(field.FieldType, go));
-			}
-		}
-		go.SetActive(true);
-		return script;
-	}
-
-	// What the menus scene holds: the scene controller with its car position, and the menu manager over the career
-	// background and the screens. The car models it shows are prefabs in Resources: out of the scene (under an
-	// inactive holder), while their clones wake up.
-	private static MenuManager BuildMenus(params Type[] screens)
-	{
-		GameObject prefabs = new GameObject("Prefabs");
-		prefabs.SetActive(false);
-		Car car = new GameObject("Car").AddComponent<Car>();
-		car.transform.parent = prefabs.transform;
-		car.frontWheels = new Transform[] { Add(typeof(Transform), car.gameObject).transform, Add(typeof(Transform), car.gameObject).transform };
-		car.gameObject.AddComponent<CarSoundController>().engineSounds = new CarSoundController.EngineSound[0];
-		foreach (string name in GameDatabase.Instance.Vehicles.VehicleNames)
-		{
-			PlayerLoop.Assets["Cars/" + GameDatabase.Instance.Vehicles[name].model] = car.gameObject;
-		}
-
-		MenusSceneController scene = (MenusSceneController)Add(typeof(MenusSceneController), null);
-		scene.gameObject.AddComponent<DepthOfField34>();
-		scene.carPositions = new Transform[] { Add(typeof(Transform), scene.gameObject).transform };
-		scene.initialCameraPosition = Add(typeof(Transform), scene.gameObject).transform;
-
-		MenuManager menus = new GameObject("Menus").AddComponent<MenuManager>();
-		Add(typeof(NGUICareerBackgroundScreen), menus.gameObject);
-		foreach (Type screen in screens)
-		{
-			Add(screen, menus.gameObject);
-		}
-		return menus;
-	}
-
 	private static void AddSaveSystem()
 	{
 		GameObject saveSystem = new GameObject("SaveSystem");
@@ -172,7 +107,7 @@ public class MenuTests : SceneTest
 	public void ConfirmingPurchasesTakesTheMoneyAddsTheCarAndTheUpgradeAndSaves()
 	{
 		AddSaveSystem();
-		MenuManager menus = BuildMenus(typeof(NGUIConfirmPurchaseSaleScreen), typeof(NGUIConfirmPurchaseUpgradeScreen));
+		MenuManager menus = MenuScene.Build(typeof(NGUIConfirmPurchaseSaleScreen), typeof(NGUIConfirmPurchaseUpgradeScreen));
 		RunFrames(1);
 		UserInfo user = GameSetupInfo.Instance.User = new UserInfo("Tester", 0);
 		user.CareerProgress.AddMoney(25000);
@@ -199,7 +134,7 @@ public class MenuTests : SceneTest
 	[Fact]
 	public void CarStoreKeepsTheUsersPaintjobAndRefusesACarOfALockedClass()
 	{
-		MenuManager menus = BuildMenus(typeof(NGUICarStore));
+		MenuManager menus = MenuScene.Build(typeof(NGUICarStore));
 		RunFrames(1);
 		// Loaded as the game does, which leaves only the unlocked paintjobs (each car's default) selectable.
 		UserInfo user = GameSetupInfo.Instance.User = UserInfo.Load(0);
@@ -228,7 +163,7 @@ public class MenuTests : SceneTest
 	[Fact]
 	public void ChangeScreenShowsAPendingNotificationFirstThenTheScreenAskedFor()
 	{
-		MenuManager menus = BuildMenus(typeof(NGUIExitScreen), typeof(NGUINotificationScreen), typeof(NGUIConfirmWipeProgressScreen));
+		MenuManager menus = MenuScene.Build(typeof(NGUIExitScreen), typeof(NGUINotificationScreen), typeof(NGUIConfirmWipeProgressScreen));
 		RunFrames(1);
 		NGUIExitScreen exit = menus.GetComponentsInChildren<NGUIExitScreen>(true)[0];
 		NGUINotificationScreen notification = menus.GetComponentsInChildren<NGUINotificationScreen>(true)[0];
@@ -255,18 +190,18 @@ public class MenuTests : SceneTest
 	public void ChangedOptionsAndKeyBindingsSurviveASaveAndLoad()
 	{
 		AddSaveSystem();
-		MenuManager menus = BuildMenus(typeof(NGUIOptionsScreen));
+		MenuManager menus = MenuScene.Build(typeof(NGUIOptionsScreen));
 		NGUIOptionsScreen options = menus.GetComponentsInChildren<NGUIOptionsScreen>(true)[0];
-		OptionsGameTab gameTab = (OptionsGameTab)Add(typeof(OptionsGameTab), options.gameObject);
+		OptionsGameTab gameTab = (OptionsGameTab)MenuScene.Add(typeof(OptionsGameTab), options.gameObject);
 		gameTab.iterativeWidgets = new GameObject[] { gameTab.musicSlider.gameObject };
 		// The language button shows the language's name from the language assets, engine data that is not here.
 		UnityEngine.Object.DestroyImmediate(gameTab.languageButton.GetComponent<UILabel>());
-		Add(typeof(NGUIGraphicsSettingsScreen), options.gameObject);
-		OptionsControlsTab controlsTab = (OptionsControlsTab)Add(typeof(OptionsControlsTab), options.gameObject);
+		MenuScene.Add(typeof(NGUIGraphicsSettingsScreen), options.gameObject);
+		OptionsControlsTab controlsTab = (OptionsControlsTab)MenuScene.Add(typeof(OptionsControlsTab), options.gameObject);
 		controlsTab.optionsScreen = options;
 		for (int i = 0; i < controlsTab.keyButtons.Length; i++)
 		{
-			controlsTab.keyButtons[i] = (UIButton)Add(typeof(UIButton), controlsTab.gameObject);
+			controlsTab.keyButtons[i] = (UIButton)MenuScene.Add(typeof(UIButton), controlsTab.gameObject);
 		}
 		RunFrames(1);
 		GameSetupInfo.Instance.User = new UserInfo("Tester", 0);
@@ -303,7 +238,7 @@ public class MenuTests : SceneTest
 		// The save folder, made when the profile was first loaded.
 		Directory.CreateDirectory(GameConstants.SaveDirectory);
 
-		BuildMenus(typeof(NGUIExitScreen));
+		MenuScene.Build(typeof(NGUIExitScreen));
 		RunFrames(1);
 		Assert.True(AchievementsManager.Instance.IsUnlocked(AchievementType.Episode3));
 		RunUntilSaved();
@@ -320,7 +255,7 @@ public class MenuTests : SceneTest
 	{
 		string levelAsked = null;
 		PlayerLoop.LevelBuilder = name => levelAsked = name;
-		MenuManager menus = BuildMenus(typeof(NGUISelectCarScreen));
+		MenuManager menus = MenuScene.Build(typeof(NGUISelectCarScreen));
 		NGUISelectCarScreen screen = menus.GetComponentsInChildren<NGUISelectCarScreen>(true)[0];
 		screen.carConfigs = new UICarConfigControl[4];
 		screen.toSelectCarButtonLabels = new UIKeyButton[4];
@@ -329,15 +264,15 @@ public class MenuTests : SceneTest
 		screen.fakeCars = new GameObject[3];
 		for (int i = 0; i < 4; i++)
 		{
-			screen.carConfigs[i] = (UICarConfigControl)Add(typeof(UICarConfigControl), screen.gameObject);
+			screen.carConfigs[i] = (UICarConfigControl)MenuScene.Add(typeof(UICarConfigControl), screen.gameObject);
 			screen.carConfigs[i].vehicles = new CarInfo[] { new CarInfo { carName = "Beetle" }, new CarInfo { carName = "Jeep" } };
-			screen.toSelectCarButtonLabels[i] = (UIKeyButton)Add(typeof(UIKeyButton), screen.gameObject);
-			screen.readyLabels[i] = (UILabel)Add(typeof(UILabel), screen.gameObject);
+			screen.toSelectCarButtonLabels[i] = (UIKeyButton)MenuScene.Add(typeof(UIKeyButton), screen.gameObject);
+			screen.readyLabels[i] = (UILabel)MenuScene.Add(typeof(UILabel), screen.gameObject);
 		}
 		for (int i = 0; i < 3; i++)
 		{
-			screen.enterRaceButtons[i] = (UIKeyButton)Add(typeof(UIKeyButton), screen.gameObject);
-			screen.fakeCars[i] = Add(typeof(Transform), screen.gameObject).gameObject;
+			screen.enterRaceButtons[i] = (UIKeyButton)MenuScene.Add(typeof(UIKeyButton), screen.gameObject);
+			screen.fakeCars[i] = MenuScene.Add(typeof(Transform), screen.gameObject).gameObject;
 		}
 		RunFrames(1);
 		GameSetupInfo setup = GameSetupInfo.Instance;

@@ -193,6 +193,28 @@ public class OnlineTests : SceneTest
 		Assert.True(updater.FinishedUpdatingFiles);
 		Assert.Equal(track, File.ReadAllBytes(UGCFilesUpdater.GetFilePath("Shared.track")));
 		Assert.False(File.Exists(LevelSerializer.GetFilePath("Shared")));
+
+		// The custom track screen lists the local track and the downloaded one, each once.
+		GameSetupInfo.Instance.GenerateDefaultSetupInfo();
+		MenuManager menus = MenuScene.Build(typeof(NGUILoadCustomTrackScreen));
+		NGUILoadCustomTrackScreen screen = menus.GetComponentsInChildren<NGUILoadCustomTrackScreen>(true)[0];
+		MenuScene.Add(typeof(UIButton), MenuScene.Add(typeof(Transform), screen.filesListGrid.gameObject).gameObject);
+		RunFrames(1);
+		menus.ChangeScreen(ScreenType.LoadCustomTrack);
+		RunFrames(1);
+		List<string> listed = new List<string>();
+		foreach (UIButton button in screen.filesListGrid.GetComponentsInChildren<UIButton>())
+		{
+			if (button.isEnabled)
+			{
+				listed.Add(button.GetComponentInChildren<UILabel>().text);
+			}
+		}
+		Assert.Equal(new[] { "Mine.track", "Shared.track" }, listed);
+		GameObject shared = screen.filesListGrid.GetComponentsInChildren<UIButton>()[1].gameObject;
+		UIEventListener.Get(shared).onClick(shared);
+		Assert.Equal("Shared.track", GameSetupInfo.Instance.TrackInfo.filename);
+		Assert.True(GameSetupInfo.Instance.TrackInfo.isDownloaded);
 	}
 
 	// UGCFilesUpdater waits for an answer to every details request it makes, failed ones included.
