@@ -12,7 +12,7 @@ public class SplineMesh : MonoBehaviour
 
 public class Spline : MonoBehaviour
 {
-	public enum UpdateMode { DontUpdate, EveryFrame, EveryXFrames, EveryXSeconds }
+	public enum UpdateMode { DontUpdate, EveryFrame }
 
 	// Held only: the control nodes are read on every call.
 	public UpdateMode updateMode = UpdateMode.EveryFrame;

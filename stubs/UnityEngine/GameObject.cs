@@ -13,8 +13,6 @@ namespace UnityEngine
         bool m_active = true;
         internal bool m_dying, m_keep, m_building;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;

@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, DontSave = 4 }
+    public enum HideFlags { DontSave = 4 }
 
     public class Object
     {

@@ -26,7 +26,6 @@ namespace UnityEngine
 
         public static float deltaTime { get { return s_inFixedUpdate ? fixedDeltaTime : s_deltaTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float time { get { return (float)(s_inFixedUpdate ? s_fixedTime : s_time); } }
         public static float timeScale { get; set; } = 1f;
         public static float realtimeSinceStartup { get { return s_realtime; } }
         public static int renderedFrameCount { get { return s_frame; } }
