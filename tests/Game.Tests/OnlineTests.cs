@@ -7,16 +7,6 @@ using Xunit;
 
 public class OnlineTests : SceneTest
 {
-	public override void Dispose()
-	{
-		// The stand-in keeps lobbies in memory until the API shuts down.
-		if (SteamSDK.Instance != null)
-		{
-			SteamSDK.Instance.ShutDown();
-		}
-		base.Dispose();
-	}
-
 	private static ulong StartSteam()
 	{
 		new GameObject("SteamSDK").AddComponent<SteamSDK>();

@@ -32,6 +32,11 @@ public abstract class SceneTest : IDisposable
 
 	public virtual void Dispose()
 	{
+		// The Steam stand-in keeps its lobbies and queued callbacks until the API shuts down.
+		if (SteamSDK.Instance != null)
+		{
+			SteamSDK.Instance.ShutDown();
+		}
 		ClearScene();
 		Time.timeScale = 1.0f;
 		try

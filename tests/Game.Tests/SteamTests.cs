@@ -5,16 +5,6 @@ using Xunit;
 
 public class SteamTests : SceneTest
 {
-	// Callbacks still queued in the stand-in would otherwise fire in the next test.
-	public override void Dispose()
-	{
-		if (SteamSDK.Instance != null)
-		{
-			SteamSDK.Instance.ShutDown();
-		}
-		base.Dispose();
-	}
-
 	private static void StartSteamAndSaveSystem()
 	{
 		new GameObject("SteamSDK").AddComponent<SteamSDK>();
