@@ -12,7 +12,7 @@ public class EdgeDetectPostProcess : MonoBehaviour
 
 	void Awake()
 	{
-		material = new Material(Shader.Find("ToyCars/EdgeDetect"));
+		material = new Material(Shader.Find("Hidden/EdgeDetect"));
 		material.hideFlags = HideFlags.DontSave;
 	}
 

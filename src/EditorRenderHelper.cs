@@ -16,7 +16,6 @@ public class EditorRenderHelper : MonoBehaviour
 			{
 				GameObject singleton = new GameObject("EditorRenderHelper");
 				instance = singleton.AddComponent<EditorRenderHelper>();
-				DontDestroyOnLoad(singleton);
 			}
 
 			return instance;

@@ -8,16 +8,13 @@ public class ExhaustFireFX : MonoBehaviour
 	public float minFlameLength = 0.6f;
 
 	private Renderer[] flameRenderers;
-	private Color tintColor = Color.white;
 	private bool playing = false;
 	private float timer;	// Time left of a single flame; below zero the flame plays until Stop.
 
 	public Color TintColor
 	{
-		get {return tintColor;}
 		set
 		{
-			tintColor = value;
 			foreach (Renderer r in flameRenderers)
 			{
 				r.material.SetColor("_TintColor", value);

@@ -16,7 +16,6 @@ public class FadeEffect : MonoBehaviour
 			{
 				GameObject singleton = new GameObject("FadeEffect");
 				instance = singleton.AddComponent<FadeEffect>();
-				DontDestroyOnLoad(singleton);
 			}
 
 			return instance;
@@ -48,21 +47,12 @@ public class FadeEffect : MonoBehaviour
 
 	private void StartFade(bool fadeToBlack, float seconds, FadeFinishedDelegate done)
 	{
-		// A fade still running is replaced, and its callback is called at once so it is never lost.
-		FadeFinishedDelegate replaced = fading ? fadeFinished : null;
-		bool replacedToBlack = toBlack;
-
 		toBlack = fadeToBlack;
 		fadeTime = seconds;
 		fadeStartTime = Time.realtimeSinceStartup;
 		fadeFinished = done;
 		fading = true;
 		alpha = toBlack ? 0.0f : 1.0f;
-
-		if (replaced != null)
-		{
-			replaced(replacedToBlack);
-		}
 	}
 
 	private void Update()
@@ -85,14 +75,6 @@ public class FadeEffect : MonoBehaviour
 				done(toBlack);
 			}
 		}
-	}
-
-	private void OnLevelWasLoaded(int level)
-	{
-		// A fade belongs to the level that started it; the new level starts uncovered.
-		fading = false;
-		fadeFinished = null;
-		alpha = 0.0f;
 	}
 
 	private void OnRenderObject()

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-public delegate void TutorialScreenEvent();
-
 /// <summary>
 /// Tutorial overlay shown during a race. The A or Start button dismisses it and Back returns to the
 /// menu, each acting on release rather than on press.

@@ -1,11 +1,6 @@
 using UnityEngine;
 
 /// <summary>
-/// Raised once per mine with the car whose trigger contact set it off.
-/// </summary>
-public delegate void MineExplodedDelegate(Mine mine, Car affectedPlayer);
-
-/// <summary>
 /// Hazard that, when touched by any car but its owner, blasts every racer within noEffectRadius and
 /// then lingers hidden until its sound and effects finish.
 /// </summary>

@@ -12,18 +12,19 @@ public class NGUINotificationScreen : NGUIBaseScreen
 	
 	// State.	
 	NotificationInfo notification;
+	// Defaults to CareerMain so that OnGoBack has a target even when no caller sets it.
+	ScreenType nextScreen = ScreenType.CareerMain;
 
 	public override ScreenType Type
 	{
 		get { return ScreenType.Notification; }
 	}
 
-	// Defaults to CareerMain so that OnGoBack has a target even when no caller sets it.
 	public ScreenType NextScreen
 	{
-		get;
-		set;
-	} = ScreenType.CareerMain;
+		get { return this.nextScreen; }
+		set { this.nextScreen = value; }
+	}
 
 	void Start()
 	{

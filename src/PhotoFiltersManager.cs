@@ -21,7 +21,7 @@ public class PhotoFiltersManager : MonoBehaviour
 			pixelize = gameObject.AddComponent<PixelizePostProcess>();
 		}
 
-		blackAndWhiteMaterial = new Material(Shader.Find("ToyCars/Grayscale"));
+		blackAndWhiteMaterial = new Material(Shader.Find("Hidden/Grayscale"));
 		blackAndWhiteMaterial.hideFlags = HideFlags.DontSave;
 
 		ApplyFilter();

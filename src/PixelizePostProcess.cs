@@ -9,7 +9,7 @@ public class PixelizePostProcess : MonoBehaviour
 
 	void Awake()
 	{
-		material = new Material(Shader.Find("ToyCars/Pixelize"));
+		material = new Material(Shader.Find("Hidden/Pixelize"));
 		material.hideFlags = HideFlags.DontSave;
 	}
 

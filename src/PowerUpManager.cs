@@ -1,8 +1,5 @@
 using UnityEngine;
 
-public delegate void PowerUpTriggeredDelegate( LogicPlayer logicPlayer, IPowerUp trigged );
-public delegate void PowerUpAcquiredDelegate( LogicPlayer logicPlayer, PowerUpType powerUpType );
-
 //---------------------------------------------------------------------
 
 public class PowerUpManager

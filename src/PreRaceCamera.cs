@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// While the race waits to start, flies over the track along the AI track's main path, at each
-/// node's preRaceCamHeight, looking at the path one link ahead lowered by preRaceCamFocusHeight.
+/// node's preRaceCamHeight, looking at the path one link ahead raised by preRaceCamFocusHeight.
 /// RaceManager switches it on and ends it with FinishPreRaceCamera.
 /// </summary>
 public class PreRaceCamera : MonoBehaviour

@@ -16,7 +16,7 @@ public class RadialBlurPostProcess : MonoBehaviour
 
 	void Awake()
 	{
-		material = new Material(Shader.Find("ToyCars/RadialBlur"));
+		material = new Material(Shader.Find("Hidden/RadialBlur"));
 		material.hideFlags = HideFlags.DontSave;
 	}
 

@@ -13,7 +13,7 @@ public class SeeThroughCamera : MonoBehaviour
 
 	void Awake()
 	{
-		material = new Material(Shader.Find("ToyCars/SeeThrough"));
+		material = new Material(Shader.Find("Hidden/SeeThrough"));
 		material.hideFlags = HideFlags.DontSave;
 	}
 

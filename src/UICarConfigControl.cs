@@ -8,8 +8,6 @@ public class CarInfo
     public string carName;
 };
 
-public delegate void CarConfigControlDelegate(UICarConfigControl carConfigControl);
-
 /// <summary>
 /// One player's car, paint scheme and colour picker. It reads gamepad or keyboard input and raises
 /// events for locking and cancelling.
