@@ -237,10 +237,6 @@ public class CarSoundController : DebugRenderObj
 		minSpeedForLowCrashSq *= minSpeedForLowCrashSq;
 		minSpeedForHighCrashSq = Utils.KmhToMs(minSpeedForHighCrashKmh);
 		minSpeedForHighCrashSq *= minSpeedForHighCrashSq;
-		// Scaled by 10 here, and by 0.6 again if the car becomes non-human; the engine volume uses
-		// these scaled values directly.
-		engineMinVolume *= 10f;
-		engineMaxVolume *= 10f;
 		// Overwrites the default of 14 with the layer looked up by name; contacts on this layer
 		// are not counted as crashes.
 		wheelsLayer = LayerMask.NameToLayer("Wheels");

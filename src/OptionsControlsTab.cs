@@ -109,7 +109,7 @@ public class OptionsControlsTab : NGUIBaseScreen
 		
 		// Show to the user the key is being updated.
 		UILabel label = keyButtons[selectedAction].GetComponentsInChildren<UILabel>(true)[0];
-		label.text = "Press_A_Key";
+		label.text = Localization.instance.Get("Press_A_Key");
 		optionsScreen.AcquiringKeyForActiong = true;
 	}
 }

@@ -23,8 +23,7 @@ public class ThisIsWarAchievement : BaseAchievement
 			return;
 		}
 		
-		// The comparison is strict, so 101 power-ups used is the first total that unlocks.
-		if(setupInfo.User.Stats.powerUpsUsed > NumPowerUpsToGrantAchievement)
+		if(setupInfo.User.Stats.powerUpsUsed >= NumPowerUpsToGrantAchievement)
 		{
 			Unlock();
 		}

@@ -119,9 +119,9 @@ public class UserStats : ISerializable
 			fastestLapInfo.carUsed = raceStats.PlayerVehicle;
 		}
 
-		// The stored best is uploaded after every race on a known track, even when this race did
-		// not improve it.
-		if (fastestLapInfo != null && scoreUploader != null) {
+		// The stored best is uploaded after every race on a known track where a lap was ever done,
+		// even when this race did not improve it.
+		if (fastestLapInfo != null && fastestLapInfo.fastestLapTime < float.MaxValue && scoreUploader != null) {
 			scoreUploader.UploadScore(raceStats.LevelName, fastestLapInfo.fastestLapTime, fastestLapInfo.carUsed);
 		}
 	}

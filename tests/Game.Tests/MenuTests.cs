@@ -134,12 +134,20 @@ public class MenuTests : SceneTest
 	[Fact]
 	public void CarStoreKeepsTheUsersPaintjobAndRefusesACarOfALockedClass()
 	{
+		AddSaveSystem();
 		MenuManager menus = MenuScene.Build(typeof(NGUICarStore));
 		RunFrames(1);
-		// Loaded as the game does, which leaves only the unlocked paintjobs (each car's default) selectable.
+		// A profile with four events won: 40 points reach the Jeep's Pearlescent, not class B.
+		UserInfo saved = new UserInfo("Tester", 0);
+		for (int i = 0; i < 4; i++)
+		{
+			saved.CareerProgress.SetPointsInEvent(0, i, 10);
+		}
+		saved.Save();
+		RunUntilSaved();
+		// Loaded as the game does, which leaves only the unlocked paintjobs selectable.
 		UserInfo user = GameSetupInfo.Instance.User = UserInfo.Load(0);
 		user.CareerProgress.AddMoney(100000);
-		GameDatabase.Instance.Paintjobs.GetPaintjob("Jeep", "Pearlescent").unlocked = true;
 		user.Garage.SetPaintjob("Pearlescent");
 		NGUICarStore store = menus.GetComponentsInChildren<NGUICarStore>(true)[0];
 
@@ -234,6 +242,7 @@ public class MenuTests : SceneTest
 		GameSetupInfo setup = GameSetupInfo.Instance;
 		setup.GameType = GameType.Career;
 		setup.CareerEpisode = 2;
+		setup.User.Stats.powerUpsUsed = ThisIsWarAchievement.NumPowerUpsToGrantAchievement;
 		setup.Results.FinishReason = RaceFinishReason.EventFinished;
 		// The save folder, made when the profile was first loaded.
 		Directory.CreateDirectory(GameConstants.SaveDirectory);
@@ -241,6 +250,7 @@ public class MenuTests : SceneTest
 		MenuScene.Build(typeof(NGUIExitScreen));
 		RunFrames(1);
 		Assert.True(AchievementsManager.Instance.IsUnlocked(AchievementType.Episode3));
+		Assert.True(AchievementsManager.Instance.IsUnlocked(AchievementType.ThisIsWar));
 		RunUntilSaved();
 
 		UnityEngine.Object.DestroyImmediate(AchievementsManager.Instance.gameObject);

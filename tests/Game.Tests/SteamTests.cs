@@ -51,7 +51,7 @@ public class SteamTests : SceneTest
 	}
 
 	[Fact]
-	public void FastestLapOfARaceComesBackAsTheEntryOfItsTracksBoard()
+	public void FastestLapOfARaceComesBackAsTheEntryOfItsTracksBoardAndNoLapPutsNone()
 	{
 		StartSteamAndSaveSystem();
 		GameSetupInfo setup = GameSetupInfo.Instance;
@@ -59,12 +59,19 @@ public class SteamTests : SceneTest
 		setup.FillRaceInfo(GameDatabase.Instance.Career[0, 0]);
 		setup.Results.FinishReason = RaceFinishReason.EventFinished;
 		setup.Results.FinishingPositions = new int[] { 0, 1, 2, 3, 4, 5, 6, 7 };
+		// A race won before any lap was done puts nothing on the board.
+		setup.User.UpdateInfoAfterRace();
+		RunFrames(2);
+		SteamLeaderboards boards = SteamSDK.Instance.API.Leaderboards;
+		string board = NGUITrackLeaderboardScreen.LeaderboardName(setup.LevelName);
+		Assert.True(boards.FindLeaderboardEntries(board));
+		RunFrames(2);
+		Assert.Equal(0, boards.NumEntries);
+
 		setup.Results.RaceStats.fastestLap = 62.3456f;
 		setup.User.UpdateInfoAfterRace();
 		RunFrames(2);
-
-		SteamLeaderboards boards = SteamSDK.Instance.API.Leaderboards;
-		Assert.True(boards.FindLeaderboardEntries(NGUITrackLeaderboardScreen.LeaderboardName(setup.LevelName)));
+		Assert.True(boards.FindLeaderboardEntries(board));
 		RunFrames(2);
 		Assert.Equal(1, boards.NumEntries);
 		SteamLeaderboards.LeaderboardEntry entry = boards.GetEntry(0);

@@ -183,6 +183,18 @@ public class VehicleTests : SceneTest
 	}
 
 	[Fact]
+	public void EngineVolumeRisesWithTheRevsFromItsMinimumToItsMaximum()
+	{
+		Car car = StartCar();
+		AudioSource engine = car.GetComponent<CarSoundController>().engineSounds[0].audioSource;
+		Assert.Equal(0.4f, engine.volume, 3);
+		// Full throttle in the air revs the engine up to its maximum.
+		PlayerLoop.SetKey(KeyCode.UpArrow, true);
+		RunSeconds(1);
+		Assert.Equal(1f, engine.volume, 3);
+	}
+
+	[Fact]
 	public void EveryInterpolationTypeEndsAtItsEndValue()
 	{
 		for (InterpolationType type = InterpolationType.Linear; type < InterpolationType.Count; type++)
