@@ -23,6 +23,8 @@ public static class Program
 	// The objects the engine would load from the first scene.
 	public static void CreateFirstScene()
 	{
+		CreateLocalization();
+
 		GameObject logo = new GameObject("Logo");
 		logo.AddComponent<MeshRenderer>();
 		LogoController logoController = logo.AddComponent<LogoController>();
@@ -51,5 +53,13 @@ public static class Program
 		// The songs are engine data: blank placeholders.
 		musicManager.menuSongs = new AudioClip[] { new AudioClip() };
 		musicManager.raceSongs = new AudioClip[] { new AudioClip() };
+	}
+
+	// The first scene's Localization with the language files, before anything asks it for a text; it lives through
+	// the level loads.
+	public static void CreateLocalization()
+	{
+		Localization localization = new GameObject("Localization").AddComponent<Localization>();
+		localization.languages = new TextAsset[] { (TextAsset)Resources.Load("English", typeof(TextAsset)) };
 	}
 }

@@ -282,6 +282,12 @@ public class Localization : MonoBehaviour
 		}
 	}
 
+	// A scene's Localization outlives the level loads, as NGUI's keeps itself.
+	void Awake()
+	{
+		DontDestroyOnLoad(gameObject);
+	}
+
 	// Loads the asset of that name from languages: "key = value" lines, "//" comments, "\n" escapes.
 	public string currentLanguage
 	{

@@ -9,6 +9,8 @@ public class MenuTests : SceneTest
 {
 	public MenuTests()
 	{
+		// The first scene's Localization, there before the profile sets its language.
+		Program.CreateLocalization();
 		GameSetupInfo.Instance.GenerateDefaultSetupInfo();
 		GameSetupInfo.Instance.Results.FinishReason = RaceFinishReason.Invalid;
 	}
@@ -116,6 +118,7 @@ public class MenuTests : SceneTest
 		GameSetupInfo.Instance.Purchase.SetCarPurchase(GameDatabase.Instance.Vehicles["Mustang"]);
 		menus.ChangeScreen(ScreenType.ConfirmPurchase);
 		RunSeconds(0.6f);
+		Assert.Equal("Buy the Mustang for 20000 credits?", menus.GetComponentsInChildren<NGUIConfirmPurchaseSaleScreen>(true)[0].messageLabel.text);
 		Press(KeyCode.Return);
 		UpgradesTable.UpgradeEntry engine = GameDatabase.Instance.Upgrades.Get("Mustang", UpgradeType.Engine, 0);
 		GameSetupInfo.Instance.Purchase.SetUpgradePurchase(engine);
@@ -194,8 +197,6 @@ public class MenuTests : SceneTest
 		NGUIOptionsScreen options = menus.GetComponentsInChildren<NGUIOptionsScreen>(true)[0];
 		OptionsGameTab gameTab = (OptionsGameTab)MenuScene.Add(typeof(OptionsGameTab), options.gameObject);
 		gameTab.iterativeWidgets = new GameObject[] { gameTab.musicSlider.gameObject };
-		// The language button shows the language's name from the language assets, engine data that is not here.
-		UnityEngine.Object.DestroyImmediate(gameTab.languageButton.GetComponent<UILabel>());
 		MenuScene.Add(typeof(NGUIGraphicsSettingsScreen), options.gameObject);
 		OptionsControlsTab controlsTab = (OptionsControlsTab)MenuScene.Add(typeof(OptionsControlsTab), options.gameObject);
 		controlsTab.optionsScreen = options;
@@ -210,6 +211,7 @@ public class MenuTests : SceneTest
 		RunSeconds(0.6f);
 		Press(KeyCode.RightArrow);
 		Click(gameTab.cameraButton);
+		Click(gameTab.languageButton);
 		Click(options.controlSettingsButton);
 		RunSeconds(0.6f);
 		Click(controlsTab.keyButtons[0]);
