@@ -124,8 +124,8 @@ public class CustomQualitySettings : ISerializable
 
    public void ApplySettings()
    {
-      // A shadow level outside 0 to 2 leaves the current shadow settings as they are; reflections
-      // and the two flags are not applied here.
+      // A shadow level outside 0 to 2 leaves the current shadow settings as they are. Reflections and
+      // the two flags are read where they apply: ReflectionsUpdater, EdgeDetectPostProcess, AutoAdjustDoF.
       switch( shadowsQualityLevel ) {
          case 0:
          {

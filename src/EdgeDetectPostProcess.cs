@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Draws outlines where depth (and, in DetailedNormal, the normals) change sharply.
+/// Draws outlines where depth (and, in DetailedNormal, the normals) change sharply. It turns itself
+/// off when it wakes if the user has outlines off; graphics settings only change in the menus.
 /// </summary>
 [RequireComponent(typeof(Camera))]
 public class EdgeDetectPostProcess : MonoBehaviour
@@ -14,6 +15,9 @@ public class EdgeDetectPostProcess : MonoBehaviour
 	{
 		material = new Material(Shader.Find("ToyCars/EdgeDetect"));
 		material.hideFlags = HideFlags.DontSave;
+
+		UserInfo user = GameSetupInfo.Instance.User;
+		enabled = user == null || user.Options.CustomQualitySettings.OutlinesEnabled;
 	}
 
 	void OnRenderImage(RenderTexture source, RenderTexture destination)

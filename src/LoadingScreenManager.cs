@@ -71,7 +71,8 @@ public class LoadingScreenManager : MonoBehaviour
         carController.wheels[2] = car.rearWheels[0];
         carController.wheels[3] = car.rearWheels[1];
 
-        Destroy(carToUse.GetComponent<ReflectionsUpdater>());
+        // At once, or its LateUpdate this frame would put live reflections over the scene's cubemap.
+        DestroyImmediate(carToUse.GetComponent<ReflectionsUpdater>());
         Destroy(carToUse.GetComponent<CarSoundController>());
         Destroy(carToUse.GetComponent<LogicPlayer>());
         Destroy(carToUse.GetComponent<AIPlayer>());

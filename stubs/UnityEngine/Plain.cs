@@ -123,6 +123,7 @@ namespace UnityEngine
         public RenderingPath renderingPath { get; set; } = RenderingPath.Forward;
         public RenderTexture targetTexture { get; set; }
         public void Render() { }
+        public bool RenderToCubemap(Cubemap cubemap, int faceMask) { return true; }
         public Ray ScreenPointToRay(Vector3 position) { return new Ray(transform.position, transform.forward); }
     }
 
@@ -147,7 +148,7 @@ namespace UnityEngine
     }
 
     public class Texture : Object { public int width { get; set; } public int height { get; set; } }
-    public class Cubemap : Texture { }
+    public class Cubemap : Texture { public Cubemap(int size, TextureFormat format, bool mipmap) { width = size; height = size; } }
     public class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }

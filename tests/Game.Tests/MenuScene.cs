@@ -40,9 +40,9 @@ public static class MenuScene
 		return script;
 	}
 
-	// What the menus scene holds: the scene controller with its car position, and the menu manager over the career
-	// background and the screens. The car models it shows are prefabs in Resources: out of the scene (under an
-	// inactive holder), while their clones wake up.
+	// What the menus scene holds: the scene controller on the menus camera, with its car position, and the menu
+	// manager over the career background and the screens. The car models it shows are prefabs in Resources: out of
+	// the scene (under an inactive holder), while their clones wake up.
 	public static MenuManager Build(params Type[] screens)
 	{
 		GameObject prefabs = new GameObject("Prefabs");
@@ -57,6 +57,7 @@ public static class MenuScene
 		}
 
 		MenusSceneController scene = (MenusSceneController)Add(typeof(MenusSceneController), null);
+		scene.gameObject.AddComponent<Camera>();
 		scene.gameObject.AddComponent<DepthOfField34>();
 		scene.carPositions = new Transform[] { Add(typeof(Transform), scene.gameObject).transform };
 		scene.initialCameraPosition = Add(typeof(Transform), scene.gameObject).transform;

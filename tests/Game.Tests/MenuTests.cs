@@ -225,6 +225,52 @@ public class MenuTests : SceneTest
 	}
 
 	[Fact]
+	public void GraphicsScreenTurnsTheReplayOutlinesAndDepthOfFieldAndTheCarsLiveReflectionsOffAndOn()
+	{
+		GameSetupInfo setup = GameSetupInfo.Instance;
+		// First outlines off (depth of field, left ticked, goes off with them) and reflections from Medium on to Low; then
+		// outlines and depth of field ticked and reflections on to Medium.
+		foreach (bool on in new[] { false, true })
+		{
+			MenuManager menus = MenuScene.Build(typeof(NGUIGraphicsSettingsScreen), typeof(NGUIExitScreen));
+			NGUIGraphicsSettingsScreen graphics = menus.GetComponentsInChildren<NGUIGraphicsSettingsScreen>(true)[0];
+			graphics.iterativeWidgets = new[] { graphics.outlinesCheckbox.gameObject };
+			graphics.depthOfFieldCheckbox.gameObject.AddComponent<UIButton>();
+			RunFrames(1);
+			menus.ChangeScreen(ScreenType.GraphicsSettings);
+			RunSeconds(0.6f);
+			graphics.outlinesCheckbox.isChecked = on;
+			graphics.depthOfFieldCheckbox.isChecked = true;
+			Click(graphics.reflectionsQualityButton);
+			if (!on)
+			{
+				Click(graphics.reflectionsQualityButton);
+			}
+			menus.ChangeScreen(ScreenType.ConfirmExit);
+			RunSeconds(0.6f);
+
+			// The race, its one replay camera shown as the replay reaches a node.
+			ClearScene();
+			setup.LevelName = "test_track";
+			setup.NumPlayers = 1;
+			setup.FillQuickRaceInfo();
+			RaceManager race = RaceScene.Build();
+			ReplayCameraManager replays = (ReplayCameraManager)UnityEngine.Object.FindObjectOfType(typeof(ReplayCameraManager));
+			foreach (TrackNode node in UnityEngine.Object.FindObjectsOfType(typeof(TrackNode)))
+			{
+				node.replayCamera = replays.ReplayCameras[0];
+			}
+			RunFrames(1);
+			replays.EnableReplayCameras();
+			RunFrames(2);
+			Assert.Equal(on, replays.ReplayCameras[0].GetComponent<EdgeDetectPostProcess>().enabled);
+			Assert.Equal(on, replays.ReplayCameras[0].GetComponent<DepthOfField34>().enabled);
+			Assert.Equal(on, race.GetLogicPlayer(0).GetComponentInChildren<Camera>() != null);
+			ClearScene();
+		}
+	}
+
+	[Fact]
 	public void AchievementEarnedInARaceIsStoredInTheLocalFileAndReadBack()
 	{
 		AddSaveSystem();

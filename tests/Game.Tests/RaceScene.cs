@@ -53,6 +53,9 @@ public static class RaceScene
 		pickUps.SetActive(true);
 		new GameObject("PowerUpFocusCamManager").AddComponent<PowerUpFocusCamManager>();
 
+		// A replay camera, found by the camera manager while it is still on.
+		GameObject replayCameras = new GameObject("ReplayCameraManager");
+		Add(replayCameras, "ReplayCamera", typeof(Camera), typeof(DepthOfField34), typeof(ReplayCamera));
 		GameObject cameras = new GameObject("Cameras");
 		cameras.SetActive(false);
 		foreach (Type camera in new[] { typeof(ThirdPersonCamera), typeof(TopDownCamera) })
@@ -88,7 +91,7 @@ public static class RaceScene
 		Add(race.photoScreenPanel.gameObject, "PhotoScreen", typeof(PhotoScreen));
 		race.tutorialHintPanel = Panel(ui, "TutorialHint");
 		race.careerResultsPanel = Panel(ui, "CareerResults", typeof(CareerResultsScreen));
-		new GameObject("ReplayCameraManager").AddComponent<ReplayCameraManager>();
+		replayCameras.AddComponent<ReplayCameraManager>();
 		if (GameSetupInfo.Instance.GameType == GameType.Tutorial)
 		{
 			foreach (Type screen in new[] { typeof(TutorialHintScreen), typeof(TutorialDriftTypeSelectionScreen), typeof(TutorialPowerUpTypesScreen) })
@@ -169,7 +172,7 @@ public static class RaceScene
 	}
 
 	// The car prefab under every vehicle's model path: a body with a rigidbody and a collider, four wheels with their meshes, the
-	// engine, sound, the logic player and the AI driver.
+	// engine, sound, the logic player, the AI driver and the reflections updater.
 	private static void RegisterCarPrefab()
 	{
 		if (carPrefab == null)
@@ -183,6 +186,7 @@ public static class RaceScene
 			carPrefab.AddComponent<CarSoundController>().engineSounds = new[] { new CarSoundController.EngineSound() };
 			carPrefab.AddComponent<LogicPlayer>();
 			carPrefab.AddComponent<AIPlayer>();
+			carPrefab.AddComponent<ReflectionsUpdater>();
 			AnimatedCrosshair crosshair = Prefab("Crosshair", typeof(AnimatedCrosshair)).GetComponent<AnimatedCrosshair>();
 			crosshair.arrows = new GameObject("Arrows").transform;
 			crosshair.arrows.parent = crosshair.transform;
