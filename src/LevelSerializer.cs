@@ -82,12 +82,11 @@ public class LevelSerializer
             this.finishedSavingDelegate = finishedSavingDelegate;
 
             string path = GetFilePath(filename);
+            trackEditorLogic.ShareInfo.SaveTrackThumbnail(path);
 
             // The save finishes asynchronously; the return value only reflects building and
             // serializing, not the write itself.
             SaveSystem.Save(path, buffer, true, true, OnTrackSavingFinished);
-  
-            trackEditorLogic.ShareInfo.SaveTrackThumbnail(path);
         }
         else
         {

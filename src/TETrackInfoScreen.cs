@@ -32,6 +32,16 @@ public class TETrackInfoScreen : TrackEditorBaseScreen
 		UIEventListener.Get(takeScreenshotButton.gameObject).onClick += OnGoToFreecam;
     }
 
+    void OnDestroy()
+    {
+        if (SteamSDK.Instance != null && SteamSDK.Instance.API != null)
+        {
+            SteamCloudStorage cloud = SteamSDK.Instance.API.CloudStorage;
+            cloud.FilePublishedEvent -= OnFilePublished;
+            cloud.PublishedFileUpdatedEvent -= OnPublishedFileUpdated;
+        }
+    }
+
     public override void PostActivation()
     {
         TrackSharingInfo shareInfo = uiManager.Logic.ShareInfo;

@@ -200,13 +200,13 @@ public class UGCFilesUpdater {
             FileInfo info = new FileInfo(fullPath);
             // Downloads again when the size differs or when the local file was not written after
             // Steam's last update, both times in Unix seconds.
-            needToDownload = (info.Length != fileSize) || (GetTimeSteamFormat(info.LastWriteTime) <= timeUpdated);
+            needToDownload = (info.Length != fileSize) || (GetTimeSteamFormat(info.LastWriteTimeUtc) <= timeUpdated);
         }
         return needToDownload;
     }
     
     /// <summary>
-    /// Seconds since 1970-01-01, as Steam times use. The local time is not converted to UTC first.
+    /// Seconds since 1970-01-01, as Steam times use.
     /// </summary>
     private uint GetTimeSteamFormat(DateTime time) {
         DateTime steamTime = new DateTime(1970, 1, 1, 0, 0, 0);

@@ -85,8 +85,11 @@ public class TrackEditorTests : SceneTest
 		}
 		track.finishLine = nodes[0];
 
-		SaveSystem saveSystem = Add<SaveSystem>("Save System", null);
-		saveSystem.gameObject.AddComponent<Camera>();
+		// The save system is the first scene's and outlives a visit to the editor.
+		if (SaveSystem.Instance == null)
+		{
+			Add<SaveSystem>("Save System", null).gameObject.AddComponent<Camera>();
+		}
 		return logic;
 	}
 
@@ -113,6 +116,53 @@ public class TrackEditorTests : SceneTest
 			RunFrames(1);
 		}
 		return saved;
+	}
+
+	// A new track in the editor, shared from its track info screen with the given name as the share button does.
+	private static TrackEditorLogic Share(string trackName)
+	{
+		GameSetupInfo.Instance.TrackInfo.filename = string.Empty;
+		TrackEditorLogic logic = BuildEditorScene();
+		TrackEditorUIManager uiManager = Object.FindObjectOfType(typeof(TrackEditorUIManager)) as TrackEditorUIManager;
+		Add<TEWaitingDialogScreen>("Waiting Dialog", uiManager.gameObject).msgLabel = Add<UILabel>("Message", null);
+		TETrackInfoScreen info = Add<TETrackInfoScreen>("Track Info", uiManager.gameObject);
+		info.saveButton = info.cancelButton = info.takeScreenshotButton = Add<UIButton>("Button", info.gameObject);
+		info.shareButton = Add<UIButton>("Share", info.gameObject);
+		info.nameInput = Add<UIInput>("Name", info.gameObject);
+		info.descriptionInput = Add<UIInput>("Description", info.gameObject);
+		info.thumbnailSprite = Add<UITexture>("Thumbnail", info.gameObject);
+		RunFrames(1);
+		uiManager.ChangeScreen(TrackEditorScreenType.TrackInfo);
+		RunFrames(1);
+		logic.ShareInfo.thumbnailValid = true;
+		info.nameInput.text = trackName;
+		UIEventListener.Get(info.shareButton.gameObject).onClick(info.shareButton.gameObject);
+		for (int i = 0; i < 600 && !logic.ShareInfo.shared; i++)
+		{
+			RunFrames(1);
+		}
+		return logic;
+	}
+
+	[Fact]
+	public void TracksSharedOnTwoVisitsToTheEditorArePublishedWithTheirPreviews()
+	{
+		new GameObject("SteamSDK").AddComponent<SteamSDK>();
+		SteamCloudStorage cloud = SteamSDK.Instance.API.CloudStorage;
+		ulong preview = 0;
+		cloud.GetPublishedFileDetailsFinishedEvent += (success, id, file, image, name, created, updated, size) =>
+			preview = image;
+		foreach (string trackName in new string[] { "Pine Valley", "Hill Climb" })
+		{
+			TrackEditorLogic logic = Share(trackName);
+			Assert.True(logic.ShareInfo.shared);
+			preview = 0;
+			cloud.GetPublishedFileDetails(logic.ShareInfo.steamFileId);
+			RunFrames(1);
+			Assert.NotEqual(0ul, preview);
+			logic.GoBackToMenu();
+			RunFrames(1);
+		}
 	}
 
 	[Fact]
