@@ -149,9 +149,8 @@ public class AITrackLink
 	public bool PointInLink( Vector3 pos )
 	{
         Vector2 posXZ = new Vector2(pos.x, pos.z);
-        // The test ray must be longer than the quad can be. For example, length 30 with widths 20
-        // and 20 gives 2 * (30 + 20 + 20) = 140.
-        float tallness = 2f * (length + prev.width + next.width);
+        // The test ray must reach past the quad from points far from it too, as TrackLink's does.
+        float tallness = Mathf.Max(10000f, 2f * (length + prev.width + next.width));
         // The test ray goes from the point towards +Z on the XZ plane.
         Line2D line01 = new Line2D( posXZ, new Vector2( posXZ.x, posXZ.y + tallness ) );
 

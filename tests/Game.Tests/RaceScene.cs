@@ -3,8 +3,8 @@ using System.Reflection;
 using UnityEngine;
 
 // The objects a race scene holds (what the engine would load from a track's level), built on the engine stand-in.
-// The track is a ring of TrackNodes, the finish line at the origin heading +Z and turning right; the start grid sits
-// just behind the finish line, so the first crossing starts lap 0. Cars stand where they are put (no physics): move
+// The track is a ring of TrackNodes (or the nodes a test gives), the finish line at the origin heading +Z and turning
+// right; the start grid sits just behind the finish line, so the first crossing starts lap 0. Cars stand where they are put (no physics): move
 // them with PlaceCar or Drive.
 public static class RaceScene
 {
@@ -16,8 +16,18 @@ public static class RaceScene
 	private static GameObject prefabs;
 	private static GameObject carPrefab;
 
-	// GameSetupInfo as the quick race menus set it (the user's car and AI opponents), then the scene.
-	public static RaceManager Build(RaceType raceType, int numPlayers, int numLaps)
+	// A stadium of 18 uneven links (not a ring): the finish line at the origin on a straight heading +Z, turning right.
+	public static readonly Vector3[] Stadium =
+	{
+		new Vector3(0, 0, 0), new Vector3(0, 0, 70), new Vector3(0, 0, 150), new Vector3(0, 0, 196), new Vector3(0, 0, 250),
+		new Vector3(29, 0, 321), new Vector3(100, 0, 350), new Vector3(171, 0, 321), new Vector3(200, 0, 250),
+		new Vector3(200, 0, 150), new Vector3(200, 0, 40), new Vector3(200, 0, -40), new Vector3(200, 0, -100),
+		new Vector3(171, 0, -171), new Vector3(100, 0, -200), new Vector3(29, 0, -171), new Vector3(0, 0, -100), new Vector3(0, 0, -45),
+	};
+
+	// GameSetupInfo as the quick race menus set it (the user's car and AI opponents), then the scene (on the ring, or
+	// on those track nodes).
+	public static RaceManager Build(RaceType raceType, int numPlayers, int numLaps, params Vector3[] trackNodes)
 	{
 		GameSetupInfo info = GameSetupInfo.Instance;
 		info.GenerateDefaultSetupInfo();
@@ -27,14 +37,14 @@ public static class RaceScene
 		info.NumPlayers = numPlayers;
 		info.Players.RemoveRange(1, info.Players.Count - 1);
 		info.FillQuickRaceInfo();
-		return Build();
+		return Build(trackNodes);
 	}
 
 	// The scene for GameSetupInfo as it is set; the race manager comes last, as it looks up the others when it wakes.
-	public static RaceManager Build()
+	public static RaceManager Build(params Vector3[] trackNodes)
 	{
 		new GameObject("Localization").AddComponent<Localization>();
-		Track track = BuildTrack();
+		Track track = BuildTrack(trackNodes);
 		new GameObject("AITrack").AddComponent<AITrack>().BuildFromLogicTrack(track);
 
 		StartGrid grid = new GameObject("StartGrid").AddComponent<StartGrid>();
@@ -148,20 +158,20 @@ public static class RaceScene
 		}
 	}
 
-	private static Track BuildTrack()
+	private static Track BuildTrack(Vector3[] points)
 	{
 		Track track = new GameObject("Track").AddComponent<Track>();
-		TrackNode[] nodes = new TrackNode[NumTrackNodes];
-		for (int i = 0; i < NumTrackNodes; i++)
+		TrackNode[] nodes = new TrackNode[points.Length > 0 ? points.Length : NumTrackNodes];
+		for (int i = 0; i < nodes.Length; i++)
 		{
 			nodes[i] = new GameObject("Node " + i).AddComponent<TrackNode>();
 			nodes[i].transform.parent = track.transform;
-			nodes[i].transform.position = TrackPoint((float)i / NumTrackNodes);
+			nodes[i].transform.position = points.Length > 0 ? points[i] : TrackPoint((float)i / NumTrackNodes);
 			nodes[i].width = TrackWidth;
 		}
-		for (int i = 0; i < NumTrackNodes; i++)
+		for (int i = 0; i < nodes.Length; i++)
 		{
-			nodes[i].next = nodes[(i + 1) % NumTrackNodes];
+			nodes[i].next = nodes[(i + 1) % nodes.Length];
 		}
 		track.finishLine = nodes[0];
 		track.Init();

@@ -37,6 +37,17 @@ public class RaceTests : SceneTest
 	}
 
 	[Fact]
+	public void EvadeDropsMinesAllAroundTheLap()
+	{
+		RaceManager race = RaceScene.Build(RaceType.Evade, 2, 1, RaceScene.Stadium);
+		RunFrames(1);
+
+		// A drop point every 50 m of the stadium's 1328 m lap but near the finish line; each drops a mine unless a car is near.
+		Assert.Equal(23, race.EvadeObstaclesMgr.ObstaclePoints.Length);
+		Assert.Equal(22, Object.FindObjectsOfType(typeof(Mine)).Length);
+	}
+
+	[Fact]
 	public void TimeAttackEndsWhenTimeRunsOutUnlessACheckpointAddsTime()
 	{
 		TimeAttackCheckpoint checkpoint = new GameObject("Checkpoint").AddComponent<TimeAttackCheckpoint>();
