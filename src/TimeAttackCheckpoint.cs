@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Time attack trigger: a racing car passing through adds rewardTime to the time left, and the
-/// checkpoint then stays hidden until the local player starts another lap.
+/// checkpoint then stays hidden until the local player starts another lap. One the race hides at setup
+/// (HideCheckpoint) stays hidden and pays nothing for the whole race.
 /// </summary>
 public class TimeAttackCheckpoint : MonoBehaviour
 {
@@ -36,9 +37,9 @@ public class TimeAttackCheckpoint : MonoBehaviour
 
 	private void OnTriggerEnter(Collider other)
 	{
-		// The car's colliders may sit on the car itself or on its children.
-		LogicPlayer player = other.GetComponent<LogicPlayer>();
-		if (player == null && other.transform.parent != null)
+		// The car's colliders sit on its children, so the car is looked up on the collider's parent.
+		LogicPlayer player = null;
+		if (other.transform.parent != null)
 		{
 			player = other.transform.parent.GetComponent<LogicPlayer>();
 		}
@@ -49,13 +50,16 @@ public class TimeAttackCheckpoint : MonoBehaviour
 		}
 
 		RaceManager.TimeLeft += rewardTime;
-		HideCheckpoint();
+		hidden = true;
+		hiddenInLap = RaceManager.GetLocalPlayer().LapsFinished;
+		ShowRenderers(false);
 	}
 
 	public void HideCheckpoint()
 	{
 		hidden = true;
-		hiddenInLap = RaceManager.GetLocalPlayer().LapsFinished;
+		// Without Update it is never shown again.
+		enabled = false;
 		ShowRenderers(false);
 	}
 

@@ -3,15 +3,6 @@ using Xunit;
 
 public class PowerUpTests : SceneTest
 {
-	// The body collider a car prefab holds, on a child of the car as the power-up objects expect.
-	private static Collider Body(LogicPlayer player)
-	{
-		GameObject body = new GameObject("Body");
-		body.transform.parent = player.transform;
-		body.transform.localPosition = Vector3.zero;
-		return body.AddComponent<BoxCollider>();
-	}
-
 	// What the power-up prefabs ("PowerUps/...") hold, then a quick race with the user's car (player 0) and AI cars.
 	private static RaceManager StartRaceWithPowerUps(int numPlayers)
 	{
@@ -69,8 +60,8 @@ public class PowerUpTests : SceneTest
 		RaceManager race = StartRaceWithPowerUps(2);
 		LogicPlayer user = race.GetLogicPlayer(0);
 		Car other = race.GetLogicPlayer(1).CarComponent;
-		Collider userBody = Body(user);
-		Collider otherBody = Body(race.GetLogicPlayer(1));
+		Collider userBody = RaceScene.Body(user);
+		Collider otherBody = RaceScene.Body(race.GetLogicPlayer(1));
 
 		Fire(user, PowerUpType.OilSpill);
 		GameObject oil = ((OilSpill)Object.FindObjectOfType(typeof(OilSpill))).gameObject;
@@ -100,9 +91,9 @@ public class PowerUpTests : SceneTest
 		far.transform.position = mine.transform.position + new Vector3(20.0f, 0.0f, 0.0f);
 		user.transform.position = mine.transform.position + new Vector3(0.0f, 0.0f, 20.0f);
 
-		mine.SendMessage("OnTriggerEnter", Body(user));
+		mine.SendMessage("OnTriggerEnter", RaceScene.Body(user));
 		Assert.False(user.CarComponent.slipperyWheels);
-		mine.SendMessage("OnTriggerEnter", Body(near));
+		mine.SendMessage("OnTriggerEnter", RaceScene.Body(near));
 		RunFrames(2);
 		Assert.True(near.CarComponent.slipperyWheels);
 		Assert.True(near.rigidbody.angularVelocity.magnitude > 0.0f);
@@ -120,8 +111,8 @@ public class PowerUpTests : SceneTest
 		Fire(user, PowerUpType.Trap);
 		GameObject trap = ((SpringTrap)Object.FindObjectOfType(typeof(SpringTrap))).gameObject;
 
-		trap.SendMessage("OnTriggerEnter", Body(user));
-		trap.SendMessage("OnTriggerEnter", Body(other));
+		trap.SendMessage("OnTriggerEnter", RaceScene.Body(user));
+		trap.SendMessage("OnTriggerEnter", RaceScene.Body(other));
 		RunFrames(2);
 		Assert.Equal(0.0f, user.rigidbody.angularVelocity.magnitude);
 		// Nose over tail: a spin about the axis to the car's left.
@@ -148,7 +139,7 @@ public class PowerUpTests : SceneTest
 		Assert.Same(ahead.CarComponent, missile.target);
 		RunSeconds(0.5f);
 		Assert.True(Vector3.Distance(missile.transform.position, ahead.transform.position) < 5.0f);
-		missile.gameObject.SendMessage("OnTriggerEnter", Body(ahead));
+		missile.gameObject.SendMessage("OnTriggerEnter", RaceScene.Body(ahead));
 		Assert.True(ahead.CarComponent.slipperyWheels);
 		Assert.False(leader.CarComponent.slipperyWheels);
 	}
@@ -189,8 +180,8 @@ public class PowerUpTests : SceneTest
 		coins.timeToRespawnCoins = 1.0f;
 		RaceManager race = RaceScene.Build();
 		RaceScene.StartRace(race);
-		Collider human = Body(race.GetLogicPlayer(0));
-		Collider ai = Body(race.GetLogicPlayer(1));
+		Collider human = RaceScene.Body(race.GetLogicPlayer(0));
+		Collider ai = RaceScene.Body(race.GetLogicPlayer(1));
 
 		coinObj.SendMessage("OnTriggerEnter", ai);
 		coinObj.SendMessage("OnTriggerEnter", human);

@@ -138,6 +138,15 @@ public static class RaceScene
 		}
 	}
 
+	// The body collider a car prefab holds, on a child of the car as the triggers expect.
+	public static Collider Body(LogicPlayer player)
+	{
+		GameObject body = new GameObject("Body");
+		body.transform.parent = player.transform;
+		body.transform.localPosition = Vector3.zero;
+		return body.AddComponent<BoxCollider>();
+	}
+
 	// Puts the car at that fraction of the lap, facing along the track.
 	public static void PlaceCar(LogicPlayer player, float progress)
 	{

@@ -53,15 +53,23 @@ public class RaceTests : SceneTest
 		TimeAttackCheckpoint checkpoint = new GameObject("Checkpoint").AddComponent<TimeAttackCheckpoint>();
 		checkpoint.transform.position = RaceScene.TrackPoint(0.25f);
 		checkpoint.rewardTime = 10.0f;
+		// One 20 m past the finish line is disabled for the race.
+		TimeAttackCheckpoint nearStart = new GameObject("NearStart").AddComponent<TimeAttackCheckpoint>();
+		nearStart.transform.position = RaceScene.TrackPoint(20.0f / (2.0f * Mathf.PI * RaceScene.TrackRadius));
+		nearStart.rewardTime = 30.0f;
 		RaceManager race = RaceScene.Build(RaceType.TimeAttack, 1, 2);
 		RaceScene.StartRace(race);
 		Assert.Equal(25.0f, race.TimeLeft);
 
+		Collider body = RaceScene.Body(race.GetLocalPlayer());
+		RaceScene.Drive(race, 1.5f, 20);
+		nearStart.gameObject.SendMessage("OnTriggerEnter", body);
+		Assert.Equal(23.5f, race.TimeLeft, 1);
+
 		// Its reward is added once.
-		RaceScene.Drive(race, 10.0f, 20);
-		LogicPlayer me = race.GetLocalPlayer();
-		checkpoint.gameObject.SendMessage("OnTriggerEnter", me.collider);
-		checkpoint.gameObject.SendMessage("OnTriggerEnter", me.collider);
+		RaceScene.Drive(race, 8.5f, 20);
+		checkpoint.gameObject.SendMessage("OnTriggerEnter", body);
+		checkpoint.gameObject.SendMessage("OnTriggerEnter", body);
 		Assert.Equal(25.0f, race.TimeLeft, 1);
 
 		RaceScene.Drive(race, 24.8f, 20);
