@@ -45,13 +45,12 @@ public class MiniMapPlayerManager : MonoBehaviour {
         MeshFilter mf = GetComponent<MeshFilter>();
         Mesh mesh = mf.mesh;
         mesh.Clear();
-        // The backing arrays are passed whole, so any slots past Count are also handed to the
-        // mesh.
-        mesh.vertices = vertices.InternalArray;
-        mesh.normals = normals.InternalArray;
-        mesh.uv = uvs.InternalArray;
-        mesh.colors = colors.InternalArray;
-        mesh.triangles = indices.InternalArray;
+        // Only the entries in use: a car no longer drawn leaves no disc behind.
+        mesh.vertices = vertices.ToArray();
+        mesh.normals = normals.ToArray();
+        mesh.uv = uvs.ToArray();
+        mesh.colors = colors.ToArray();
+        mesh.triangles = indices.ToArray();
     }
 
     public void GeneratePlayers(MiniMap miniMap) {

@@ -183,6 +183,26 @@ public class RaceTests : SceneTest
 	}
 
 	[Fact]
+	public void TheMiniMapShowsADiscForEachCarStillRacing()
+	{
+		GameObject map = new GameObject("MiniMap");
+		map.SetActive(false);
+		map.AddComponent<MiniMap>().miniMapBackground = new GameObject("Background").transform;
+		foreach (System.Type part in new[] { typeof(MiniMapTrack), typeof(MiniMapCamera), typeof(MiniMapPlayerManager) })
+		{
+			new GameObject(part.Name).AddComponent(part).transform.parent = map.transform;
+		}
+		map.SetActive(true);
+		RaceManager race = RaceScene.Build(RaceType.Elimination, 4, 5);
+		RaceScene.StartRace(race);
+		RaceScene.Drive(race, 30.1f, 30, 29, 28, 27);
+		Assert.True(race.GetLogicPlayer(3).IsEliminated);
+
+		Mesh discs = map.GetComponentInChildren<MiniMapPlayerManager>().GetComponent<MeshFilter>().mesh;
+		Assert.Equal(3 * MiniMapPlayer.NumIndicesPerPlayer, discs.triangles.Length);
+	}
+
+	[Fact]
 	public void APowerUpBadgeShowsOverACarAfterAnEliminatedOne()
 	{
 		RaceManager race = RaceScene.Build(RaceType.Elimination, 3, 5);
