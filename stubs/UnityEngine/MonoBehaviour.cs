@@ -79,6 +79,13 @@ namespace UnityEngine
                 if (b.m_running) b.Call(methodName, value);
         }
 
+        // What the engine sends the running scripts on a camera's object once that camera has rendered.
+        internal static void PostRender(GameObject camera)
+        {
+            foreach (MonoBehaviour b in s_all.ToArray())
+                if (b.m_running && b.m_started && b.m_gameObject == camera) b.Call("OnPostRender", null);
+        }
+
         internal static void RunStarts()
         {
             for (bool again = true; again; )

@@ -15,7 +15,8 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
 
         // One frame: pending Starts, FixedUpdate for each fixedDeltaTime of scaled time elapsed, Update, coroutines,
-        // LateUpdate, then the deferred destroys, then a pending level load.
+        // LateUpdate, each enabled camera's render (OnPostRender to the scripts on its object), then the deferred
+        // destroys, then a pending level load.
         public static void RunFrame(float deltaTime)
         {
             Time.s_frame++;
@@ -33,6 +34,8 @@ namespace UnityEngine
             MonoBehaviour.RunAll(Messages.Update);
             Coroutine.RunAll();
             MonoBehaviour.RunAll(Messages.LateUpdate);
+            foreach (Camera camera in Object.FindObjectsOfType(typeof(Camera)))
+                if (camera.enabled) MonoBehaviour.PostRender(camera.gameObject);
             Object.DestroyPending();
             Application.LoadPending();
             Input.EndFrame();

@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -165,6 +166,38 @@ public class RaceTests : SceneTest
 		RunSeconds(1.0f);
 		Assert.Equal(RaceState.Playing, race.State);
 		Assert.True(race.RaceTime > 0.9f);
+	}
+
+	[Fact]
+	public void AStatsGatheringRunTimesTheCarForEachSettingOfStatsTxt()
+	{
+		GameSetupInfo.Instance.GenerateStatsGatheringSetupInfo();
+		RaceManager race = RaceScene.Build();
+		// The car's times are taken as the race camera draws its debug view.
+		Camera camera = ((ThirdPersonCamera)Object.FindObjectOfType(typeof(ThirdPersonCamera))).camera;
+		camera.gameObject.AddComponent<DrawHelper>().debugMat = new Material(Shader.Find("VertexLit"));
+
+		// In each run the car gains 10 m/s a second from the go, up to 60 m/s; after the last run the race goes back to the menu.
+		float speed = 0.0f;
+		while (race != null)
+		{
+			LogicPlayer car = race.GetLogicPlayer(0);
+			speed = car.State == LogicPlayer.PlayerState.Playing ? Mathf.Min(speed + 10.0f * RaceScene.DriveFrameTime, 60.0f) : 0.0f;
+			car.rigidbody.velocity = car.transform.forward * speed;
+			RaceScene.Drive(race, RaceScene.DriveFrameTime, speed);
+		}
+
+		// The shipped stats.txt: the Beetle, 2 torques by 3 differential ratios, a row each; 100, 150 and 200 km/h come at
+		// 2.78, 4.17 and 5.56 s, each time taken to within two frames.
+		string[] rows = File.ReadAllLines(Directory.GetFiles(Path.Combine(GameConstants.SaveDirectory, "Stats"))[0]);
+		Assert.Equal(7, rows.Length);
+		for (int i = 1; i < rows.Length; i++)
+		{
+			string[] cells = rows[i].Split(',');
+			Assert.InRange(float.Parse(cells[2]), 2.78f, 2.88f);
+			Assert.InRange(float.Parse(cells[3]), 4.17f, 4.27f);
+			Assert.InRange(float.Parse(cells[4]), 5.56f, 5.66f);
+		}
 	}
 
 	[Fact]

@@ -18,6 +18,8 @@ public class TrackEditorTests : SceneTest
 	// What the editor scene holds, and the editor objects and test drive car it loads from Resources.
 	private static TrackEditorLogic BuildEditorScene()
 	{
+		// The material the editor camera draws the editor lines in after it renders, as the scene's track hands it over.
+		EditorRenderHelper.Instance.RenderMat = new Material(Shader.Find("VertexLit"));
 		GameObject prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
 		foreach (string path in EditorObjectsList.objects)
