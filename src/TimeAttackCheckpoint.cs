@@ -2,8 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Time attack trigger: a racing car passing through adds rewardTime to the time left, and the
-/// checkpoint then stays hidden until the local player starts another lap. One the race hides at setup
-/// (HideCheckpoint) stays hidden and pays nothing for the whole race.
+/// checkpoint then stays hidden until the local player starts another lap. One the race hides at
+/// setup (HideCheckpoint) stays hidden and pays nothing for the whole race.
 /// </summary>
 public class TimeAttackCheckpoint : MonoBehaviour
 {
