@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -37,20 +38,39 @@ public class RaceTests : SceneTest
 	}
 
 	[Fact]
+	public void EvadeDropsMinesAllAroundTheLap()
+	{
+		RaceManager race = RaceScene.Build(RaceType.Evade, 2, 1, RaceScene.Stadium);
+		RunFrames(1);
+
+		// A drop point every 50 m of the stadium's 1328 m lap but near the finish line; each drops a mine unless a car is near.
+		Assert.Equal(23, race.EvadeObstaclesMgr.ObstaclePoints.Length);
+		Assert.Equal(22, Object.FindObjectsOfType(typeof(Mine)).Length);
+	}
+
+	[Fact]
 	public void TimeAttackEndsWhenTimeRunsOutUnlessACheckpointAddsTime()
 	{
 		TimeAttackCheckpoint checkpoint = new GameObject("Checkpoint").AddComponent<TimeAttackCheckpoint>();
 		checkpoint.transform.position = RaceScene.TrackPoint(0.25f);
 		checkpoint.rewardTime = 10.0f;
+		// One 20 m past the finish line is disabled for the race.
+		TimeAttackCheckpoint nearStart = new GameObject("NearStart").AddComponent<TimeAttackCheckpoint>();
+		nearStart.transform.position = RaceScene.TrackPoint(20.0f / (2.0f * Mathf.PI * RaceScene.TrackRadius));
+		nearStart.rewardTime = 30.0f;
 		RaceManager race = RaceScene.Build(RaceType.TimeAttack, 1, 2);
 		RaceScene.StartRace(race);
 		Assert.Equal(25.0f, race.TimeLeft);
 
+		Collider body = RaceScene.Body(race.GetLocalPlayer());
+		RaceScene.Drive(race, 1.5f, 20);
+		nearStart.gameObject.SendMessage("OnTriggerEnter", body);
+		Assert.Equal(23.5f, race.TimeLeft, 1);
+
 		// Its reward is added once.
-		RaceScene.Drive(race, 10.0f, 20);
-		LogicPlayer me = race.GetLocalPlayer();
-		checkpoint.gameObject.SendMessage("OnTriggerEnter", me.collider);
-		checkpoint.gameObject.SendMessage("OnTriggerEnter", me.collider);
+		RaceScene.Drive(race, 8.5f, 20);
+		checkpoint.gameObject.SendMessage("OnTriggerEnter", body);
+		checkpoint.gameObject.SendMessage("OnTriggerEnter", body);
 		Assert.Equal(25.0f, race.TimeLeft, 1);
 
 		RaceScene.Drive(race, 24.8f, 20);
@@ -149,6 +169,38 @@ public class RaceTests : SceneTest
 	}
 
 	[Fact]
+	public void AStatsGatheringRunTimesTheCarForEachSettingOfStatsTxt()
+	{
+		GameSetupInfo.Instance.GenerateStatsGatheringSetupInfo();
+		RaceManager race = RaceScene.Build();
+		// The car's times are taken as the race camera draws its debug view.
+		Camera camera = ((ThirdPersonCamera)Object.FindObjectOfType(typeof(ThirdPersonCamera))).camera;
+		camera.gameObject.AddComponent<DrawHelper>().debugMat = new Material(Shader.Find("VertexLit"));
+
+		// In each run the car gains 10 m/s a second from the go, up to 60 m/s; after the last run the race goes back to the menu.
+		float speed = 0.0f;
+		while (race != null)
+		{
+			LogicPlayer car = race.GetLogicPlayer(0);
+			speed = car.State == LogicPlayer.PlayerState.Playing ? Mathf.Min(speed + 10.0f * RaceScene.DriveFrameTime, 60.0f) : 0.0f;
+			car.rigidbody.velocity = car.transform.forward * speed;
+			RaceScene.Drive(race, RaceScene.DriveFrameTime, speed);
+		}
+
+		// The shipped stats.txt: the Beetle, 2 torques by 3 differential ratios, a row each; 100, 150 and 200 km/h come at
+		// 2.78, 4.17 and 5.56 s, each time taken to within two frames.
+		string[] rows = File.ReadAllLines(Directory.GetFiles(Path.Combine(GameConstants.SaveDirectory, "Stats"))[0]);
+		Assert.Equal(7, rows.Length);
+		for (int i = 1; i < rows.Length; i++)
+		{
+			string[] cells = rows[i].Split(',');
+			Assert.InRange(float.Parse(cells[2]), 2.78f, 2.88f);
+			Assert.InRange(float.Parse(cells[3]), 4.17f, 4.27f);
+			Assert.InRange(float.Parse(cells[4]), 5.56f, 5.66f);
+		}
+	}
+
+	[Fact]
 	public void TheMiniMapRibbonJoinsOnlyTheTrackEdges()
 	{
 		RaceScene.Build(RaceType.Race, 1, 1);
@@ -161,6 +213,26 @@ public class RaceTests : SceneTest
 		{
 			Assert.NotEqual(miniMapTrack.offset, mesh.vertices[index]);
 		}
+	}
+
+	[Fact]
+	public void TheMiniMapShowsADiscForEachCarStillRacing()
+	{
+		GameObject map = new GameObject("MiniMap");
+		map.SetActive(false);
+		map.AddComponent<MiniMap>().miniMapBackground = new GameObject("Background").transform;
+		foreach (System.Type part in new[] { typeof(MiniMapTrack), typeof(MiniMapCamera), typeof(MiniMapPlayerManager) })
+		{
+			new GameObject(part.Name).AddComponent(part).transform.parent = map.transform;
+		}
+		map.SetActive(true);
+		RaceManager race = RaceScene.Build(RaceType.Elimination, 4, 5);
+		RaceScene.StartRace(race);
+		RaceScene.Drive(race, 30.1f, 30, 29, 28, 27);
+		Assert.True(race.GetLogicPlayer(3).IsEliminated);
+
+		Mesh discs = map.GetComponentInChildren<MiniMapPlayerManager>().GetComponent<MeshFilter>().mesh;
+		Assert.Equal(3 * MiniMapPlayer.NumIndicesPerPlayer, discs.triangles.Length);
 	}
 
 	[Fact]
