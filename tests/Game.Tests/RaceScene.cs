@@ -4,8 +4,8 @@ using UnityEngine;
 
 // The objects a race scene holds (what the engine would load from a track's level), built on the engine stand-in.
 // The track is a ring of TrackNodes (or the nodes a test gives), the finish line at the origin heading +Z and turning
-// right; the start grid sits just behind the finish line, so the first crossing starts lap 0. Cars stand where they are put (no physics): move
-// them with PlaceCar or Drive.
+// right; the start grid sits just behind the finish line, so the first crossing starts lap 0. Cars stand where they
+// are put (no physics): move them with PlaceCar or Drive.
 public static class RaceScene
 {
 	public const int NumTrackNodes = 16;
