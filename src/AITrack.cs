@@ -147,9 +147,9 @@ public class AITrack : MonoBehaviour {
 
             for (int i = 0; i < node.next.Length; ++i) // Check all the next nodes
             {
-                // Only visited nodes are checked, not queued ones, so a node reached by two
-                // branches can be queued and added to the found list twice.
-                if (foundNodes.IndexOf(node.next[i]) < 0) // If we haven't visited it, let's add it to the finishNodes
+                // Both visited and queued nodes are checked, so a node reached by two
+                // branches is queued and added to the found list only once.
+                if (foundNodes.IndexOf(node.next[i]) < 0 && nodesToExplore.IndexOf(node.next[i]) < 0) // If we haven't visited it, let's add it to the finishNodes
                 {
                     nodesToExplore.Add(node.next[i]);
                 }
@@ -180,8 +180,7 @@ public class AITrack : MonoBehaviour {
         while (nodesPending.Count > 0)
         {
             AITrackNode nextNode = null;
-            // The loop keeps scanning after a match and removes by index, so it may pick a later
-            // ready node and skip the element that slides into the removed slot; one node is
+            // The loop stops at the first ready node and removes it by index; one node is
             // processed per pass.
             for (int i = 0; i < nodesPending.Count; ++i)
             {
@@ -189,6 +188,7 @@ public class AITrack : MonoBehaviour {
                 {
                     nextNode = nodesPending[i];
                     nodesPending.RemoveAt(i);
+                    break;
                 }
             }
             // Falls back to the first pending node so the loop always ends even if no node has all

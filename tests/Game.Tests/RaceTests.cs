@@ -154,6 +154,41 @@ public class RaceTests : SceneTest
 	}
 
 	[Fact]
+	public void AnAITrackSplitInThreeGivesOneRespawnLinkPerBranchAndOneAfterTheMerge()
+	{
+		// Start, a node, three branches, the merge, then two corners back to the start: a lap of about 809 m.
+		Vector3[] points = { new Vector3(0, 0, 0), new Vector3(0, 0, 100), new Vector3(-30, 0, 200), new Vector3(0, 0, 200),
+			new Vector3(30, 0, 200), new Vector3(0, 0, 300), new Vector3(100, 0, 300), new Vector3(100, 0, 0) };
+		GameObject holder = new GameObject("AINodes");
+		holder.SetActive(false);
+		AITrackNode[] nodes = new AITrackNode[points.Length];
+		for (int i = 0; i < points.Length; i++)
+		{
+			GameObject node = new GameObject("AINode " + i);
+			node.transform.parent = holder.transform;
+			node.transform.position = points[i];
+			nodes[i] = node.AddComponent<AITrackNode>();
+		}
+		int[][] next = { new[] { 1 }, new[] { 2, 3, 4 }, new[] { 5 }, new[] { 5 }, new[] { 5 }, new[] { 6 }, new[] { 7 }, new[] { 0 } };
+		for (int i = 0; i < nodes.Length; i++)
+		{
+			nodes[i].next = System.Array.ConvertAll(next[i], n => nodes[n]);
+		}
+		holder.SetActive(true);
+		AITrack track = new GameObject("AITrack").AddComponent<AITrack>();
+		track.startNode = nodes[0];
+		track.Init();
+
+		// 162 m into the lap lies on each of the three branches; 485 m only on the link after the merge's corner.
+		AITrackLink[] links;
+		Vector2[] uvs;
+		track.GetPointsInAITrack(0.2f, out links, out uvs);
+		Assert.Equal(new[] { nodes[2], nodes[3], nodes[4] }, System.Array.ConvertAll(links, l => l.Next));
+		track.GetPointsInAITrack(0.6f, out links, out uvs);
+		Assert.Equal(new[] { nodes[7] }, System.Array.ConvertAll(links, l => l.Next));
+	}
+
+	[Fact]
 	public void AStatsGatheringRunIsNotEndedByTheCarBeingPlacedOnTheGrid()
 	{
 		GameSetupInfo info = GameSetupInfo.Instance;
