@@ -52,7 +52,7 @@ public class AvgCalculator
 
       // When the dropped value was the current minimum or maximum, that bound is found again by a
       // full rescan after the new value is added.
-      if( this.values.Count >= maxSize ) {
+      if( maxSize > 0 && this.values.Count >= maxSize ) {
 
          float oldVal = this.values[0];
          this.values.RemoveAt( 0 );
