@@ -96,10 +96,16 @@ public class BinaryDeserializer : IBasicDeserializer
 		bool ret = true;
 		try
 		{
-			// Only one Read of at most 100 KB is done, so longer data or a stream returning fewer
-			// bytes is cut short.
-			byte[] buffer = new byte[1024 * 100];
-			int size = stream.Read(buffer, 0, buffer.Length);
+			// The stream is read to its end in chunks of at most 100 KB.
+			byte[] chunk = new byte[1024 * 100];
+			MemoryStream memory = new MemoryStream();
+			int read;
+			while ((read = stream.Read(chunk, 0, chunk.Length)) > 0)
+			{
+				memory.Write(chunk, 0, read);
+			}
+			byte[] buffer = memory.ToArray();
+			int size = buffer.Length;
 			//create deserializer
 			BinaryDeserializer deserializer = new BinaryDeserializer(buffer, 0, size);
 
