@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -117,7 +118,7 @@ public class CSVLoader
 	public float GetTokenAsFloat(int i)
 	{
 		float val = -1;
-		float.TryParse(nextLineTokens[i], out val);
+		float.TryParse(nextLineTokens[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val);
 		return val;
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Collections.Generic;
@@ -32,7 +33,7 @@ public class StatsGatheringInfo
 			this.values = new float[strValues.Length - 1];
 			for (int i = 1; i < strValues.Length; i++) {
 				// Values that fail to parse are stored as 0.
-				bool valid = float.TryParse(strValues[i], out values[i-1]);
+				bool valid = float.TryParse(strValues[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out values[i-1]);
 				result = result || valid;
 			}
 			

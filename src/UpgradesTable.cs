@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -93,7 +94,7 @@ public class UpgradesTable {
 
 		public string ToCSVLine() {
 			int typeAsInt = (int)type;
-			return string.Format("\"{0}\",{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},{12},{13},{14},{15},{16},{17},{18},{19},{20}", car, type.ToString(), typeAsInt, level, price, incAccel, incTopSpeed, incHandling, incBoost, incWeight, incDrifting, extraTorque, gearRatioMultiplier, dragMultiplier, extraTyreForwardFriction, extraTyreSidewaysFriction, extraBrakeTorque, extraWeight, extraBoostDuration, boostForceMultiplier, changeGearTimeMultiplier);
+			return string.Format(CultureInfo.InvariantCulture, "\"{0}\",{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},{12},{13},{14},{15},{16},{17},{18},{19},{20}", car, type.ToString(), typeAsInt, level, price, incAccel, incTopSpeed, incHandling, incBoost, incWeight, incDrifting, extraTorque, gearRatioMultiplier, dragMultiplier, extraTyreForwardFriction, extraTyreSidewaysFriction, extraBrakeTorque, extraWeight, extraBoostDuration, boostForceMultiplier, changeGearTimeMultiplier);
 		}
 
 		public override string ToString() {

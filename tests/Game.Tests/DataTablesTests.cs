@@ -28,4 +28,14 @@ public class DataTablesTests : SceneTest
 		Assert.Equal(timeTrial.track, setup.LevelName);
 		Assert.Single(setup.Players);
 	}
+
+	[Fact]
+	public void TablesReadTheirDotDecimalsOnAMachineWithCommaDecimals()
+	{
+		WithCommaDecimals(() =>
+		{
+			UpgradesTable upgrades = new UpgradesTable(GameDatabase.Instance.Vehicles);
+			Assert.Equal(0.9f, upgrades.Get("Beetle", UpgradeType.Turbo, 0).dragMultiplier);
+		});
+	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using UnityEngine;
@@ -45,6 +46,24 @@ public abstract class SceneTest : IDisposable
 		}
 		catch (IOException)
 		{
+		}
+	}
+
+	// Runs the action on a machine whose numbers read "1.234,5", then puts the culture back.
+	protected static void WithCommaDecimals(Action action)
+	{
+		CultureInfo before = CultureInfo.CurrentCulture;
+		CultureInfo commaDecimals = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		commaDecimals.NumberFormat.NumberDecimalSeparator = ",";
+		commaDecimals.NumberFormat.NumberGroupSeparator = ".";
+		CultureInfo.CurrentCulture = commaDecimals;
+		try
+		{
+			action();
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = before;
 		}
 	}
 
