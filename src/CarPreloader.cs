@@ -26,13 +26,12 @@ public class CarPreloader : MonoBehaviour
 
     public bool FinishedPreloadingCars
     {
-        // vehiclePrefabs is filled in Start, not as loading finishes, so this can report true
-        // before the coroutine has loaded every model. Entries missing from the table make the
-        // counts differ, and then it never reports true.
-        get { return vehiclePrefabs != null && vehiclePrefabs.Count == vehicleNames.Count; }
+        // Reports true once the coroutine has gone through every model.
+        get { return finishedPreloading; }
     }
 
     private GameObject[] cars;
+    private bool finishedPreloading = false;
 
     private List<string> vehiclePrefabs;
     private List<string> vehicleNames;
@@ -79,6 +78,7 @@ public class CarPreloader : MonoBehaviour
             yield return new WaitForSeconds(0.25f);
             Logger.LogVerbose("PreLoaded car model " + vehiclePrefabs[i]);
         }
+        finishedPreloading = true;
         
     }
 
