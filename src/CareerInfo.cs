@@ -258,6 +258,8 @@ public class CareerInfo : ISerializable
          }
       }
       
+      totalPointsDirty = true;
+
       // The episode is worked out again from the loaded points, so the stored value is
       // overwritten.
       this.currentEpisode = Mathf.Min( TotalPoints / 40, 7 );
