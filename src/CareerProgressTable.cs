@@ -40,7 +40,14 @@ public class CareerProgressTable
 		
 		public void CopyTo(CareerRaceEntry other)
 		{
-			other = MemberwiseClone() as CareerRaceEntry;
+			other.episode = episode;
+			other.eventPos = eventPos;
+			other.raceType = raceType;
+			other.track = track;
+			other.numPlayers = numPlayers;
+			other.firstPositionReward = firstPositionReward;
+			other.upgradesMoney = upgradesMoney;
+			other.unlocked = unlocked;
 		}
 		public bool FillFromCurrLine(CSVLoader loader)
 		{
@@ -63,13 +70,14 @@ public class CareerProgressTable
 		}
 		public string ToCSVLine()
 		{
-			return string.Format("{0};{1};\"{2}\";\"{3}\";{4};{5}",
+			return string.Format("{0};{1};\"{2}\";\"{3}\";{4};{5};{6}",
 			                     episode,
 			                     eventPos,
 			                     raceType.ToString(),
 			                     track,
 			                     numPlayers,
-			                     firstPositionReward);
+			                     firstPositionReward,
+			                     upgradesMoney);
 		}
 		public override string ToString()
 		{
