@@ -284,8 +284,8 @@ public class DrawHelper : MonoBehaviour {
 	
 	public static void DrawCircle(Vector3 center, Vector3 normal, float radius, Color c, int numSteps) {
 		Vector3 vec;
-		// When the normal lies along Z, it is crossed with Y instead of X.
-		if (Mathf.Abs(normal.x) > 1E-5f || Mathf.Abs(normal.y) > 1E-5f) {
+		// When the normal lies along X, it is crossed with Y instead of X.
+		if (Mathf.Abs(normal.y) > 1E-5f || Mathf.Abs(normal.z) > 1E-5f) {
 			vec = new Vector3(1.0f, 0.0f, 0.0f);
 		}
 		else {
