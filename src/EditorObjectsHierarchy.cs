@@ -161,6 +161,8 @@ public class EditorObjectsHierarchy : MonoBehaviour {
             bool showAmbientObjects = (i == ambientSelected );
             for( int k = 0; k < (int)EditorObjectsDataBase.ObjectType.Count; k++ ) {
                 EditorObjectsDataBase.ListObjectsPerType perTypeObjs = ambient.objectsPerType[k];
+                if( perTypeObjs == null )
+                    continue;
                 bool showPerType = ( k == objectTypeSelected && showAmbientObjects );
                 // y is shared across all lists, so the visible buttons stack down one lineHeight
                 // each, while hidden ones take no space.
