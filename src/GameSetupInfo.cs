@@ -378,6 +378,7 @@ public class GameSetupInfo
 		
         // Get the vehicle class for the player's car, and generate new AI players
         CarClass = GameDatabase.Instance.Vehicles[Players[0].VehicleInfo.VehicleName].carClass;
+        Players.RemoveAll(p => p.InputType == InputType.AI);
         GenerateAIPlayers();
 
         Results.Reset(this);
