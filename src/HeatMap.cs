@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Collections.Generic;
 
@@ -184,11 +185,13 @@ public class HeatMap : MonoBehaviour
         bool success = true;
         float x, y, z;
 
-        // A line missing any of the three columns throws IndexOutOfRange, which drops to the catch
-        // and discards every point read so far.
-        success = Single.TryParse(stokens[positionFirstColumn], out x) && success;
-        success = Single.TryParse(stokens[positionFirstColumn + 1], out y) && success;
-        success = Single.TryParse(stokens[positionFirstColumn + 2], out z) && success;
+        // A line missing any of the three columns is skipped.
+        if (stokens.Length < positionFirstColumn + 3) {
+          continue;
+        }
+        success = Single.TryParse(stokens[positionFirstColumn], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out x) && success;
+        success = Single.TryParse(stokens[positionFirstColumn + 1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out y) && success;
+        success = Single.TryParse(stokens[positionFirstColumn + 2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out z) && success;
 
         // Rows whose three columns do not all parse as floats are skipped silently.
         if (success) {
@@ -334,14 +337,8 @@ public class HeatMap : MonoBehaviour
     // cells, since that divisor may sit below the maximum.
     float t = cell.numPoints / numPointsForWarmColor;
     Color color;
-    // Below the midpoint the warm colour is added onto the cold one, and above it the cold colour
-    // is added onto the warm one. Components can go past 1 here; at t = 0.5 the colour is cold
-    // plus warm.
-    if (t <= 0.5f) {
-      color = coldColor + 2.0f * t * warmColor;
-    } else {
-      color = warmColor + 2.0f * (t - 0.5f) * coldColor;
-    }
+    // The colour is interpolated from cold at t = 0 to warm at t = 1, and stays warm beyond that.
+    color = Color.Lerp(coldColor, warmColor, t);
 
     if (hideEmptyCells && fullAlphaPoint > 0.0f)
     {
