@@ -22,8 +22,8 @@ public class HundredMilesAchievement : BaseAchievement
 		}
 		
 		UserStats stats = setupInfo.User.Stats;
-		// Compares metres against 500 × 1609.34, about 804,670 m of lifetime distance.
-		if(stats.distanceRaced >= (float)(500.0 * 1609.34))
+		// Compares metres against 100 × 1609.34, about 160,934 m of lifetime distance.
+		if(stats.distanceRaced >= (float)(100.0 * 1609.34))
 		{			
 			Unlock();	
 		}
