@@ -706,6 +706,7 @@ public class InGameTutorialManager : MonoBehaviour
         pickUpManager.EnablePickUps(true);
         pickUpManager.RespawnPickUps();
         ResetPlayerToAheadPosition(0f, 50f);
+        StopTime();
         AudioListener.volume = audioOffVolume;
 
         state = InGameTutorialState.PowerUpsAcquire;
