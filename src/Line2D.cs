@@ -94,7 +94,7 @@ public partial class Line2D {
     // Returns the minimum distance from a given point to the line, returns the parameter t (that belongs to [0,1] if it's segment) that corresponds to the point in the segment
     public float MinDistanceToPoint(Vector2 p, out float t) {
         t = GetT(p);
-        Vector2 minPoint = GetPoint(t);
+        Vector2 minPoint = start + (end - start) * t;
 
         return Vector2.Distance(minPoint, p);
     }
@@ -143,9 +143,13 @@ public partial class Line2D {
             s = (a.start.x - b.start.x) / upDirB.x;
         }
 
-        t = (b.start.y - a.start.y + s * upDirB.y) / upDirA.y;
+        if (Mathf.Abs(upDirA.y) > Mathf.Abs(upDirA.x)) {
+            t = (b.start.y - a.start.y + s * upDirB.y) / upDirA.y;
+        } else {
+            t = (b.start.x - a.start.x + s * upDirB.x) / upDirA.x;
+        }
 
-        p = a.GetPoint(t);
+        p = a.start + (a.end - a.start) * t;
         return true;
     }
 
