@@ -39,7 +39,7 @@ public class LinearFunction {
         float currentStart  = 0.0f;
         float currentEnd    = delta;
         for (int i = 0; i < values.Length - 1; ++i) {
-            if (currentEnd >= unitValue) {
+            if (currentEnd >= unitValue || i == values.Length - 2) {
                 index = i;
                 break;
             }
