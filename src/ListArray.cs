@@ -117,8 +117,9 @@ public class ListArray<T> {
     /// The next Add doubles from here, e.g. Count 3 grows to 6.
     /// </summary>
     public void SetCapacityToSize() {
-        if (Capacity != size) {
-            Array.Resize(ref array, size);
+        int newCapacity = Mathf.Max(size, 1);
+        if (Capacity != newCapacity) {
+            Array.Resize(ref array, newCapacity);
         }
     }
 
