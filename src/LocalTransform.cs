@@ -35,8 +35,8 @@ public struct LocalTransform {
     // Initializes this local transform with the given game object data
     public void Init(Transform transform) {
         position     = transform.localPosition;
-        // localEulerAngles comes back in 0..360, which is why the angle blending in Lerp can take
-        // the long way.
+        // localEulerAngles comes back in 0..360, which is why the angle blending in Lerp wraps
+        // each component.
         eulerAngles  = transform.localEulerAngles; 
         scale        = transform.localScale;
     }
@@ -45,9 +45,11 @@ public struct LocalTransform {
     public static LocalTransform Lerp(LocalTransform from, LocalTransform to, float t) {
         LocalTransform result;
         result.position    = Vector3.Lerp(from.position, to.position, t);
-        // Angles blend per component, not along the shortest arc. From 350 to 10 degrees, t = 0.5
-        // gives 180.
-        result.eulerAngles = Vector3.Lerp(from.eulerAngles, to.eulerAngles, t);
+        // Angles blend per component along the shortest arc. From 350 to 10 degrees, t = 0.5
+        // gives 360, the same angle as 0.
+        result.eulerAngles = new Vector3(Mathf.LerpAngle(from.eulerAngles.x, to.eulerAngles.x, t),
+                                         Mathf.LerpAngle(from.eulerAngles.y, to.eulerAngles.y, t),
+                                         Mathf.LerpAngle(from.eulerAngles.z, to.eulerAngles.z, t));
         result.scale       = Vector3.Lerp(from.scale, to.scale, t);
 
         return result;
