@@ -13,7 +13,7 @@ public class LocalizationManager
     #region Fields
 
     /// <summary>
-    /// Path relative to Application.dataPath. The file is tab-separated: the first row holds the
+    /// Project-relative asset path under Resources. The file is tab-separated: the first row holds the
     /// language names, column 0 holds the ids.
     /// </summary>
     public const string LocalizationDir = "Assets/Resources/Localization";
@@ -99,12 +99,10 @@ public class LocalizationManager
 		string filename = string.Empty;
 		try
 		{
-			filename = LocalizationFilename + LocalizationFileExt;
-			filename = Path.Combine(LocalizationDir, filename);
-			filename = Path.Combine(Application.dataPath, filename);
+			filename = LocalizationDir.Substring("Assets/Resources/".Length) + "/" + LocalizationFilename;
 
-			FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read);
-			reader = new StreamReader(stream);
+			TextAsset asset = (TextAsset)Resources.Load(filename, typeof(TextAsset));
+			reader = new StreamReader(new MemoryStream(asset.bytes));
 
 			AnalyzeLocalizationFile(reader);
 		}
@@ -207,9 +205,9 @@ public class LocalizationManager
         Language language;
 
 		//Find out the language! (I bet this is platform dependent...)
-		CultureInfo ci = CultureInfo.CurrentCulture;
-        // Compares the culture's English display name, so only neutral names such as "English"
-        // match. Anything else falls back to English.
+		CultureInfo ci = CultureInfo.CurrentCulture.IsNeutralCulture ? CultureInfo.CurrentCulture : CultureInfo.CurrentCulture.Parent;
+        // Compares the English display name of the neutral culture, so regional variants match
+        // their language. Anything else falls back to English.
         if (ci.EnglishName.ToLower() == "english")
         {
             language = Language.English;
