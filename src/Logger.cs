@@ -54,8 +54,11 @@ public static class Logger {
             logStream.WriteLine("Log for game. " + DateTime.Now.ToString());
 
             // Starts the flush clock. The first flush happens on the first log call made at least
-            // 5 seconds later.
+            // 5 seconds later, or on the first error.
             lastFlushTime = DateTime.Now;
+
+            // Write out any buffered lines when the application quits
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => { if (logStream != null) { logStream.Flush(); } };
 
         } catch (Exception) {
             // Something went wrong, we can't login in disk, log this message to the console
@@ -193,13 +196,14 @@ public static class Logger {
             // As with warnings, only the file line adds "(Error) ".
             string finalMessage = t.ToString() + " - " + channelName + "(Error) " + message;
             logStream.WriteLine(finalMessage);
-            FlushIfNecessary();
+            logStream.Flush();
+            lastFlushTime = DateTime.Now;
         }
     }
 
     /// <summary>
-    /// Flushes at most once every 5 seconds, and only when a log call arrives. Buffered lines reach
-    /// the disk only when a later call passes that mark.
+    /// Flushes at most once every 5 seconds, and only when a log call arrives. Otherwise, buffered lines
+    /// reach the disk only when a later call passes that mark, an error is logged, or the application quits.
     /// </summary>
     private static void FlushIfNecessary() {
         DateTime lastLogTime = DateTime.Now;
