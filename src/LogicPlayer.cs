@@ -413,6 +413,8 @@ public class LogicPlayer : DebugRenderObj {
 		lastLapFinishTime = 0.0f;
 
 		finished = false;
+		finishTime = 0.0f;
+		isEliminated = false;
 		state = LogicPlayer.PlayerState.Paused;
 
 		// Clearing the link makes the next track update search the whole track again.
