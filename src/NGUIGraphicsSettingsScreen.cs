@@ -221,12 +221,13 @@ public class NGUIGraphicsSettingsScreen : NGUIBaseScreen
         fullscreen = fullscreenCheckbox.isChecked;
         // Resolutions are only read in PostActivation, so this guards against applying before the
         // screen was ever shown.
-        if(availableResolutions != null)
+        if (availableResolutions == null)
         {
-            int width = availableResolutions[currentResolution].width;
-            int height = availableResolutions[currentResolution].height;
-            Screen.SetResolution(width, height, fullscreen);
+            return;
         }
+        int width = availableResolutions[currentResolution].width;
+        int height = availableResolutions[currentResolution].height;
+        Screen.SetResolution(width, height, fullscreen);
 
         if (currentQualityLevel >= 0)
         {
