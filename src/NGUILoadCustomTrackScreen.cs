@@ -178,6 +178,7 @@ public class NGUILoadCustomTrackScreen : NGUIBaseScreen
             DebugUtils.Assert(newButton != null, "WTF?! Duplicating an object with a button should provide another button!");
 
             buttons.Add(newButton); 
+            UIEventListener.Get(newButton.gameObject).onClick += OnFileButtonClick;
             lastObject = newObject;
         }
     }
@@ -186,8 +187,9 @@ public class NGUILoadCustomTrackScreen : NGUIBaseScreen
     {
         for(int i =0; i < buttons.Count; i++)
         {
-            // Buttons created later by ExtendFileButtonsList are clones, so they come with this
-            // handler too only if the cloned component carries it.
+            // Rows cloned by ExtendFileButtonsList before Start already have the handler; removing
+            // it first keeps it registered once.
+            UIEventListener.Get(buttons[i].gameObject).onClick -= OnFileButtonClick;
             UIEventListener.Get(buttons[i].gameObject).onClick += OnFileButtonClick;
         }
     }

@@ -205,6 +205,15 @@ public class OnlineTests : SceneTest
 		UIEventListener.Get(shared).onClick(shared);
 		Assert.Equal("Shared.track", GameSetupInfo.Instance.TrackInfo.filename);
 		Assert.True(GameSetupInfo.Instance.TrackInfo.isDownloaded);
+
+		// A track saved since gets a row cloned on the next visit, and a click on it selects it too.
+		File.WriteAllBytes(LevelSerializer.GetFilePath("Other"), new byte[] { 7 });
+		menus.ChangeScreen(ScreenType.LoadCustomTrack);
+		RunSeconds(1);
+		shared = screen.filesListGrid.GetComponentsInChildren<UIButton>()[2].gameObject;
+		Assert.NotEqual("Shared.track", GameSetupInfo.Instance.TrackInfo.filename);
+		UIEventListener.Get(shared).onClick(shared);
+		Assert.Equal("Shared.track", GameSetupInfo.Instance.TrackInfo.filename);
 	}
 
 	// UGCFilesUpdater waits for an answer to every details request it makes, failed ones included.
