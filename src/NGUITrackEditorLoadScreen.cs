@@ -181,6 +181,7 @@ public class NGUITrackEditorLoadScreen : NGUIBaseScreen
 			DebugUtils.Assert(b != null, "WTF?! Duplicating an object with a button should provide another button!");
 			
 			buttons.Add(b);
+			UIEventListener.Get(b.gameObject).onClick += OnFileButtonClick;
 			
 			last = newButton;
 		}
@@ -190,6 +191,8 @@ public class NGUITrackEditorLoadScreen : NGUIBaseScreen
 	{
 		for(int i = 0; i < buttons.Count; i++)
 		{
+			// Rows cloned before Start already have the handler; removing it first keeps it once.
+			UIEventListener.Get(buttons[i].gameObject).onClick -= OnFileButtonClick;
 			UIEventListener.Get(buttons[i].gameObject).onClick += OnFileButtonClick;
 		}
 	}
