@@ -537,7 +537,7 @@ public class OnlineLobby
 
     private void HandlePreRaceSynching(byte[] packet, uint size, ulong sender)
     {
-        if (IsLobbyOwner() || sender != GetLobbyOwner())
+        if (IsLobbyOwner() || sender != GetLobbyOwner() || !playerInRace)
         {
             return;
         }
@@ -547,6 +547,11 @@ public class OnlineLobby
         if (state < OnlineLobbyState.SynchingRace)
         {
             GoToNextState();
+        }
+
+        if (raceManager == null)
+        {
+            return;
         }
 
         PreRaceSynchingMessage msg = new PreRaceSynchingMessage();
@@ -573,7 +578,7 @@ public class OnlineLobby
 
     private void HandleRaceStart(byte[] packet, uint size, ulong sender)
     {
-        if (IsLobbyOwner() || sender != GetLobbyOwner())
+        if (IsLobbyOwner() || sender != GetLobbyOwner() || !playerInRace)
         {
             return;
         }
@@ -582,6 +587,11 @@ public class OnlineLobby
         if (state < OnlineLobbyState.SynchingRace)
         {
             GoToNextState();
+        }
+
+        if (raceManager == null)
+        {
+            return;
         }
 
         // A zero countdown is used here to make the local race start right away, in step with the
@@ -986,6 +996,7 @@ public class OnlineLobby
         SteamNetworking networking = SteamSDK.Instance.API.Networking;
 
         confirmedPlayers.Clear();
+        playersState = null;
         for (int i = 0; i < players.Count; i++)
         {
             // Only count people that want to join the race!

@@ -161,6 +161,25 @@ public class OnlineTests : SceneTest
 		Assert.Equal(OnlineLobbyState.AcceptingNewPlayers, lobby.State);
 	}
 
+	// A member who did not join the round only watches; the host's race start messages reach it all the same.
+	[Fact]
+	public void SpectatorTakesTheHostsRaceStartMessagesWithoutARace()
+	{
+		StartSteam();
+		OnlineLobby lobby = new OnlineLobby(null);
+		// A lobby the stand-in does not hold: its owner (0) is someone else, so the local user is a client.
+		lobby.Init(1);
+		lobby.GoToNextState();
+		lobby.GoToNextState();
+		Assert.Equal(OnlineLobbyState.PlayerNotInRace, lobby.State);
+		byte[] sync = OnlineManager.ConvertMessageToByteArray(OnlineMessageType.PreRaceSynching,
+			new PreRaceSynchingMessage { raceTime = -1.5f });
+		lobby.HandleRecievedMessage(OnlineMessageType.PreRaceSynching, sync, (uint)sync.Length, lobby.GetLobbyOwner());
+		lobby.HandleRecievedMessage(OnlineMessageType.RaceStart, new byte[] { (byte)OnlineMessageType.RaceStart }, 1,
+			lobby.GetLobbyOwner());
+		Assert.Equal(OnlineLobbyState.PlayerNotInRace, lobby.State);
+	}
+
 	[Fact]
 	public void WorkshopTrackComesDownIntoTheDownloadedTracksAndIsListedOnceAsDownloaded()
 	{
