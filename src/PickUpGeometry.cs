@@ -229,7 +229,7 @@ public class PickUpGeometry : MonoBehaviour {
 			for (int i=0; i < ringPoints.Length; ++i){
 				// Only x and z are scaled, so rings grow outward in their plane while keeping
 				// height.
-				Vector3 point = new Vector3(ringPoints[i].x * radiusScale, ringPoints[i].y,
+				Vector3 point = new Vector3(ringPoints[i].x * radiusScale, ringPoints[i].y + ringY,
 				                            ringPoints[i].z * radiusScale);
 
 				Vector3 vertex = mat.MultiplyPoint(point);
