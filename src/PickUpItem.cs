@@ -159,6 +159,11 @@ public class PickUpItem : MonoBehaviour {
 	public void Reset() {
 		this.available = true;
 		this.hiddenTimer = 0.0f;
+		if (this.beingPicked) {
+			this.transform.localPosition = this.origLocalPos;
+			this.transform.localScale = this.origLocalScale;
+			this.pickUpPlayer = null;
+		}
 		this.beingPicked = false;
 		this.animTimer = 0.0f;
 		this.collider.enabled = true;

@@ -252,8 +252,8 @@ public class PickUpManager : MonoBehaviour {
             return;
         }
 
-        pickUps[index].transform.position = position;
         pickUps[index].Reset();
+        pickUps[index].transform.position = position;
         pickUps[index].SetPowerUp(type);
     }
 

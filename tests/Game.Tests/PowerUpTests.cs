@@ -55,6 +55,23 @@ public class PowerUpTests : SceneTest
 	}
 
 	[Fact]
+	public void PickUpsRespawnedWhileOneIsBeingPickedShowItWholeWhereItWas()
+	{
+		PickUpItem item = new GameObject("PickUp").AddComponent<PickUpItem>();
+		Vector3 at = RaceScene.TrackPoint(0.02f);
+		item.transform.position = at;
+		RaceManager race = StartRaceWithPowerUps(2);
+		race.GetLogicPlayer(0).gameObject.SendMessage("OnTriggerEnter", item.collider);
+		RunFrames(5);
+		Assert.True(item.IsBeingPickedUp);
+
+		// As the tutorial's power-up lesson does each time it starts.
+		race.PickUpManager.RespawnPickUps();
+		Assert.Equal(Vector3.one, item.transform.localScale);
+		Assert.Equal(at, item.transform.position);
+	}
+
+	[Fact]
 	public void SpillsMakeTheWheelsOfOtherCarsSlipperyOrGlued()
 	{
 		RaceManager race = StartRaceWithPowerUps(2);
