@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.IO;
+using System.Globalization;
 
 
 /// <summary>
@@ -24,12 +25,12 @@ public class StatsGatheringResults {
 			for (int i = 0; i < values.Length; ++i) {
 				// Three decimals are fixed, so finer differences between tuning values are lost in
 				// the file.
-				string s = string.Format("{0:0.000}," , values[i]);
+				string s = string.Format(CultureInfo.InvariantCulture, "{0:0.000}," , values[i]);
 				sinLine += s;
 			}
 			// write each result
 			for (int i = 0; i < results.Length; ++i) {
-				string s = string.Format("{0:0.000}," , results[i]);
+				string s = string.Format(CultureInfo.InvariantCulture, "{0:0.000}," , results[i]);
 				sinLine += s;
 			}
 			

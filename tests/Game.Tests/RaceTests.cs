@@ -236,6 +236,18 @@ public class RaceTests : SceneTest
 	}
 
 	[Fact]
+	public void StatsTxtAndTheStatsFileKeepDotDecimalsOnAMachineWithCommaDecimals()
+	{
+		WithCommaDecimals(() =>
+		{
+			GameSetupInfo.Instance.GenerateStatsGatheringSetupInfo();
+			new StatsGatheringResults(GameSetupInfo.Instance.StatsGatheringSetupInfo).SaveToFile("comma");
+			string[] rows = File.ReadAllLines(StatsGatheringResults.GetFilePath("comma"));
+			Assert.Equal("300.000,3.000,-1.000,-1.000,-1.000,", rows[1]);
+		});
+	}
+
+	[Fact]
 	public void TheMiniMapRibbonJoinsOnlyTheTrackEdges()
 	{
 		RaceScene.Build(RaceType.Race, 1, 1);
