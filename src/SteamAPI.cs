@@ -83,7 +83,7 @@ public class SteamAPI
 
 		// Overwrites the result of SteamAPI_Init, so Initialized ends up reporting whether the
 		// stats request was also accepted.
-		initialized = Steam_InitStatsAndAchievements(OnStatsReceivedStatic);
+		initialized = Steam_InitStatsAndAchievements(statsReceivedCallback);
 		
 		// The helpers are initialized even if the stats request failed, so they still work when
 		// Init returns false.
@@ -131,7 +131,7 @@ public class SteamAPI
 	/// </summary>
 	public bool StoreStats()
 	{
-		return Steam_StoreStats(OnStatsStoredStatic, OnAchievementStoredStatic);
+		return Steam_StoreStats(statsStoredCallback, achievementStoredCallback);
 	}
 
 	public int GetStatInt(string name)
@@ -302,6 +302,10 @@ public class SteamAPI
 	/// </summary>
 	[UnmanagedFunctionPointer(CallingConvention.StdCall)]
 	private delegate void UserStatsCallback(bool resultsOk);
+
+	private static readonly UserStatsCallback statsReceivedCallback = OnStatsReceivedStatic;
+	private static readonly UserStatsCallback statsStoredCallback = OnStatsStoredStatic;
+	private static readonly UserStatsCallback achievementStoredCallback = OnAchievementStoredStatic;
 
 	private bool initialized;
 	private bool statsReceived;
