@@ -83,14 +83,14 @@ public class SteamCloudStorage
 	{
 		// Throws on a null tag array; pass an empty array to publish without tags.
 		return Steam_PublishWorkshopFile(appId, filename, previewFilename, title, description, 
-			tags, tags.Length, OnFilePublishedStatic);
+			tags, tags.Length, filePublishedCallback);
 	}
 
 	public bool UpdatePublishedWorkshopFile(ulong fileId, string filename, string previewFilename, 
 		string title, string description, string[] tags)
 	{
 		return Steam_UpdatePublishedWorkshopFile(fileId, filename, previewFilename, title, description,
-			tags, tags.Length, OnPublishedFileUpdatedStatic);
+			tags, tags.Length, publishedFileUpdatedCallback);
 	}
 
 	public bool GetUserSubscribedFiles()
@@ -104,17 +104,17 @@ public class SteamCloudStorage
 	public bool GetUserSubscribedFiles(uint startIndex)
 	{
 		totalSubscribedFiles = (int)startIndex;
-		return Steam_GetUserSubscribedFiles(startIndex, OnEnumerateUserSubscribedFilesStatic);
+		return Steam_GetUserSubscribedFiles(startIndex, enumerateUserSubscribedFilesCallback);
 	}
 
 	public bool GetPublishedFileDetails(ulong fileId)
 	{
-		return Steam_GetPublishedFileDetails(fileId, OnPublishedFileDetailsStatic);
+		return Steam_GetPublishedFileDetails(fileId, publishedFileDetailsCallback);
 	}
 
 	public bool DownloadUGCFile(ulong ugcFileId)
 	{
-		return Steam_DownloadUGCFile(ugcFileId, OnUGCFileDownloadedStatic);
+		return Steam_DownloadUGCFile(ugcFileId, downloadedFileCallback);
 	}
 
 	[DllImport("SteamWrapper", CallingConvention=CallingConvention.StdCall)]
@@ -317,6 +317,12 @@ public class SteamCloudStorage
 		int fileSize);
 
 	private SteamAPI api;
+
+	private static readonly FilePublishedCallback filePublishedCallback = OnFilePublishedStatic;
+	private static readonly FilePublishedCallback publishedFileUpdatedCallback = OnPublishedFileUpdatedStatic;
+	private static readonly EnumerateUserSubscribedFilesCallback enumerateUserSubscribedFilesCallback = OnEnumerateUserSubscribedFilesStatic;
+	private static readonly GetPublishedFileDetailsCallback publishedFileDetailsCallback = OnPublishedFileDetailsStatic;
+	private static readonly DownloadedFileCallback downloadedFileCallback = OnUGCFileDownloadedStatic;
 
 	private int totalSubscribedFiles;
 }
