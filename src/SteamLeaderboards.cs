@@ -80,7 +80,7 @@ public class SteamLeaderboards
 		entries.Clear();
 		// A plain lookup must not download entries, even if an earlier request had asked for them.
 		downloadEntriesWhenLeaderboardFound = false;
-		bool success =Steam_FindLeaderboard(name, OnLeaderboardFoundStatic);
+		bool success =Steam_FindLeaderboard(name, leaderboardFoundCallback);
 		if (!success)
 		{
 			// Clearing the name makes LeaderboardAvailable false and makes the next lookup ask the
@@ -110,7 +110,7 @@ public class SteamLeaderboards
 		entries.Clear();
 		downloadEntriesWhenLeaderboardFound = true;
 		findFriendEntries = false;
-		bool success = Steam_FindLeaderboard(name, OnLeaderboardFoundStatic);
+		bool success = Steam_FindLeaderboard(name, leaderboardFoundCallback);
 		if (!success)
 		{
 			leaderboardName = string.Empty;
@@ -136,7 +136,7 @@ public class SteamLeaderboards
 		entries.Clear();
 		downloadEntriesWhenLeaderboardFound = true;
 		findFriendEntries = true;
-		bool success = Steam_FindLeaderboard(name, OnLeaderboardFoundStatic);
+		bool success = Steam_FindLeaderboard(name, leaderboardFoundCallback);
 		if (!success)
 		{
 			leaderboardName = string.Empty;
@@ -153,7 +153,7 @@ public class SteamLeaderboards
 			return false;
 		}
 
-		bool success = Steam_UploadLeaderboardScoreWithInfo(score, extraInfo, OnScoreUploadedStatic);
+		bool success = Steam_UploadLeaderboardScoreWithInfo(score, extraInfo, scoreUploadedCallback);
 
 		return success;
 	}
@@ -241,11 +241,11 @@ public class SteamLeaderboards
 			{
 				if (!findFriendEntries)
 				{
-					operationSuccess = Steam_DownloadScoresAroundUser(OnScoresDownloadedStatic);
+					operationSuccess = Steam_DownloadScoresAroundUser(scoresDownloadedCallback);
 				}
 				else
 				{
-					operationSuccess = Steam_DownloadFriendsScores(OnScoresDownloadedStatic);
+					operationSuccess = Steam_DownloadFriendsScores(scoresDownloadedCallback);
 				}
 			}
 			// The board is marked available and found even if starting the download fails; that
@@ -341,4 +341,7 @@ public class SteamLeaderboards
 	private List<LeaderboardEntry> entries = new List<LeaderboardEntry>(MaxNumEntries);
 	private bool downloadEntriesWhenLeaderboardFound;
 	private bool findFriendEntries;
+	private static readonly LeaderboardsCallback leaderboardFoundCallback = OnLeaderboardFoundStatic;
+	private static readonly LeaderboardsCallback scoreUploadedCallback = OnScoreUploadedStatic;
+	private static readonly LeaderboardsCallback scoresDownloadedCallback = OnScoresDownloadedStatic;
 }
