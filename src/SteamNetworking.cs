@@ -22,6 +22,11 @@ public class SteamNetworking
 	
 	private SteamAPI api;
 	
+	private static readonly LobbyDataUpdatedCallback lobbyDataUpdatedCallback = OnLobbyDataUpdatedStatic;
+	private static readonly MatchmakingCallback listOfLobbiesRetrievedCallback = OnListOfLobbiesRetrievedStatic;
+	private static readonly LobbyCreatedOrJoinedCallback lobbyCreatedCallback = OnLobbyCreatedStatic;
+	private static readonly LobbyCreatedOrJoinedCallback lobbyEnteredCallback = OnLobbyEnteredStatic;
+	
 	private bool initialized;
 	public bool Initialized {
 		get { return initialized; }
@@ -51,7 +56,7 @@ public class SteamNetworking
 		
 		// The native side calls the static handler, which forwards to the instance reached through
 		// SteamSDK.
-		Steam_SetLobbyUpdateCallback(OnLobbyDataUpdatedStatic);
+		Steam_SetLobbyUpdateCallback(lobbyDataUpdatedCallback);
 		
 		return initialized;
 	}
@@ -72,7 +77,7 @@ public class SteamNetworking
 	public bool RequestListOfAvailableLobbies()
 	{
 		availableLobbies.Clear();
-		return Steam_RequestListLobbies(OnListOfLobbiesRetrievedStatic);
+		return Steam_RequestListLobbies(listOfLobbiesRetrievedCallback);
 	}
 	
 	/// <summary>
@@ -81,12 +86,12 @@ public class SteamNetworking
 	/// </summary>
 	public bool CreateLobby(int maxPlayers)
 	{
-		return Steam_CreateLobby(maxPlayers, OnLobbyCreatedStatic);
+		return Steam_CreateLobby(maxPlayers, lobbyCreatedCallback);
 	}
 	
 	public bool JoinLobby(UInt64 lobbyId)
 	{
-		return Steam_JoinLobby(lobbyId, OnLobbyEnteredStatic);
+		return Steam_JoinLobby(lobbyId, lobbyEnteredCallback);
 	}
 	
 	/// <summary>
