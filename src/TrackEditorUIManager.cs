@@ -170,15 +170,16 @@ public class TrackEditorUIManager : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Each callback is cleared after it runs, so a second OK without a new ShowMessageDialog only
+	/// Each callback is cleared when it runs, so a second OK without a new ShowMessageDialog only
 	/// triggers the assert.
 	/// </summary>
 	internal void OnOK() {
 		DebugUtils.Assert(okDelegate != null, "Error! Receiving the 'ok' message but we have no delegate to handle it!");
-		if (okDelegate != null) {
-			okDelegate();
-		}
+		DialogDelegate callback = okDelegate;
 		okDelegate = null;
+		if (callback != null) {
+			callback();
+		}
 	}
 	
 	internal void OnYes() {
