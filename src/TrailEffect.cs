@@ -58,8 +58,8 @@ public class TrailEffect : MonoBehaviour
 	}
 	
 	void FixedUpdate() {
-		// Scaled by timeScale, so trails freeze and age with game time.
-		float dt = Time.timeScale * Time.fixedDeltaTime;
+		// FixedUpdate already follows game time, so trails freeze and age with it.
+		float dt = Time.fixedDeltaTime;
 
 		for (int i = particles.Count - 1; i >= 0; --i) {
 			particles[i].Update(dt);
