@@ -234,8 +234,8 @@ public class UIEpisodeEvent : MonoBehaviour
 		
 		hidingState = HidingState.FadingOut;
 		// Fades only alpha, from the current value, so a reversed fade continues without a jump.
-		Color argb = new Color(0, 0, 0, color.a);
-		colorInterpolator.Init(argb, new Color(0, 0, 0, 0), interpolationTime);
+		Color argb = new Color(normalStateColor.r, normalStateColor.g, normalStateColor.b, color.a);
+		colorInterpolator.Init(argb, new Color(normalStateColor.r, normalStateColor.g, normalStateColor.b, 0), interpolationTime);
 	}
 	
 	public void ShowEpisode(float interpolationTime)
@@ -246,10 +246,10 @@ public class UIEpisodeEvent : MonoBehaviour
 		}
 		
 		hidingState = HidingState.FadingIn;
-		Color argb = new Color(0, 0, 0, color.a);
-		// Fades back to the lock colour's alpha; the full colour is restored when the fade
+		Color argb = new Color(normalStateColor.r, normalStateColor.g, normalStateColor.b, color.a);
+		// Fades back to the lock colour's alpha; the lock colour is also set when the fade
 		// finishes.
-		Color targetArgb = new Color(0, 0, 0, normalStateColor.a);
+		Color targetArgb = normalStateColor;
 		colorInterpolator.Init(argb, targetArgb, interpolationTime);
 	}
 }
