@@ -48,6 +48,8 @@ public class UISelectFromListControl : MonoBehaviour {
 		internal set 
 		{ 
 			this.selectionPointer = value;
+			this.selectionTarget = value;
+			this.selectionOrigin = value;
 		}
 	}
 
