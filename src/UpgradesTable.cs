@@ -89,7 +89,26 @@ public class UpgradesTable {
 		}
 
 		public void CopyTo(UpgradeEntry entry) {
-			entry = this.MemberwiseClone() as UpgradeEntry;
+			entry.car = car;
+			entry.type = type;
+			entry.level = level;
+			entry.price = price;
+			entry.incAccel = incAccel;
+			entry.incTopSpeed = incTopSpeed;
+			entry.incHandling = incHandling;
+			entry.incBoost = incBoost;
+			entry.incWeight = incWeight;
+			entry.incDrifting = incDrifting;
+			entry.extraTorque = extraTorque;
+			entry.gearRatioMultiplier = gearRatioMultiplier;
+			entry.dragMultiplier = dragMultiplier;
+			entry.extraTyreForwardFriction = extraTyreForwardFriction;
+			entry.extraTyreSidewaysFriction = extraTyreSidewaysFriction;
+			entry.extraBrakeTorque = extraBrakeTorque;
+			entry.extraWeight = extraWeight;
+			entry.extraBoostDuration = extraBoostDuration;
+			entry.boostForceMultiplier = boostForceMultiplier;
+			entry.changeGearTimeMultiplier = changeGearTimeMultiplier;
 		}
 
 		public string ToCSVLine() {
