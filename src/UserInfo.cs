@@ -193,8 +193,8 @@ public class UserInfo : ISerializable
 					Debug.LogWarning("Unable to find skin unlock: " + unlock.vehicleForSkin + " - " + unlock.skinUnlocked);
 				}
 				
-				if (showNotification) {
-					// paintjobEntry is used here even when the lookup above returned null.
+				if (showNotification && paintjobEntry != null) {
+					// Only pushed when the lookup above found the paint job.
 					notifSystem.PushSkinUnlockedNotification(paintjobEntry.car, paintjobEntry.name);
 				}
 			}
