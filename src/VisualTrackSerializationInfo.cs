@@ -260,7 +260,7 @@ public class VisualTrackSerializationInfo : ISerializable
             objects.Add(newObj);
         }
 
-        return true;
+        return succeeded;
     }
     #endregion
 }

@@ -216,6 +216,21 @@ public class TrackEditorTests : SceneTest
 		Assert.Equal("Round the duck", logic.ShareInfo.description);
 		Assert.Equal(new string[] { "Kids", "Short" }, logic.ShareInfo.tags);
 		Assert.Equal(1234ul, logic.ShareInfo.steamFileId);
+
+		// A file whose duck entry lost its scale is refused rather than built in part.
+		string path = LevelSerializer.GetFilePath("Loop.track");
+		byte[] data = File.ReadAllBytes(path);
+		int at = 0;
+		while (System.BitConverter.ToUInt32(data, at) != Utils.Hash("scale"))
+		{
+			at++;
+		}
+		data[at]++;
+		File.WriteAllBytes(path, data);
+		ClearScene();
+		logic = BuildEditorScene();
+		RunFrames(1);
+		Assert.Equal(0, logic.visualTrackRoot.childCount);
 	}
 
 	// A drag's offset is snapped before it is added to the object's position (the drag itself needs the mouse and a
