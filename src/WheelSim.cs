@@ -272,7 +272,8 @@ public class WheelSim : MonoBehaviour
 		{
 			// render suspension (axial) forces
 			Gizmos.color = Color.red;
-			Utils.DrawGizmosArrow(transform.position, transform.position+forceScaleFactor*suspension.lastSuspensionForce);
+			if (suspension != null)
+				Utils.DrawGizmosArrow(transform.position, transform.position+forceScaleFactor*suspension.lastSuspensionForce);
 			
 			// render forward force
 			Gizmos.color = Color.blue;
