@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -88,12 +89,31 @@ public class UpgradesTable {
 		}
 
 		public void CopyTo(UpgradeEntry entry) {
-			entry = this.MemberwiseClone() as UpgradeEntry;
+			entry.car = car;
+			entry.type = type;
+			entry.level = level;
+			entry.price = price;
+			entry.incAccel = incAccel;
+			entry.incTopSpeed = incTopSpeed;
+			entry.incHandling = incHandling;
+			entry.incBoost = incBoost;
+			entry.incWeight = incWeight;
+			entry.incDrifting = incDrifting;
+			entry.extraTorque = extraTorque;
+			entry.gearRatioMultiplier = gearRatioMultiplier;
+			entry.dragMultiplier = dragMultiplier;
+			entry.extraTyreForwardFriction = extraTyreForwardFriction;
+			entry.extraTyreSidewaysFriction = extraTyreSidewaysFriction;
+			entry.extraBrakeTorque = extraBrakeTorque;
+			entry.extraWeight = extraWeight;
+			entry.extraBoostDuration = extraBoostDuration;
+			entry.boostForceMultiplier = boostForceMultiplier;
+			entry.changeGearTimeMultiplier = changeGearTimeMultiplier;
 		}
 
 		public string ToCSVLine() {
 			int typeAsInt = (int)type;
-			return string.Format("\"{0}\",{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},{12},{13},{14},{15},{16},{17},{18},{19},{20}", car, type.ToString(), typeAsInt, level, price, incAccel, incTopSpeed, incHandling, incBoost, incWeight, incDrifting, extraTorque, gearRatioMultiplier, dragMultiplier, extraTyreForwardFriction, extraTyreSidewaysFriction, extraBrakeTorque, extraWeight, extraBoostDuration, boostForceMultiplier, changeGearTimeMultiplier);
+			return string.Format(CultureInfo.InvariantCulture, "\"{0}\",{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},{12},{13},{14},{15},{16},{17},{18},{19},{20}", car, type.ToString(), typeAsInt, level, price, incAccel, incTopSpeed, incHandling, incBoost, incWeight, incDrifting, extraTorque, gearRatioMultiplier, dragMultiplier, extraTyreForwardFriction, extraTyreSidewaysFriction, extraBrakeTorque, extraWeight, extraBoostDuration, boostForceMultiplier, changeGearTimeMultiplier);
 		}
 
 		public override string ToString() {

@@ -161,6 +161,25 @@ public class OnlineTests : SceneTest
 		Assert.Equal(OnlineLobbyState.AcceptingNewPlayers, lobby.State);
 	}
 
+	// A member who did not join the round only watches; the host's race start messages reach it all the same.
+	[Fact]
+	public void SpectatorTakesTheHostsRaceStartMessagesWithoutARace()
+	{
+		StartSteam();
+		OnlineLobby lobby = new OnlineLobby(null);
+		// A lobby the stand-in does not hold: its owner (0) is someone else, so the local user is a client.
+		lobby.Init(1);
+		lobby.GoToNextState();
+		lobby.GoToNextState();
+		Assert.Equal(OnlineLobbyState.PlayerNotInRace, lobby.State);
+		byte[] sync = OnlineManager.ConvertMessageToByteArray(OnlineMessageType.PreRaceSynching,
+			new PreRaceSynchingMessage { raceTime = -1.5f });
+		lobby.HandleRecievedMessage(OnlineMessageType.PreRaceSynching, sync, (uint)sync.Length, lobby.GetLobbyOwner());
+		lobby.HandleRecievedMessage(OnlineMessageType.RaceStart, new byte[] { (byte)OnlineMessageType.RaceStart }, 1,
+			lobby.GetLobbyOwner());
+		Assert.Equal(OnlineLobbyState.PlayerNotInRace, lobby.State);
+	}
+
 	[Fact]
 	public void WorkshopTrackComesDownIntoTheDownloadedTracksAndIsListedOnceAsDownloaded()
 	{
@@ -205,6 +224,15 @@ public class OnlineTests : SceneTest
 		UIEventListener.Get(shared).onClick(shared);
 		Assert.Equal("Shared.track", GameSetupInfo.Instance.TrackInfo.filename);
 		Assert.True(GameSetupInfo.Instance.TrackInfo.isDownloaded);
+
+		// A track saved since gets a row cloned on the next visit, and a click on it selects it too.
+		File.WriteAllBytes(LevelSerializer.GetFilePath("Other"), new byte[] { 7 });
+		menus.ChangeScreen(ScreenType.LoadCustomTrack);
+		RunSeconds(1);
+		shared = screen.filesListGrid.GetComponentsInChildren<UIButton>()[2].gameObject;
+		Assert.NotEqual("Shared.track", GameSetupInfo.Instance.TrackInfo.filename);
+		UIEventListener.Get(shared).onClick(shared);
+		Assert.Equal("Shared.track", GameSetupInfo.Instance.TrackInfo.filename);
 	}
 
 	// UGCFilesUpdater waits for an answer to every details request it makes, failed ones included.
