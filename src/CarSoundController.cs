@@ -240,19 +240,19 @@ public class CarSoundController : DebugRenderObj
 		// Overwrites the default of 14 with the layer looked up by name; contacts on this layer
 		// are not counted as crashes.
 		wheelsLayer = LayerMask.NameToLayer("Wheels");
-		GameObject gameObject = new GameObject("CarAudioSources");
-		gameObject.transform.parent = base.transform;
-		gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-		gameObject.transform.localRotation = Quaternion.identity;
+		GameObject audioSourcesRoot = new GameObject("CarAudioSources");
+		audioSourcesRoot.transform.parent = base.transform;
+		audioSourcesRoot.transform.localPosition = new Vector3(0f, 0f, 0f);
+		audioSourcesRoot.transform.localRotation = Quaternion.identity;
 		// One reverb filter per engine source, so reverb is applied to engine sounds only.
 		reverbFilters = new AudioReverbFilter[engineSounds.Length];
 		for (int i = 0; i < engineSounds.Length; i++)
 		{
-			GameObject gameObject2 = new GameObject("Engine Sounds " + i);
-			gameObject2.transform.parent = gameObject.transform;
-			gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject2.transform.localRotation = Quaternion.identity;
-			engineSounds[i].audioSource = gameObject2.AddComponent<AudioSource>();
+			GameObject engineSoundObject = new GameObject("Engine Sounds " + i);
+			engineSoundObject.transform.parent = audioSourcesRoot.transform;
+			engineSoundObject.transform.localPosition = new Vector3(0f, 0f, 0f);
+			engineSoundObject.transform.localRotation = Quaternion.identity;
+			engineSounds[i].audioSource = engineSoundObject.AddComponent<AudioSource>();
 			engineSounds[i].audioSource.clip = engineSounds[i].sound;
 			engineSounds[i].audioSource.loop = true;
 			engineSounds[i].audioSource.playOnAwake = true;
@@ -262,36 +262,36 @@ public class CarSoundController : DebugRenderObj
 			// Engine sources stay stopped until UpdateEngineSound selects them for the current
 			// revs.
 			engineSounds[i].audioSource.Stop();
-			reverbFilters[i] = gameObject2.AddComponent<AudioReverbFilter>();
+			reverbFilters[i] = engineSoundObject.AddComponent<AudioReverbFilter>();
 			reverbFilters[i].enabled = false;
 		}
-		skidAudio = gameObject.AddComponent<AudioSource>();
+		skidAudio = audioSourcesRoot.AddComponent<AudioSource>();
 		skidAudio.clip = skidSound;
 		skidAudio.loop = true;
 		skidAudio.playOnAwake = true;
 		skidAudio.volume = 0f;
 		skidAudio.rolloffMode = AudioRolloffMode.Logarithmic;
 		skidAudio.Play();
-		crashAudio = gameObject.AddComponent<AudioSource>();
+		crashAudio = audioSourcesRoot.AddComponent<AudioSource>();
 		crashAudio.loop = false;
 		crashAudio.playOnAwake = false;
 		crashAudio.rolloffMode = AudioRolloffMode.Logarithmic;
 		crashAudio.Stop();
-		gearboxAudio = gameObject.AddComponent<AudioSource>();
+		gearboxAudio = audioSourcesRoot.AddComponent<AudioSource>();
 		gearboxAudio.clip = shiftGearUpSound;
 		gearboxAudio.volume = shiftGearUpVolume;
 		gearboxAudio.loop = false;
 		gearboxAudio.playOnAwake = false;
 		gearboxAudio.rolloffMode = AudioRolloffMode.Logarithmic;
 		gearboxAudio.Stop();
-		boostAudio = gameObject.AddComponent<AudioSource>();
+		boostAudio = audioSourcesRoot.AddComponent<AudioSource>();
 		boostAudio.clip = boostSound;
 		boostAudio.volume = boostSoundVolume;
 		boostAudio.loop = true;
 		boostAudio.playOnAwake = false;
 		boostAudio.rolloffMode = AudioRolloffMode.Logarithmic;
 		boostAudio.Stop();
-		windAudio = gameObject.AddComponent<AudioSource>();
+		windAudio = audioSourcesRoot.AddComponent<AudioSource>();
 		windAudio.clip = windSound;
 		windAudio.volume = minWindVolume;
 		windAudio.pitch = minWindPitch;
@@ -305,7 +305,7 @@ public class CarSoundController : DebugRenderObj
 		{
 			windAudio.mute = true;
 		}
-		powerUpAudio = gameObject.AddComponent<AudioSource>();
+		powerUpAudio = audioSourcesRoot.AddComponent<AudioSource>();
 		powerUpAudio.loop = false;
 		powerUpAudio.playOnAwake = false;
 		powerUpAudio.rolloffMode = AudioRolloffMode.Logarithmic;
@@ -337,7 +337,7 @@ public class CarSoundController : DebugRenderObj
 		{
 			return;
 		}
-		int num = 0;
+		int nonWheelContacts = 0;
 		ContactPoint[] contacts = collision.contacts;
 		foreach (ContactPoint contactPoint in contacts)
 		{
@@ -345,18 +345,18 @@ public class CarSoundController : DebugRenderObj
 			// touches such as landing make no crash sound.
 			if (contactPoint.thisCollider.gameObject.layer != wheelsLayer && contactPoint.otherCollider.gameObject.layer != wheelsLayer)
 			{
-				num++;
+				nonWheelContacts++;
 			}
 		}
-		if (num == 0)
+		if (nonWheelContacts == 0)
 		{
 			return;
 		}
-		CustomCrashSound componentInChildren = collision.collider.GetComponentInChildren<CustomCrashSound>();
+		CustomCrashSound customCrashSound = collision.collider.GetComponentInChildren<CustomCrashSound>();
 		AudioClip audioClip = null;
-		if (componentInChildren != null)
+		if (customCrashSound != null)
 		{
-			audioClip = componentInChildren.sound;
+			audioClip = customCrashSound.sound;
 		}
 		float volume;
 		// Relative speed, squared, is compared against the precomputed squared thresholds; below
@@ -392,19 +392,19 @@ public class CarSoundController : DebugRenderObj
 
 	private void OnTriggerEnter(Collider trigger)
 	{
-		ReverbZone component = trigger.GetComponent<ReverbZone>();
-		if (component != null)
+		ReverbZone reverbZone = trigger.GetComponent<ReverbZone>();
+		if (reverbZone != null)
 		{
-			EnterReverbZone(component.fadeInTime);
+			EnterReverbZone(reverbZone.fadeInTime);
 		}
 	}
 
 	private void OnTriggerExit(Collider trigger)
 	{
-		ReverbZone component = trigger.GetComponent<ReverbZone>();
-		if (component != null)
+		ReverbZone reverbZone = trigger.GetComponent<ReverbZone>();
+		if (reverbZone != null)
 		{
-			ExitReverbZone(component.fadeOutTime);
+			ExitReverbZone(reverbZone.fadeOutTime);
 		}
 	}
 
@@ -487,9 +487,9 @@ public class CarSoundController : DebugRenderObj
 		float rpm = car.engine.rpm;
 		// Normalised revs, with 0 at minEngineRPM and 1 at maxEngineRPM; RPM outside that range
 		// gives values below 0 or above 1.
-		float num = (rpm - car.engine.minEngineRPM) / (car.engine.maxEngineRPM - car.engine.minEngineRPM);
-		int num2 = 0;
-		int[] array = new int[2]
+		float normalizedRevs = (rpm - car.engine.minEngineRPM) / (car.engine.maxEngineRPM - car.engine.minEngineRPM);
+		int selectedCount = 0;
+		int[] selectedClips = new int[2]
 		{
 			-1,
 			-1
@@ -498,10 +498,10 @@ public class CarSoundController : DebugRenderObj
 		{
 			// At most two clips whose rev range contains the current revs are kept; every other
 			// source is paused and silenced.
-			if (engineSounds[i].minRevsProp <= num && engineSounds[i].maxRevsProp >= num && num2 < 2)
+			if (engineSounds[i].minRevsProp <= normalizedRevs && engineSounds[i].maxRevsProp >= normalizedRevs && selectedCount < 2)
 			{
-				array[num2] = i;
-				num2++;
+				selectedClips[selectedCount] = i;
+				selectedCount++;
 			}
 			else
 			{
@@ -511,7 +511,7 @@ public class CarSoundController : DebugRenderObj
 		}
 		if (DrawCarAudioInfo)
 		{
-			logInfoStr = string.Format("Revs = {0} ({1:0.000}) selected indexes = {2} and {3}\n", rpm, num, array[0], array[1]);
+			logInfoStr = string.Format("Revs = {0} ({1:0.000}) selected indexes = {2} and {3}\n", rpm, normalizedRevs, selectedClips[0], selectedClips[1]);
 		}
 		if (!isHuman)
 		{
@@ -524,59 +524,59 @@ public class CarSoundController : DebugRenderObj
 		}
 		// With no clip in range, the first clip is used alone; its pitch fraction then lies
 		// outside 0..1 and Lerp clamps it.
-		if (num2 == 0)
+		if (selectedCount == 0)
 		{
-			num2 = 1;
-			array[0] = 0;
+			selectedCount = 1;
+			selectedClips[0] = 0;
 		}
-		float[] array2;
-		if (num2 == 2)
+		float[] clipWeights;
+		if (selectedCount == 2)
 		{
-			// Order the pair so array[0] is the lower clip; the crossfade runs over their overlap,
+			// Order the pair so selectedClips[0] is the lower clip; the crossfade runs over their overlap,
 			// from the upper clip's minimum to the lower clip's maximum. With ranges 0..0.6 and
 			// 0.4..1 at revs 0.5, the weight is (0.5-0.4)/(0.6-0.4)=0.5 for each.
-			if (engineSounds[array[0]].minRevsProp > engineSounds[array[1]].minRevsProp)
+			if (engineSounds[selectedClips[0]].minRevsProp > engineSounds[selectedClips[1]].minRevsProp)
 			{
-				int num3 = array[0];
-				array[0] = array[1];
-				array[1] = num3;
+				int swap = selectedClips[0];
+				selectedClips[0] = selectedClips[1];
+				selectedClips[1] = swap;
 			}
-			array2 = new float[2];
-			float num4 = (num - engineSounds[array[1]].minRevsProp) / (engineSounds[array[0]].maxRevsProp - engineSounds[array[1]].minRevsProp);
-			array2[0] = 1f - num4;
-			array2[1] = num4;
+			clipWeights = new float[2];
+			float blend = (normalizedRevs - engineSounds[selectedClips[1]].minRevsProp) / (engineSounds[selectedClips[0]].maxRevsProp - engineSounds[selectedClips[1]].minRevsProp);
+			clipWeights[0] = 1f - blend;
+			clipWeights[1] = blend;
 		}
 		else
 		{
-			array2 = new float[1]
+			clipWeights = new float[1]
 			{
 				1f
 			};
 		}
 		// Overall loudness rises with revs; the pair's weights split it, so a crossfade keeps the
 		// summed volume constant.
-		float num5 = Mathf.Lerp(engineMinVolume, engineMaxVolume, num);
-		for (int k = 0; k < num2; k++)
+		float overallVolume = Mathf.Lerp(engineMinVolume, engineMaxVolume, normalizedRevs);
+		for (int k = 0; k < selectedCount; k++)
 		{
-			int num6 = array[k];
-			float num7 = (num - engineSounds[num6].minRevsProp) / (engineSounds[num6].maxRevsProp - engineSounds[num6].minRevsProp);
-			float num8 = Mathf.Lerp(engineSounds[num6].minPitch, engineSounds[num6].maxPitch, num7);
-			float num9 = array2[k] * num5;
+			int clipIndex = selectedClips[k];
+			float pitchFraction = (normalizedRevs - engineSounds[clipIndex].minRevsProp) / (engineSounds[clipIndex].maxRevsProp - engineSounds[clipIndex].minRevsProp);
+			float pitch = Mathf.Lerp(engineSounds[clipIndex].minPitch, engineSounds[clipIndex].maxPitch, pitchFraction);
+			float volume = clipWeights[k] * overallVolume;
 			// While the game is paused (timeScale 0) volumes are scaled by pausedVolumeMultiplier,
 			// which defaults to 0, silencing them.
 			if (Time.timeScale == 0f)
 			{
-				num9 *= pausedVolumeMultiplier;
+				volume *= pausedVolumeMultiplier;
 			}
 			if (DrawCarAudioInfo)
 			{
-				logInfoStr += string.Format("Sound[{0}] volume = {1:0.00} ({2:0.00} * {3:0.00} * {4:0.00}), pitch = {5:0.00}\n", num6, num9, array2[k], num5, 1f, num8);
+				logInfoStr += string.Format("Sound[{0}] volume = {1:0.00} ({2:0.00} * {3:0.00} * {4:0.00}), pitch = {5:0.00}\n", clipIndex, volume, clipWeights[k], overallVolume, 1f, pitch);
 			}
-			engineSounds[num6].audioSource.volume = num9;
-			engineSounds[num6].audioSource.pitch = num8;
-			if (!engineSounds[num6].audioSource.isPlaying)
+			engineSounds[clipIndex].audioSource.volume = volume;
+			engineSounds[clipIndex].audioSource.pitch = pitch;
+			if (!engineSounds[clipIndex].audioSource.isPlaying)
 			{
-				engineSounds[num6].audioSource.Play();
+				engineSounds[clipIndex].audioSource.Play();
 			}
 		}
 	}
@@ -589,12 +589,12 @@ public class CarSoundController : DebugRenderObj
 			// Skid volume ramps linearly to its maximum over timeDriftingForMaxVolume seconds of
 			// continuous drifting and drops to 0 as soon as drifting stops.
 			float t = Mathf.Min(timeDrifting / timeDriftingForMaxVolume, 1f);
-			float num = skidSoundMaxVolume * t;
+			float skidVolume = skidSoundMaxVolume * t;
 			if (Time.timeScale == 0f)
 			{
-				num *= pausedVolumeMultiplier;
+				skidVolume *= pausedVolumeMultiplier;
 			}
-			skidAudio.volume = num;
+			skidAudio.volume = skidVolume;
 		}
 		else
 		{
@@ -663,10 +663,10 @@ public class CarSoundController : DebugRenderObj
 		{
 			// Wind reaches full pitch at 200 km/h; volume follows the square of the speed
 			// fraction, so at half that speed it is a quarter of the way from min to max.
-			float num = Utils.KmhToMs(200f);
-			float num2 = Mathf.Clamp01(car.groundSpeed / num);
-			windAudio.pitch = Mathf.Lerp(minWindPitch, maxWindPitch, num2);
-			windAudio.volume = Mathf.Lerp(minWindVolume, maxWindVolume, num2 * num2);
+			float fullWindSpeed = Utils.KmhToMs(200f);
+			float speedFraction = Mathf.Clamp01(car.groundSpeed / fullWindSpeed);
+			windAudio.pitch = Mathf.Lerp(minWindPitch, maxWindPitch, speedFraction);
+			windAudio.volume = Mathf.Lerp(minWindVolume, maxWindVolume, speedFraction * speedFraction);
 		}
 	}
 
@@ -835,35 +835,35 @@ public class CarSoundController : DebugRenderObj
 		if (player.IsLocalPlayer && DefaultSoundEffects.Instance != null)
 		{
 			AudioClip audioClip = null;
-			float num = 0f;
+			float volume = 0f;
 			switch (powerUp.Type)
 			{
 			case PowerUpType.GlueSpill:
 				audioClip = DefaultSoundEffects.Instance.gluePowerUpSound;
-				num = DefaultSoundEffects.Instance.gluePowerUpVolume;
+				volume = DefaultSoundEffects.Instance.gluePowerUpVolume;
 				break;
 			case PowerUpType.OilSpill:
 				audioClip = DefaultSoundEffects.Instance.oilPowerUpSound;
-				num = DefaultSoundEffects.Instance.oilPowerUpVolume;
+				volume = DefaultSoundEffects.Instance.oilPowerUpVolume;
 				break;
 			case PowerUpType.Mine:
 				audioClip = DefaultSoundEffects.Instance.minePowerUpSound;
-				num = DefaultSoundEffects.Instance.minePowerUpVolume;
+				volume = DefaultSoundEffects.Instance.minePowerUpVolume;
 				break;
 			case PowerUpType.Trap:
 				audioClip = DefaultSoundEffects.Instance.trapPowerUpSound;
-				num = DefaultSoundEffects.Instance.trapPowerUpVolume;
+				volume = DefaultSoundEffects.Instance.trapPowerUpVolume;
 				break;
 			case PowerUpType.Missile:
 				audioClip = DefaultSoundEffects.Instance.missilePowerUpSound;
-				num = DefaultSoundEffects.Instance.missilePowerUpVolume;
+				volume = DefaultSoundEffects.Instance.missilePowerUpVolume;
 				break;
 			case PowerUpType.Ball8:
 				break;
 			}
-			if (audioClip != null && num > 0f)
+			if (audioClip != null && volume > 0f)
 			{
-				powerUpAudio.PlayOneShot(audioClip, num * SoundVolume);
+				powerUpAudio.PlayOneShot(audioClip, volume * SoundVolume);
 			}
 		}
 	}
