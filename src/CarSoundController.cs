@@ -183,8 +183,8 @@ public class CarSoundController : DebugRenderObj
 					windAudio.rolloffMode = AudioRolloffMode.Linear;
 					// Applied once per switch to non-human; switching back does not restore these,
 					// so toggling human, AI, human leaves the engine 0.6 times quieter.
-					engineMinVolume *= 0.6f;
-					engineMaxVolume *= 0.6f;
+					engineMinVolume *= NonHumanSoundsVolumeFactor;
+					engineMaxVolume *= NonHumanSoundsVolumeFactor;
 					skidAudio.mute = true;
 					gearboxAudio.mute = true;
 					boostAudio.mute = true;
@@ -515,7 +515,7 @@ public class CarSoundController : DebugRenderObj
 		}
 		if (!isHuman)
 		{
-			float t = Mathf.Clamp01(car.groundSpeed / 69.44444f);
+			float t = Mathf.Clamp01(car.groundSpeed / EngineMaxSpeed);
 			float maxDistance = Mathf.Lerp(engineMaxDistMinSpeed, engineMaxDistMaxSpeed, t);
 			for (int j = 0; j < engineSounds.Length; j++)
 			{
