@@ -112,7 +112,7 @@ public class CareerInfo : ISerializable
       // update the episode
       int prevEpisode = currentEpisode;
       // One episode unlocks for every 40 total points, capped at 7: 95 points give episode 2.
-      this.currentEpisode = Mathf.Min( TotalPoints / 40, 7 );
+      this.currentEpisode = Mathf.Min( TotalPoints / GameConstants.NumPointsToUnlockEpisode, 7 );
       if( prevEpisode < this.currentEpisode ) {
 
          NotificationSystem.Instance.PushEpisodeUnlockedNotification( currentEpisode );
@@ -262,7 +262,7 @@ public class CareerInfo : ISerializable
 
       // The episode is worked out again from the loaded points, so the stored value is
       // overwritten.
-      this.currentEpisode = Mathf.Min( TotalPoints / 40, 7 );
+      this.currentEpisode = Mathf.Min( TotalPoints / GameConstants.NumPointsToUnlockEpisode, 7 );
 
       return returnValue;
    }
@@ -300,7 +300,7 @@ public class CareerInfo : ISerializable
       int moneyReward   = GameConstants.CalcMoneyRewardForPlayer( firstRaceReward, finishPosIndex, raceCompleted, raceType );
 
       // add some money for the coins collected
-      int coinsReward   = 250 * setupInfo.Results.NumCoinsCollected;
+      int coinsReward   = GameConstants.MoneyRewardPerCoinCollected * setupInfo.Results.NumCoinsCollected;
       moneyReward       += coinsReward;
 
       return moneyReward;

@@ -98,7 +98,7 @@ public class CareerProgressTable
 	
 	public static int MaxPointsPerEpisode
 	{
-		get	{ return 6 * 10; }
+		get	{ return NumEventsPerEpisode * GameConstants.MaxPointsInEvent; }
 	}
 
 	public CareerProgressTable()
@@ -224,7 +224,7 @@ public class CareerProgressTable
 		{
 			// Episode ep needs ep * 40 total points: episode 0 is always open, and episode 3 needs
 			// 120.
-			int requiredPointsForEpisode = ep * 40;
+			int requiredPointsForEpisode = ep * GameConstants.NumPointsToUnlockEpisode;
 			bool episodeAvailable = currPoints >= requiredPointsForEpisode;
 			
 			if (episodeAvailable)

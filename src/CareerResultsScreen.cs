@@ -152,7 +152,7 @@ public class CareerResultsScreen : MonoBehaviour {
 			bool isLastEvent = (setupInfo.CareerEventIndex == 5);
             int finalReward = GameConstants.CalcMoneyRewardForPlayer(reward, finishingPos, isLastEvent, setupInfo.RaceType);
             // Each coin is worth 250 credits, e.g. 4 coins add 1000 on top of the placing reward.
-            int creditsFromPickups = 250 * setupInfo.Results.NumCoinsCollected;
+            int creditsFromPickups = GameConstants.MoneyRewardPerCoinCollected * setupInfo.Results.NumCoinsCollected;
             int totalReward = finalReward + creditsFromPickups;
 
             int points = GameConstants.GetPointsForFinishingPos(finishingPos, setupInfo.RaceType);

@@ -132,7 +132,7 @@ public class NGUISelectEpisodeScreen : NGUIBaseScreen
 		{
 			// The unlock threshold is taken as 40 points per episode index; for example episode 2
 			// needs 80 total points.
-			int total = currentEpisode * 40;
+			int total = currentEpisode * GameConstants.NumPointsToUnlockEpisode;
 			int obtained = careerInfo.TotalPoints;
 			int needed = total - obtained;
 			

@@ -20,7 +20,7 @@ public class PaintjobsTable
 		/// <summary>
 		/// Default colours kept for any colour column a row leaves out.
 		/// </summary>
-		public Color[] colors = new Color[8] { new Color(1.0f, 0.0f, 0.0f), 
+		public Color[] colors = new Color[NumColorsPerPaintjob] { new Color(1.0f, 0.0f, 0.0f), 
 			new Color(0.0f, 1.0f, 0.0f),
 			new Color(0.0f, 0.0f, 1.0f),
 			new Color(1.0f, 1.0f, 0.0f),
@@ -29,7 +29,7 @@ public class PaintjobsTable
 			new Color(1.0f, 1.0f, 1.0f),
 			new Color(0.0f, 0.0f, 0.0f) };
 		
-		public Color[] secondaryColors = new Color[8] { new Color(0.0f, 0.0f, 0.0f), 
+		public Color[] secondaryColors = new Color[NumColorsPerPaintjob] { new Color(0.0f, 0.0f, 0.0f), 
 			new Color(0.0f, 0.0f, 0.0f),
 			new Color(0.0f, 0.0f, 0.0f),
 			new Color(0.0f, 0.0f, 0.0f),
@@ -59,7 +59,7 @@ public class PaintjobsTable
 				reflection = loader.GetTokenAsFloat(4);
 			
 			// color fields
-			for (int i = 0; i < 8; ++i)
+			for (int i = 0; i < NumColorsPerPaintjob; ++i)
 			{
 				// Example: a row with 8 fields sets reflection and colours 0 to 2 only.
 				if (loader.NumNextLineTokens >= 5 + i + 1)
@@ -69,7 +69,7 @@ public class PaintjobsTable
 				}
 			}
 
-			for (int i = 0; i < 8; ++i)
+			for (int i = 0; i < NumColorsPerPaintjob; ++i)
 			{
 				if (loader.NumNextLineTokens >= 13 + i + 1)
 				{

@@ -14,7 +14,7 @@ public class Utils
     public static float KmhToMs(float kmh)
     {
         // 1 m/s is 3.6 km/h, so 36 km/h gives 10 m/s.
-        float ms = kmh * (1.0f / 3.6f);
+        float ms = kmh * kmhToMs;
         return ms;
     }
 
@@ -224,8 +224,8 @@ public class Utils
             while (BLOCK_SIZE == MAX_BLOCK_SIZE)
             {
                 byte[] aux = new byte[MAX_BLOCK_SIZE];
-                BLOCK_SIZE = file.Read(aux, 0, 4096);
-                if (BLOCK_SIZE == 4096)
+                BLOCK_SIZE = file.Read(aux, 0, MAX_BLOCK_SIZE);
+                if (BLOCK_SIZE == MAX_BLOCK_SIZE)
                 {                    
                     contentsList.AddRange(aux);                                        
                 }
