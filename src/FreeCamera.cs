@@ -88,19 +88,19 @@ public class FreeCamera : MonoBehaviour
 		float v = Input.GetAxisRaw("Mouse Y");
 		// Mouse deltas are used raw; pixelsForMaxAngSpeed mouse units give angularSpeedDegs of
 		// turn in one frame, with no dt applied.
-		float aux1 = h * (angularSpeedDegs/pixelsForMaxAngSpeed);
-		float aux2 = -v * (angularSpeedDegs/pixelsForMaxAngSpeed);
+		float yawDelta = h * (angularSpeedDegs/pixelsForMaxAngSpeed);
+		float pitchDelta = -v * (angularSpeedDegs/pixelsForMaxAngSpeed);
 		
 		float yaw = transform.localEulerAngles.y; 
 		float pitch = transform.localEulerAngles.x;
 		
-		yaw += aux1;
+		yaw += yawDelta;
 		if (yaw < 0f)
 			yaw += 360f;
 		if (yaw > 360f)
 			yaw -= 360;
 		
-		pitch += aux2;
+		pitch += pitchDelta;
 		// localEulerAngles returns 0..360, so pitch is mapped to -180..180 before clamping, or
 		// negative pitches would clamp to the max.
 		if (pitch > 180f)
@@ -125,19 +125,19 @@ public class FreeCamera : MonoBehaviour
 		transform.position += movement * dt;
 		
 		//Rotation
-		float aux1 = gamepadInputs.horizontal * angularSpeedDegs * 0.05f;
-		float aux2 = -gamepadInputs.vertical * angularSpeedDegs * 0.05f;
+		float yawDelta = gamepadInputs.horizontal * angularSpeedDegs * 0.05f;
+		float pitchDelta = -gamepadInputs.vertical * angularSpeedDegs * 0.05f;
 		
 		float yaw = transform.localEulerAngles.y; 
 		float pitch = transform.localEulerAngles.x;
 		
-		yaw += aux1;
+		yaw += yawDelta;
 		if (yaw < 0f)
 			yaw += 360f;
 		if (yaw > 360f)
 			yaw -= 360;
 		
-		pitch += aux2;
+		pitch += pitchDelta;
 		if (pitch > 180f)
 			pitch -= 360;
 		

@@ -40,9 +40,9 @@ public class GlueSpillPowerUp : IPowerUp {
 	public bool ForceTriggerPowerUp(LogicPlayer player, Vector3 position, LogicPlayer target) {
 	    // Starts the ground search slightly above the given point so a position resting on the
 	    // surface still finds it.
-	    Vector3 position2 = position + new Vector3(0, 0.1f, 0);
+	    Vector3 groundPos = position + new Vector3(0, 0.1f, 0);
 		Vector3 n = new Vector3(0,1,0);
-	    bool found = BasePowerUpObject.FindGroundPos(ref position2, ref n);
+	    bool found = BasePowerUpObject.FindGroundPos(ref groundPos, ref n);
 	    // When no ground is found the spill is still placed at the raised point with a straight-up
 	    // normal.
 	    if (!found) {
@@ -56,7 +56,7 @@ public class GlueSpillPowerUp : IPowerUp {
 	    Vector3 projectedForward = Vector3.Cross(n, right).normalized;
 	
 	    Quaternion rotation = Quaternion.LookRotation(projectedForward, n);
-	    GameObject glueObj = Object.Instantiate(glueSpillObject, position2, rotation) as GameObject;
+	    GameObject glueObj = Object.Instantiate(glueSpillObject, groundPos, rotation) as GameObject;
 	    
 	    GlueSpill glueSpill = glueObj.GetComponent<GlueSpill>();
 	    

@@ -39,9 +39,9 @@ public class MinePowerUp : IPowerUp {
 	public bool ForceTriggerPowerUp(LogicPlayer player, Vector3 position, LogicPlayer target) {
 	    // Starts the ground search slightly above the given point so a position on the surface
 	    // still hits it.
-	    Vector3 position2 = position + new Vector3(0, 0.1f, 0);
+	    Vector3 groundPos = position + new Vector3(0, 0.1f, 0);
 		Vector3 n = new Vector3(0,1,0);
-	    bool found = BasePowerUpObject.FindGroundPos(ref position2, ref n);
+	    bool found = BasePowerUpObject.FindGroundPos(ref groundPos, ref n);
 	    if (!found) {
 	        Debug.LogWarning("Trying to place power-up but couldn't find a suitable point for it!");
 	    }
@@ -53,7 +53,7 @@ public class MinePowerUp : IPowerUp {
 	    
 	    Quaternion rotation = Quaternion.LookRotation(projectedForward, n);
 	    
-	    GameObject mineObj = Object.Instantiate(mineObject, position2, rotation) as GameObject;
+	    GameObject mineObj = Object.Instantiate(mineObject, groundPos, rotation) as GameObject;
 	    
 	    Mine mine = mineObj.GetComponent<Mine>();
 	    // The mine prefab must carry a Mine component; the next line dereferences it.

@@ -97,10 +97,10 @@ public class MissilePowerUp : IPowerUp {
 		if (ownerPos > 0) {
 			LogicPlayer target = playersSorted[ownerPos-1];
 			Vector3 targetPos = target.transform.position;
-			Vector3 ownerPos2 = owner.transform.position;
+			Vector3 ownerWorldPos = owner.transform.position;
 			
 			// Only a racer closer than MaxDistanceToShowCrosshair counts as a target.
-			if (Vector3.Distance(targetPos, ownerPos2) < MaxDistanceToShowCrosshair) {
+			if (Vector3.Distance(targetPos, ownerWorldPos) < MaxDistanceToShowCrosshair) {
 				currentTarget = target;
 			}
 		}

@@ -41,9 +41,9 @@ public class OilSpillPowerUp : IPowerUp {
 	public bool ForceTriggerPowerUp(LogicPlayer player, Vector3 position, LogicPlayer target) {
 	    // Starts the ground search slightly above the point so a position on the surface still
 	    // finds it.
-	    Vector3 position2 = position + new Vector3(0, 0.1f, 0);
+	    Vector3 groundPos = position + new Vector3(0, 0.1f, 0);
 		Vector3 n = new Vector3(0,1,0);
-	    bool found = BasePowerUpObject.FindGroundPos(ref position2, ref n);
+	    bool found = BasePowerUpObject.FindGroundPos(ref groundPos, ref n);
 	    // With no ground found the spill is still placed at the raised point with a straight-up
 	    // normal.
 	    if (!found) {
@@ -56,7 +56,7 @@ public class OilSpillPowerUp : IPowerUp {
 	    Vector3 projectedForward = Vector3.Cross(n, right).normalized;
 	
 	    Quaternion rotation = Quaternion.LookRotation(projectedForward, n);
-	    GameObject oilObj = Object.Instantiate(oilSpillObject, position2, rotation) as GameObject;
+	    GameObject oilObj = Object.Instantiate(oilSpillObject, groundPos, rotation) as GameObject;
 	    
 	    OilSpill oilSpill = oilObj.GetComponent<OilSpill>();
 	    

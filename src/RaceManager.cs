@@ -2033,8 +2033,8 @@ public class RaceManager : MonoBehaviour
 		
 		// Example: first elimination at 30 s, then every 15 s; at raceTime 50 s this gives 1 +
 		// floor(20 / 15) = 2 players due.
-		float num = (this.raceTime - this.timeForFirstElimination) / this.timeBetweenEliminations;
-		int shouldHaveBeenEliminated = 1 + Mathf.FloorToInt( num );
+		float eliminationPeriods = (this.raceTime - this.timeForFirstElimination) / this.timeBetweenEliminations;
+		int shouldHaveBeenEliminated = 1 + Mathf.FloorToInt( eliminationPeriods );
 
 		return shouldHaveBeenEliminated;
 	}

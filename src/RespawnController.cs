@@ -262,9 +262,9 @@ public class RespawnController {
 
 			// Blinks every 0.25 s during the last second: even interval numbers show the respawn
 			// material.
-			int num = Mathf.FloorToInt(timer / intermittentInterval);
+			int intervalIndex = Mathf.FloorToInt(timer / intermittentInterval);
 
-			bool active = ((num % 2) == 0);
+			bool active = ((intervalIndex % 2) == 0);
 
 			SetRespawnMaterial(active);
 

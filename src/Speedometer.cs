@@ -96,22 +96,22 @@ public class Speedometer : MonoBehaviour
 	}
 	public void UpdateGear(int gear)
 	{
-		string num = "N";
+		string gearText = "N";
 		switch (gear)
 		{
 		case -1:
-			num = "R";
+			gearText = "R";
 			break;
 		case 0:
-			num = "N";
+			gearText = "N";
 			break;
 		default:
 			// Correct only for single-digit gears; gear 10 would give ':'. The trailing '\0' ends
 			// up inside the label text.
 			char [] gearChar = {(char)('0' + gear), '\0'};
-			num = new string (gearChar);
+			gearText = new string (gearChar);
 			break;
 		}
-		gearLabel.text = num;
+		gearLabel.text = gearText;
 	}
 }
