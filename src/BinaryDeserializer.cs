@@ -329,7 +329,7 @@ public class BinaryDeserializer : IBasicDeserializer
 	private bool ReadChar(int index, int maxSize, ref char val)
 	{
 		//take this as the char defined value, so it matches the width in memory
-		char temp = (char)('A');
+		char temp = 'A';
 		byte[] bytes = BitConverter.GetBytes(temp);
 		int bytesSize = bytes.Length;
 		if ((maxSize) < bytesSize)
@@ -341,7 +341,7 @@ public class BinaryDeserializer : IBasicDeserializer
 	}
 	private string ReadString(int size, ref int index)
 	{
-		char temp = (char)('A');
+		char temp = 'A';
 		byte[] bytes = BitConverter.GetBytes(temp);
 		int bytesSize = bytes.Length;
 
@@ -356,7 +356,7 @@ public class BinaryDeserializer : IBasicDeserializer
 
 		while (index < maxIndex)
 		{
-			temp = (char)BitConverter.ToChar(buffer, index);
+			temp = BitConverter.ToChar(buffer, index);
 			ret += temp;
 			index = index + bytesSize;
 		}

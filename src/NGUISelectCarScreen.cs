@@ -331,7 +331,7 @@ public class NGUISelectCarScreen : NGUIBaseScreen
 				numLaps = 1;
 			}
 			
-			gameInfo.NumLaps = (int)numLaps;
+			gameInfo.NumLaps = numLaps;
 			string numLapsText = string.Format( numLapsTextTemplate, numLaps );
 			numLapsLabel.text = numLapsText;
 		}

@@ -992,7 +992,7 @@ public class OnlineLobby
     {
         // Allows three confirmation rounds (3 × 5 s = 15 s) before giving up on unconfirmed
         // clients.
-        timer = (float)(TimeToWaitForConfirmationMsg * 3.0f);
+        timer = TimeToWaitForConfirmationMsg * 3.0f;
         SteamNetworking networking = SteamSDK.Instance.API.Networking;
 
         confirmedPlayers.Clear();

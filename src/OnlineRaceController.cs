@@ -570,7 +570,7 @@ public class OnlineRaceController
         }
 
         packet[0] = (byte)type;
-        packet[1] = (byte)subType;
+        packet[1] = subType;
 
         return packet;
     }

@@ -27,7 +27,7 @@ public class PixelizePauseEffect : BasePauseEffect
 			return false;
 		}
 
-		currPixelSize = (int)0;
+		currPixelSize = 0;
 		
 		return true;
 	}

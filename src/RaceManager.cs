@@ -684,7 +684,7 @@ public class RaceManager : MonoBehaviour
 		int sizeY = root.manualHeight / 2;
 		
 		int resolutionHeight = root.manualHeight;
-		int resolutionWidth = (int)( Screen.width * resolutionHeight / Screen.height );
+		int resolutionWidth = Screen.width * resolutionHeight / Screen.height;
 		
 		int sizeX = resolutionWidth / 2;
 		

@@ -88,11 +88,11 @@ public class TrackBuilder : MonoBehaviour
             // mesh muito complexo, o processamento para gerar a figura e setar as
             // propriedades da collider congela o jogo propositalmente por um tempo. 
             // aqui sincronizamos a carga para antes de começar a corrida, na primeira frame.
-            Spline spline = leftRoadsideLineObj.GetComponent<Spline>() as Spline;
-            SplineMesh extruder = leftRoadsideLineObj.GetComponent<SplineMesh>() as SplineMesh;
+            Spline spline = leftRoadsideLineObj.GetComponent<Spline>();
+            SplineMesh extruder = leftRoadsideLineObj.GetComponent<SplineMesh>();
 
-            Spline rightSpline = rightRoadsideLineObj.GetComponent<Spline>() as Spline;
-            SplineMesh rightExtruder = rightRoadsideLineObj.GetComponent<SplineMesh>() as SplineMesh;
+            Spline rightSpline = rightRoadsideLineObj.GetComponent<Spline>();
+            SplineMesh rightExtruder = rightRoadsideLineObj.GetComponent<SplineMesh>();
                         
             Track track = GameObject.FindObjectOfType(typeof(Track)) as Track;
 
@@ -104,11 +104,11 @@ public class TrackBuilder : MonoBehaviour
             // sendo assim, o jogo trava de novo por uns frames na frame seguinte enquanto realmente envia o mesh
             // para a memória de vídeo. para resolver isto, abrasileiramos a solução: desligamos o updates do mesh
             // da spline a partir da frame 4.
-            Spline spline = leftRoadsideLineObj.GetComponent<Spline>() as Spline;
-            SplineMesh extruder = leftRoadsideLineObj.GetComponent<SplineMesh>() as SplineMesh;
+            Spline spline = leftRoadsideLineObj.GetComponent<Spline>();
+            SplineMesh extruder = leftRoadsideLineObj.GetComponent<SplineMesh>();
 
-            Spline rightSpline = rightRoadsideLineObj.GetComponent<Spline>() as Spline;
-            SplineMesh rightExtruder = rightRoadsideLineObj.GetComponent<SplineMesh>() as SplineMesh;
+            Spline rightSpline = rightRoadsideLineObj.GetComponent<Spline>();
+            SplineMesh rightExtruder = rightRoadsideLineObj.GetComponent<SplineMesh>();
 
             spline.updateMode = Spline.UpdateMode.DontUpdate;
             rightSpline.updateMode = Spline.UpdateMode.DontUpdate;
