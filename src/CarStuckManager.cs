@@ -232,8 +232,7 @@ public class CarStuckManager
         float angle = Vector3.Dot(player.transform.forward, currentLink.Dir);
         // A negative dot product means the car points more than 90 degrees away from the link
         // direction.
-        bool ret = angle < 0.0f;
-        return ret;
+        return angle < 0.0f;
     }
 
     private void UpdateOutside()

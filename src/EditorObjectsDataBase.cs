@@ -191,9 +191,7 @@ public class EditorObjectsDataBase : MonoBehaviour {
     /// </summary>
     public EditorGameObjectInfo FindObject(string path)
     {
-        string tmp = path;
-        tmp = tmp.Replace('\\', '/');
-        string[] names = tmp.Split('/');
+        string[] names = path.Replace('\\', '/').Split('/');
 
         //if it starts with TrackEditor/, remove it!
         if (names.Length == 4 && names[0] == "TrackEditor")

@@ -44,8 +44,7 @@ public static class EnumStrings
                 break;
         }
 
-        string enumStr = Localization.instance.Get(enumKey);
-        return enumStr;
+        return Localization.instance.Get(enumKey);
     }
 
 
@@ -96,8 +95,7 @@ public static class EnumStrings
                 break;
         }
 
-        string enumStr = Localization.instance.Get(enumKey);
-        return enumStr;
+        return Localization.instance.Get(enumKey);
     }
 
     public static string ToLocalizedString(UpgradeType upgrade)
@@ -132,8 +130,7 @@ public static class EnumStrings
                 break;
         }
 
-        string enumStr = Localization.instance.Get(enumKey);
-        return enumStr;
+        return Localization.instance.Get(enumKey);
     }
 
     public static CameraType GetCameraFromString(string camStr)
@@ -172,7 +169,6 @@ public static class EnumStrings
                 break;
         }
 
-        string enumStr = Localization.instance.Get(enumKey);
-        return enumStr;
+        return Localization.instance.Get(enumKey);
     }
 }

@@ -86,9 +86,7 @@ public class Gearbox {
 
 
 
-            float retVal = ratio * differentialRatio;
-
-            return retVal;
+            return ratio * differentialRatio;
 
         }
 

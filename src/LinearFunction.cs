@@ -51,8 +51,7 @@ public class LinearFunction {
         float localFunctionValue = Mathf.Lerp(values[index], values[index+1], localValue);
 
         // Mathf.Lerp clamps its t, so sample values outside 0..1 saturate at minY or maxY.
-        float result = Mathf.Lerp(minY, maxY, localFunctionValue);
-        return result;
+        return Mathf.Lerp(minY, maxY, localFunctionValue);
     }
 
     /// <summary>

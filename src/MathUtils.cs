@@ -9,8 +9,7 @@ public static class MathUtils {
     public static float Cross(Vector2 a, Vector2 b) {
         // Positive when b is counter-clockwise from a, zero for parallel vectors. For example,
         // Cross((1,0), (0,1)) = 1.
-        float c = a.x*b.y - b.x*a.y;
-        return c;
+        return a.x*b.y - b.x*a.y;
     }
 
     /// <summary>

@@ -206,8 +206,7 @@ public class NGUIUpgradesStore : NGUIBaseScreen
 		default: DebugUtils.Assert(false, "Unknown upgrade type!"); break;
 		}
 
-		string result = Localization.instance.Get(descrName);
-		return result;
+		return Localization.instance.Get(descrName);
 	}
 
 	int accelStat;

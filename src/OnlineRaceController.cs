@@ -172,8 +172,7 @@ public class OnlineRaceController
             return;
         }
 
-        byte b = packet[1];
-        RaceEventMessageType raceEventType = (RaceEventMessageType)b;
+        RaceEventMessageType raceEventType = (RaceEventMessageType)packet[1];
 
         switch (raceEventType)
         {
@@ -204,8 +203,7 @@ public class OnlineRaceController
             return;
         }
 
-        byte b = packet[1];
-        PlayerEventMessageType playerEventType = (PlayerEventMessageType)b;
+        PlayerEventMessageType playerEventType = (PlayerEventMessageType)packet[1];
 
         switch (playerEventType)
         {

@@ -348,8 +348,7 @@ public class ReplayData : ISerializable
 		public float GetSteering(int index)
 		{
 			DebugUtils.Assert(index >= 0 && index < throttleBrakes.Length, "Index out of bounds!");
-			float ret = UncompressSignedNormalizedFloat(steerings[index]);
-			return ret;
+			return UncompressSignedNormalizedFloat(steerings[index]);
 		}
 
 
@@ -390,8 +389,7 @@ public class ReplayData : ISerializable
 			f = Mathf.Clamp01(f);
 
 			int temp = (int)(f * 255);
-			byte ret = (byte)temp;
-			return ret;
+			return (byte)temp;
 		}
 
 
@@ -406,8 +404,7 @@ public class ReplayData : ISerializable
 
 			int temp = (int)(clamped * 127);
 			temp += 127;
-			byte ret = (byte)temp;
-			return ret;
+			return (byte)temp;
 		}
 
 

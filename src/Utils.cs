@@ -608,8 +608,7 @@ public class Utils
         // convert from [0..1] range to a normalized (i.e original range) value
         float newf = (float)b;
         newf /= (float)Byte.MaxValue;        
-        float ret = Mathf.Lerp(min, max, newf);        
-        return ret;
+        return Mathf.Lerp(min, max, newf);
     }
 
     /// <summary>

@@ -187,8 +187,7 @@ public class VehiclesTable {
         else { index = 0; }
         string nextName = vehicleNames[index];
 
-        VehicleEntry result = table[nextName];
-        return result;
+        return table[nextName];
     }
 
     /// <summary>
@@ -209,8 +208,7 @@ public class VehiclesTable {
         else { index = (vehicleNames.Count - 1); }
         string nextName = vehicleNames[index];
 
-        VehicleEntry result = table[nextName];
-        return result;
+        return table[nextName];
     }
 
     /// <summary>
