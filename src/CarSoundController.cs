@@ -532,9 +532,9 @@ public class CarSoundController : DebugRenderObj
 		float[] clipWeights;
 		if (selectedCount == 2)
 		{
-			// Order the pair so selectedClips[0] is the lower clip; the crossfade runs over their overlap,
-			// from the upper clip's minimum to the lower clip's maximum. With ranges 0..0.6 and
-			// 0.4..1 at revs 0.5, the weight is (0.5-0.4)/(0.6-0.4)=0.5 for each.
+			// Order the pair so selectedClips[0] is the lower clip; the crossfade runs over their
+			// overlap, from the upper clip's minimum to the lower clip's maximum. With ranges 0..0.6
+			// and 0.4..1 at revs 0.5, the weight is (0.5-0.4)/(0.6-0.4)=0.5 for each.
 			if (engineSounds[selectedClips[0]].minRevsProp > engineSounds[selectedClips[1]].minRevsProp)
 			{
 				int swap = selectedClips[0];
