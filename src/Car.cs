@@ -1645,8 +1645,8 @@ public partial class Car : DebugRenderObj
             }
 
             // The wall push is applied at the centre-of-mass height so it does not tip the car;
-            // this needs the centerOfMass transform assigned.
-            colPoint.y = centerOfMass.position.y;
+            // without the centerOfMass transform, the rigidbody's own centre of mass is used.
+            colPoint.y = (centerOfMass != null) ? centerOfMass.position.y : rigidbody.worldCenterOfMass.y;
             rigidbody.AddForceAtPosition(normalForce, colPoint);
 
             lastColToEnvPos = colPoint;

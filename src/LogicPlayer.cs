@@ -644,10 +644,11 @@ public class LogicPlayer : DebugRenderObj {
 	}
 
 	float CalculateFakeFinalTime() {
-		float lapProgress = lapsFinished + progressInLap;
+		// At least 1% of a lap, so a player that has not crossed the start line (lapsFinished -1)
+		// still gets a long positive time.
+		float lapProgress = Mathf.Max(lapsFinished + progressInLap, 0.01f);
 		float totalLaps = GameSetupInfo.Instance.NumLaps;
 
-		// Divides by zero when no progress has been made, e.g. lapsFinished 0 and progress 0.
 		float timePerLap = totalTime / lapProgress;
 		float timeRemainingForEnd = totalLaps - lapProgress;
 		float totalEstimate = timeRemainingForEnd * timePerLap;

@@ -100,19 +100,19 @@ public class PlayerPrefsDeserializer : IBasicDeserializer {
         }
     }
 	/// <summary>
-	/// Uses base int.MaxValue, matching PlayerPrefsSerializer, not the 32-bit split of the helpers.
-	/// Only the "_low" key is checked for presence.
+	/// Reads the low and high 32 bits that PlayerPrefsSerializer writes. Only the "_low" key is
+	/// checked for presence.
 	/// </summary>
 	public bool Deserialize(string attribName, ref long val) {
         string fullName = ComposeFullName(attribName);
         if (PlayerPrefs.HasKey(fullName + "_low")) {
-            int low = (int)(val % int.MaxValue);
-            int high = (int)(val / int.MaxValue);
+            int low = (int)val;
+            int high = (int)(val >> 32);
 			
             low = PlayerPrefs.GetInt(fullName + "_low", low);
             high = PlayerPrefs.GetInt(fullName + "_high", high);
-            // For example, low 3 and high 2 give 3 + 2 * 2147483647 = 4294967297.
-            val = low + (long)high * int.MaxValue;
+            // For example, low 1 and high 1 give 1 + 2^32 = 4294967297.
+            val = (uint)low | ((long)high << 32);
             return true;
         } else {
             return false;
@@ -121,14 +121,13 @@ public class PlayerPrefsDeserializer : IBasicDeserializer {
     public bool Deserialize(string attribName, ref ulong val) {
         string fullName = ComposeFullName(attribName);
         if (PlayerPrefs.HasKey(fullName + "_low")) {
-            uint low = (uint)(val % uint.MaxValue);
-            uint high = (uint)(val / uint.MaxValue);
+            uint low = (uint)val;
+            uint high = (uint)(val >> 32);
 			
             low = (uint)PlayerPrefs.GetInt(fullName + "_low", (int)low);
             high = (uint)PlayerPrefs.GetInt(fullName + "_high", (int)high);
-            // Uses base uint.MaxValue, matching the serializer's split, so low 1 and high 1 give
-            // 4294967296.
-            val = low + (ulong)high * uint.MaxValue;
+            // Joins the serializer's 32-bit halves, so low 0 and high 1 give 4294967296.
+            val = low | ((ulong)high << 32);
             return true;
         } else {
             return false;

@@ -76,18 +76,17 @@ public class PlayerPrefsSerializer : IBasicSerializer {
     }
 	public void Serialize(string name, long val) {
         string fullName = ComposeFullName(name);
-        // Splits in base int.MaxValue; for example, 4294967297 gives low 3 and high 2.
-        int low = (int)(val % int.MaxValue);
-        int high = (int)(val / int.MaxValue);
+        // Splits into the low and high 32 bits; for example, 4294967297 gives low 1 and high 1.
+        int low = (int)val;
+        int high = (int)(val >> 32);
         PlayerPrefs.SetInt(fullName + "_low", low);
         PlayerPrefs.SetInt(fullName + "_high", high);
     }
     public void Serialize(string name, ulong val) {
         string fullName = ComposeFullName(name);
-        // The modulus is uint.MaxValue, not 2^32, so ulong.MaxValue gives low 0 and high
-        // 4294967297, and that high does not fit in 32 bits.
-        uint low = (uint)(val % uint.MaxValue);
-        uint high = (uint)(val / uint.MaxValue);
+        // Splits into the low and high 32 bits, so ulong.MaxValue gives low and high 4294967295.
+        uint low = (uint)val;
+        uint high = (uint)(val >> 32);
         PlayerPrefs.SetInt(fullName + "_low", (int)low);
         PlayerPrefs.SetInt(fullName + "_high", (int)high);
     }

@@ -289,9 +289,14 @@ public class TrackEditorLogic : MonoBehaviour
 		if (node != null)
 		{
 			// The node is unlinked before it is destroyed so the ring stays closed. Deleting the
-			// node the finish line points at is not guarded here.
+			// finish line node moves the start line, and the grid, to the next node.
 			node.prev.next = node.next;
 			node.next.prev = node.prev;
+			if (track.finishLine == node)
+			{
+				track.finishLine = node.next;
+				SetGridPosition(node.next);
+			}
 		}
 		Destroy(selectedObj);
 		selectedObj = null;

@@ -103,6 +103,18 @@ public class RaceTests : SceneTest
 		Assert.Equal(new[] { 0, 1, 2 }, GameSetupInfo.Instance.Results.FinishingPositions);
 	}
 
+	// A car still on the grid when the race ends is given a time after the winner's.
+	[Fact]
+	public void ACarThatNeverCrossedTheStartLineFinishesLast()
+	{
+		RaceManager race = RaceScene.Build(RaceType.Race, 2, 1);
+		RaceScene.StartRace(race);
+		RaceScene.Drive(race, 17.0f, 60, 0);
+		Assert.Equal(RaceState.Finished, race.State);
+		Assert.Equal(new[] { 0, 1 }, GameSetupInfo.Instance.Results.FinishingPositions);
+		Assert.True(race.GetLogicPlayer(1).FinishTime > race.GetLogicPlayer(0).FinishTime);
+	}
+
 	[Fact]
 	public void PauseFreezesTimeAndResumeRestoresIt()
 	{

@@ -233,6 +233,22 @@ public class TrackEditorTests : SceneTest
 		Assert.Equal(0, logic.visualTrackRoot.childCount);
 	}
 
+	[Fact]
+	public void DeletingTheStartNodeMovesTheStartLineToTheNextNode()
+	{
+		GameSetupInfo.Instance.TrackInfo.filename = string.Empty;
+		TrackEditorLogic logic = BuildEditorScene();
+		RunFrames(1);
+		TrackNode start = logic.LogicTrack.finishLine;
+		start.gameObject.AddComponent<EditorObject>().type = EditorObjectType.TrackNode;
+		typeof(TrackEditorLogic).GetMethod("SelectObject", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(logic, new object[] { start.gameObject });
+		logic.DeleteSelectedObject();
+		RunFrames(1);
+
+		Assert.Same(start.next, logic.LogicTrack.finishLine);
+		Assert.True(SaveAndWait(logic, "Loop.track"));
+	}
+
 	// A drag's offset is snapped before it is added to the object's position (the drag itself needs the mouse and a
 	// ground hit, which the stand-in has not).
 	[Fact]

@@ -150,6 +150,15 @@ public class VehicleTests : SceneTest
 		Assert.Equal(car.normalAngularDrag, car.rigidbody.angularDrag);
 	}
 
+	// The prefab's centre of mass marker is optional: a wall hit without it still pushes the car.
+	[Fact]
+	public void ASideWallHitsACarWithoutACentreOfMassMarker()
+	{
+		Car car = StartCar();
+		Collision wall = new Collision { contacts = new[] { new ContactPoint { point = new Vector3(1, 0.3f, 0), normal = new Vector3(-1, 0, 0) } } };
+		car.gameObject.SendMessage("OnCollisionEnter", wall);
+	}
+
 	[Fact]
 	public void JumpBoostIsEarntBySecondsInTheAir()
 	{
