@@ -241,7 +241,8 @@ public class TrackEditorTests : SceneTest
 		RunFrames(1);
 		TrackNode start = logic.LogicTrack.finishLine;
 		start.gameObject.AddComponent<EditorObject>().type = EditorObjectType.TrackNode;
-		typeof(TrackEditorLogic).GetMethod("SelectObject", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(logic, new object[] { start.gameObject });
+		MethodInfo select = typeof(TrackEditorLogic).GetMethod("SelectObject", BindingFlags.NonPublic | BindingFlags.Instance);
+		select.Invoke(logic, new object[] { start.gameObject });
 		logic.DeleteSelectedObject();
 		RunFrames(1);
 

@@ -155,8 +155,8 @@ public class VehicleTests : SceneTest
 	public void ASideWallHitsACarWithoutACentreOfMassMarker()
 	{
 		Car car = StartCar();
-		Collision wall = new Collision { contacts = new[] { new ContactPoint { point = new Vector3(1, 0.3f, 0), normal = new Vector3(-1, 0, 0) } } };
-		car.gameObject.SendMessage("OnCollisionEnter", wall);
+		ContactPoint contact = new ContactPoint { point = new Vector3(1, 0.3f, 0), normal = new Vector3(-1, 0, 0) };
+		car.gameObject.SendMessage("OnCollisionEnter", new Collision { contacts = new[] { contact } });
 	}
 
 	[Fact]
